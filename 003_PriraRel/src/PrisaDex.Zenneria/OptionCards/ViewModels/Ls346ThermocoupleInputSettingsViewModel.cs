@@ -1,0 +1,5 @@
+namespace PrisaDex.Zenneria.OptionCards.ViewModels;
+
+public class Ls346ThermocoupleInputSettingsViewModel
+{
+}

@@ -1,0 +1,63 @@
+using System.IO;
+using System.Reflection;
+
+namespace PrisaDex.MCSPlatform.SensorCurves
+{
+    /// <summary>
+    /// Creates a curve dictionary from .curve files locacted in the assembly resources.
+    /// This should not include output curves or custom input curves.
+    /// </summary>
+    public class CurveCacheReader : ICurveCacheReader
+    {
+        private readonly ICurveReader curveReader;
+
+        public CurveCacheReader(ICurveReader curveReader)
+        {
+            this.curveReader = curveReader;
+        }
+
+        public CurveDictionary ReadCurveCache(Assembly targetAssembly, string driverName)
+        {
+            string GetCurveName(string resourceName)
+            {
+                var periods = resourceName.Split('.');
+                if (periods.Length < 2)
+                {
+                    return null;
+                }
+
+                var name = periods[periods.Length - 2] + "." + periods[periods.Length - 1];
+                return !name.ToUpper().StartsWith("CURVE") ? null : name;
+            }
+
+            int GetCurveKey(string curveName)
+            {
+                var numbers = curveName.Split(' ');
+                var key = int.Parse(numbers[1]);
+                return key;
+            }
+
+            var curveDictionary = new CurveDictionary();
+
+            var resources = targetAssembly.GetManifestResourceNames();
+
+            foreach (var resource in resources)
+            {
+                if (resource.Contains(driverName))
+                {
+                    var curveName = GetCurveName(resource);
+                    if (curveName != null)
+                    {
+                        using (Stream stream = targetAssembly.GetManifestResourceStream(resource))
+                        {
+                            var curve = curveReader.ReadDotCurve(stream);
+                            curveDictionary.Add(GetCurveKey(curveName), curve);
+                        }
+                    }
+                }
+            }
+
+            return curveDictionary;
+        }
+    }
+}
