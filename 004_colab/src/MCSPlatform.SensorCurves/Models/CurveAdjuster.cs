@@ -57,7 +57,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
                 .Where(point =>
                     point.Sensor != 0 && point.Temperature != 0 && !MathHelper.AreEqual(point.Sensor, RoomTemperatureKelvin) && !MathHelper.AreEqual(point.Temperature, RoomTemperatureKelvin)
                 )
-                .Append((RoomTemperatureKelvin, RoomTemperatureKelvin))
+                .Append((Sensor: RoomTemperatureKelvin, Temperature: RoomTemperatureKelvin))
                 .OrderBy(point => point.Sensor)
                 .ToList();
 

@@ -1,0 +1,25 @@
+using ColdSyncCommon.Models;
+using PrisaDex.MLInfrastructure;
+using Xunit;
+
+namespace PrisaDex.Tests
+{
+    public class DeviceConfigurationTests
+    {
+        [Fact]
+        public void LoadedConfigurationEqualsItsCopyUntilEdited()
+        {
+            var configuration = JsonSerializer<DeviceConfiguration>.CreateFromFile(Path.Combine(AppContext.BaseDirectory, "Data", "config.csdc"));
+
+            Assert.Equal("Cooldown 12", configuration.Notes);
+            Assert.Equal("PrisaDex.Ls346Driver", configuration.Device.DriverInfo.TypeName);
+            Assert.Equal(2, configuration.Curves.Single().Breakpoints.Count);
+
+            var copy = configuration.Copy();
+            Assert.True(configuration.Equals(copy));
+
+            copy.Curves[0].Breakpoints[0].Temperature = 74;
+            Assert.False(configuration.Equals(copy));
+        }
+    }
+}
