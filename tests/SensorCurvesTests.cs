@@ -97,18 +97,12 @@ namespace PrisaDex.Tests
         public void CurveFileServiceWritesUntitledCurveToDocumentsFolder()
         {
             var folder = Directory.CreateTempSubdirectory().FullName;
-            var service = new CurveFileService(() => new CurveFileReader(), null, new Preferences(folder), null);
+            var service = new CurveFileService(() => new CurveFileReader(), null, new MCSPlatformCommon.Interfaces.UserPreferences { PreferredDocumentsFolder = folder }, null);
 
             service.WriteCurveFile(MakeCurve(CurveFormats.Volts), null);
 
             Assert.StartsWith("Sensor Model:\tDT-670", File.ReadAllText(Path.Combine(folder, "New Curve")));
         }
 
-        private sealed class Preferences : MCSPlatformCommon.Interfaces.IUserPreferences
-        {
-            public Preferences(string folder) => PreferredDocumentsFolder = folder;
-
-            public string PreferredDocumentsFolder { get; }
-        }
     }
 }

@@ -1,4 +1,9 @@
+using System;
 using PrisaDex.Zenneria;
+using PrisaDex.Zenneria.Views;
+using PrisaDex.MCSPlatform.SensorCurves;
+using PrisaDex.MLInfrastructure.Interfaces;
+using PrisaDex.MLInfrastructure.PrismExtensions;
 using MCSPlatformCommon.Drivers;
 using MCSPlatformCommon.Settings;
 using Prism.Ioc;
@@ -13,6 +18,17 @@ namespace PrisaDex
         public void OnInitialized(IContainerProvider containerProvider)
         {
             container = containerProvider;
+            ContainerExtensions.RegisterCustomFactory<Func<Ls346Settings, Ls346Simulator>>(
+                container,
+                () => new Func<Ls346Settings, Ls346Simulator>(settings => new Ls346Simulator(settings, container.Resolve<ITimer>())));
+            ContainerExtensions.RegisterCustomFactory<ILs346SettingsService>(container, () => container.Resolve<Ls346SettingsService>());
+            ContainerExtensions.RegisterCustomFactory<ICurveCacheReader>(container, () => new CurveCacheReader(new CurveFileReader()));
+            ContainerExtensions.RegisterForNavigation(container, nameof(Ls346MeasureLinkSettingsView), () => container.Resolve<Ls346MeasureLinkSettingsView>());
+            ContainerExtensions.RegisterForNavigation(container, nameof(Ls346DriverInputSettingsView), () => container.Resolve<Ls346DriverInputSettingsView>());
+            ContainerExtensions.RegisterForNavigation(container, nameof(Ls346OutputSettingsView), () => container.Resolve<Ls346OutputSettingsView>());
+            ContainerExtensions.RegisterForNavigation(container, nameof(Ls346InstrumentAboutView), () => container.Resolve<Ls346InstrumentAboutView>());
+            ContainerExtensions.RegisterForNavigation(container, nameof(Ls346OptionCardRibbonSettingsView), () => container.Resolve<Ls346OptionCardRibbonSettingsView>());
+
             IDriverRegistry registry = containerProvider.Resolve<IDriverRegistry>();
             RegisterLs346Driver(registry);
         }

@@ -23,7 +23,7 @@ namespace PrisaDex.MLInfrastructure
     {
         public const double Tolerance = 1e-9;
 
-        public static bool AreEqual(double first, double second)
+        public static bool AreEqual(this double first, double second)
         {
             return Math.Abs(first - second) <= Tolerance * Math.Max(1.0, Math.Max(Math.Abs(first), Math.Abs(second)));
         }
@@ -38,6 +38,20 @@ namespace PrisaDex.MLInfrastructure
             var attribute = field?.GetCustomAttribute<DescriptionAttribute>();
             return attribute?.Description ?? value.ToString();
         }
+
+        /// <summary>The values of an enum type as (description, value) pairs, less the excluded ones.</summary>
+        public static List<KeyValuePair<string, Enum>> ToKeyValueList(this Type enumType, params Enum[] excluded)
+        {
+            return Enum.GetValues(enumType).Cast<Enum>()
+                .Where(value => !excluded.Contains(value))
+                .Select(value => new KeyValuePair<string, Enum>(value.GetDescription(), value))
+                .ToList();
+        }
+    }
+
+    /// <summary>A FluentValidation validator of a host model.</summary>
+    public abstract class FluentValidator<T> : FluentValidation.AbstractValidator<T>
+    {
     }
 
     public static class Utilities
@@ -47,12 +61,12 @@ namespace PrisaDex.MLInfrastructure
             source.CollectionChanged += handler;
         }
 
-        public static void AddWeakPropertyChangedHandler(INotifyPropertyChanged source, PropertyChangedEventHandler handler)
+        public static void AddWeakPropertyChangedHandler(this INotifyPropertyChanged source, PropertyChangedEventHandler handler)
         {
             source.PropertyChanged += handler;
         }
 
-        public static void RemoveWeakPropertyChangedHandler(INotifyPropertyChanged source, PropertyChangedEventHandler handler)
+        public static void RemoveWeakPropertyChangedHandler(this INotifyPropertyChanged source, PropertyChangedEventHandler handler)
         {
             source.PropertyChanged -= handler;
         }
@@ -86,5 +100,13 @@ namespace PrisaDex.MLInfrastructure.Types
         Temperature,
         Voltage,
         Resistance,
+        Celsius,
+        Real64,
+        Double,
+        Int,
+        Int64,
+        Long,
+        Boolean,
+        String,
     }
 }

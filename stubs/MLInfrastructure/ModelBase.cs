@@ -7,34 +7,51 @@ using Prism.Mvvm;
 
 namespace PrisaDex.MLInfrastructure.Models
 {
+    [System.Runtime.Serialization.DataContract]
     public abstract class ModelBase : BindableBase, INotifyDataErrorInfo
     {
         private Dictionary<string, List<string>> errors = new Dictionary<string, List<string>>();
+        private List<ModelBase> childModels;
 
         public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
 
-        public virtual bool HasErrors => errors.Count > 0;
+        public virtual bool HasErrors => Errors.Count > 0 || ChildModels.Any(child => child.HasErrors);
+
+        /// <summary>Models validated with this one, whose errors count as this one's.</summary>
+        protected List<ModelBase> ChildModels => childModels ??= new List<ModelBase>();
+
+        private Dictionary<string, List<string>> Errors => errors ??= new Dictionary<string, List<string>>();
+
+        /// <summary>The failures of the last validation, in the validator's order.</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public IReadOnlyList<ValidationFailure> DisplayErrors { get; private set; } = new List<ValidationFailure>();
 
         public IEnumerable GetErrors(string propertyName)
         {
             if (string.IsNullOrEmpty(propertyName))
             {
-                return errors.Values.SelectMany(messages => messages).ToList();
+                return Errors.Values.SelectMany(messages => messages).ToList();
             }
 
-            return errors.TryGetValue(propertyName, out var messages) ? messages : new List<string>();
+            return Errors.TryGetValue(propertyName, out var messages) ? messages : new List<string>();
         }
 
         /// <summary>Runs <see cref="Validate"/> and publishes its failures per property.</summary>
         public void ValidateModel()
         {
+            foreach (var child in ChildModels)
+            {
+                child.ValidateModel();
+            }
+
             var result = Validate() ?? new ValidationResult();
             var newErrors = result.Errors
                 .GroupBy(failure => failure.PropertyName ?? string.Empty)
                 .ToDictionary(group => group.Key, group => group.Select(failure => failure.ErrorMessage).ToList());
-            var changed = errors.Keys.Union(newErrors.Keys).ToList();
+            var changed = Errors.Keys.Union(newErrors.Keys).ToList();
             var hadErrors = HasErrors;
             errors = newErrors;
+            DisplayErrors = result.Errors.ToList();
             foreach (var propertyName in changed)
             {
                 ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(propertyName));
@@ -43,6 +60,7 @@ namespace PrisaDex.MLInfrastructure.Models
             if (hadErrors != HasErrors || changed.Count > 0)
             {
                 RaisePropertyChanged(nameof(HasErrors));
+                RaisePropertyChanged(nameof(DisplayErrors));
             }
         }
 

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace Prism.Mvvm
 {
+    [System.Runtime.Serialization.DataContract]
     public abstract class BindableBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;

@@ -353,6 +353,10 @@ namespace PrisaDex
                 
             WarmUpHeaterSettings = new Ls372WarmUpHeaterSettingsViewModel(Settings.WarmupHeaterSettings, Settings.Option);
             Utilities.AddWeakPropertyChangedHandler(WarmUpHeaterSettings, WarmUpHeaterSettingsViewModel_PropertyChanged);
+
+            RaisePropertyChanged(nameof(SampleHeaterSettings));
+            RaisePropertyChanged(nameof(StillOutputSettings));
+            RaisePropertyChanged(nameof(WarmUpHeaterSettings));
         }
 
         void BuildEnumLists()
@@ -369,22 +373,22 @@ namespace PrisaDex
 
         private void InputSettingsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            RaisePropertyChanged(nameof(InputSettingsViewModel_PropertyChanged));
+            RaisePropertyChanged(nameof(InputSettings));
         }
 
         private void SampleHeaterSettingsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            RaisePropertyChanged(nameof(SampleHeaterSettingsViewModel_PropertyChanged));
+            RaisePropertyChanged(nameof(SampleHeaterSettings));
         }
 
         private void StillOutputSettingsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            RaisePropertyChanged(nameof(StillOutputSettingsViewModel_PropertyChanged));
+            RaisePropertyChanged(nameof(StillOutputSettings));
         }
 
         private void WarmUpHeaterSettingsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            RaisePropertyChanged(nameof(WarmUpHeaterSettingsViewModel_PropertyChanged));
+            RaisePropertyChanged(nameof(WarmUpHeaterSettings));
         }
 
         private void UserPreferences_PropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -79,7 +79,7 @@ namespace PrisaDex.Zenneria
 
         public void SimulationTick()
         {
-            if (Settings.TemperatureSensorType == Ls346TemperatureSensorType.None)
+            if (Settings.TemperatureSensorType == Ls346TemperatureSensorType.Disabled)
             {
                 return;
             }

@@ -11,14 +11,14 @@ namespace PrisaDex
     using System.Threading.Tasks;
     using System.Windows;
 
-    using Ls346;
-    using Ls346.Commands;
-    using Ls346.Enums;
-    using Ls346.Events;
-    using Ls346.OptionCards;
-    using Ls346.OptionCards.Settings;
-    using Ls346.ViewModels;
-    using Ls346.Views;
+    using Zenneria;
+    using Zenneria.Commands;
+    using Zenneria.Enums;
+    using Zenneria.Events;
+    using Zenneria.OptionCards;
+    using Zenneria.OptionCards.Settings;
+    using Zenneria.ViewModels;
+    using Zenneria.Views;
 
     using PrisaDex.MCSPlatform.SensorCurves;
 
@@ -711,7 +711,7 @@ namespace PrisaDex
 
             if (this.IsSimulated)
             {
-                return this.Simulator.Inputs[sensorName].Temperature ?? double.NaN;     // Return NaN if null
+                return this.Simulator.Inputs[sensorName].SensorReading;
             }
             else
             {
@@ -1176,7 +1176,7 @@ namespace PrisaDex
                 throw new InvalidOperationException("Cannot ramp to a null temperature");
             }
 
-            if (this.QueryHeaterRange(outputChannel) == Ls346HeaterRange.Off)
+            if (this.GetHeaterRange(outputChannel) == Ls346HeaterRange.Off)
             {
                 // If the default heater range is off, can't proceed.
                 if (this.Ls346Settings.DefaultOutputHeaterRanges[outputChannel - 1] == Ls346HeaterRange.Off)
@@ -1206,7 +1206,7 @@ namespace PrisaDex
 
             void StartRamp()
             {
-                if (this.QueryHeaterRange(outputChannel) == Ls346HeaterRange.Off)
+                if (this.GetHeaterRange(outputChannel) == Ls346HeaterRange.Off)
                 {
                     return;
                 }
@@ -2035,7 +2035,7 @@ namespace PrisaDex
 
             var task = Task.Factory.StartNew(() =>
             {
-                this.SetPointTemperature = temperature;
+                this.SetSetPointTemperature(outputChannel, temperature);
 
                 // Wait for the setpoint ramp operation to complete so that the control state does not transition to "settling".
                 // The control state reported by the RAMPST? query does not indicate whether a setpoint ramp operation is in progress.
@@ -2101,7 +2101,7 @@ namespace PrisaDex
 
         private void ThrowIfNotAnalogOutChannel(int outputChannel)
         {
-            if (outputChannel < (int)Ls346OutputChannel.AnalogOutput1)
+            if (outputChannel < (int)Ls346OutputChannel.Heater5)
             {
                 throw new ArgumentOutOfRangeException(nameof(outputChannel), $"Invalid analog out channel ({outputChannel}).  Analog out channels are 5-8.");
             }
@@ -2449,7 +2449,7 @@ namespace PrisaDex
 
             // Check if timeout has passed
             // The settle timeout is specifically how long the temperature has to get inside the setpoint +/- the settle band.
-            if (this.timer.Interval.Milliseconds * settle.SettleTimeoutIterationCount++ / 1000.0 > settle.SettleTimeoutInSeconds)
+            if (this.timer.Interval.TotalMilliseconds * settle.SettleTimeoutIterationCount++ / 1000.0 > settle.SettleTimeoutInSeconds)
             {
                 this.Log($"Settle timeout (temperature = {temperature}).", Category.Debug);
 
@@ -2474,7 +2474,7 @@ namespace PrisaDex
             // Check if we've been inside the band long enough to consider this setpoint really settled
             // The minimum assertion time is specifically how long the temperature stays inside the setpoint +/- the settle band
             // before the controller considers the temperature settled.
-            var inMilliseconds = this.timer.Interval.Milliseconds * settle.MinimumAssertionTimeIterationCount++;
+            var inMilliseconds = this.timer.Interval.TotalMilliseconds * settle.MinimumAssertionTimeIterationCount++;
             var actualMinAssertTimeInSeconds = inMilliseconds / 1000.0;
             if (actualMinAssertTimeInSeconds <= settle.MinimumAssertionTimeInSeconds)
             {
@@ -2544,7 +2544,7 @@ namespace PrisaDex
             var inputSettings = this.Inputs[inputChannel];
 
             // Set to K for diodes
-            var units = inputSettings.ReadingType == Ls346ReadingType.AutomaticReadingTemperature ? inputSettings.ConfiguredInputUnits.ToTemperatureUnits() : TemperatureUnits.Kelvin;
+            var units = inputSettings.ReadingType == Ls346ReadingType.Temperature ? inputSettings.ConfiguredInputUnits.ToTemperatureUnits() : TemperatureUnits.Kelvin;
             
             return new Temperature(result, TemperatureUnits.Kelvin).ConvertTo(units);
         }

@@ -10,6 +10,11 @@ namespace PrisaDex.Zenneria.Views
     {
       this.InitializeComponent();
       this.DataContext = (object) viewModel;
+      viewModel.PropertyChanged += (sender, e) =>
+      {
+        if (e.PropertyName == nameof(viewModel.DialogResult))
+          this.DialogResult = viewModel.DialogResult;
+      };
     }
 
     private void Gain_OnGotFocus(object sender, RoutedEventArgs e)

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Commands;
 using Enums;
 using PrisaDex.MLInfrastructure;
@@ -14,6 +13,8 @@ using OptionCards.Settings;
 using MCSPlatformCommon.Communicators;
 using MCSPlatformCommon.DataFeed;
 using MCSPlatformCommon.Drivers;
+using Ls346HeaterStatus = PrisaDex.Ls346HeaterStatus;
+using Ls346OutputUnits = PrisaDex.Ls346OutputUnits;
 
 /// <summary>
 /// The monitor service class.
@@ -590,7 +591,7 @@ public sealed class Ls346MonitorService : ILs346MonitorService
                     command.SensorType = newTemperatureSensorType;
                     command.AutoRangeEnabled = newAutoRangeEnabled;
                     
-                    switch (input.Value.TemperatureSensorType)
+                    switch (newTemperatureSensorType)
                     {
                         case Ls346TemperatureSensorType.Diode:
                             command.DiodeInputRange = (Ls346DiodeInputRange)newRange;

@@ -212,7 +212,7 @@ namespace PrisaDex.Zenneria
                         outputSetting.PowerUpEnabled = responseArray[2].FromScpi();
                     }, () => { });
 
-                    if (outputSetting.Output <= Ls346OutputChannel.HeaterOutput2)
+                    if (outputSetting.Output <= Ls346OutputChannel.Heater4)
                     {
                         queryBuilder.RegisterQuery($"HTRSET? {(int) outputSetting.Output}", response =>
                         {

@@ -170,12 +170,12 @@ namespace PrisaDex.Zenneria
                 SimulatorUserCurves.Add(curveNumber, curve);
             }
 
-            BuildSimulatedCurve(23, 1, 201, 100, CurveFormats.VoltKelvin);
-            BuildSimulatedCurve(24, 4, 400, 110, CurveFormats.VoltKelvin);
-            BuildSimulatedCurve(25, 20, 375, 100, CurveFormats.VoltKelvin);
-            BuildSimulatedCurve(31, 25, 125, 50, CurveFormats.OhmsKelvin);
-            BuildSimulatedCurve(32, 30, 150, 50, CurveFormats.LogOhmsKelvin);
-            BuildSimulatedCurve(33, 35, 175, 60, CurveFormats.LogOhmsKelvin);
+            BuildSimulatedCurve(23, 1, 201, 100, CurveFormats.Volts);
+            BuildSimulatedCurve(24, 4, 400, 110, CurveFormats.Volts);
+            BuildSimulatedCurve(25, 20, 375, 100, CurveFormats.Volts);
+            BuildSimulatedCurve(31, 25, 125, 50, CurveFormats.Ohms);
+            BuildSimulatedCurve(32, 30, 150, 50, CurveFormats.LogOhms);
+            BuildSimulatedCurve(33, 35, 175, 60, CurveFormats.LogOhms);
         }
         #endregion //Private Methods
         #endregion //Methods

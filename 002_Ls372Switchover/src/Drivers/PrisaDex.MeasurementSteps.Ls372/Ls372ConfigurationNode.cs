@@ -24,7 +24,7 @@ namespace PrisaDex.MeasurementSteps
     {
         #region Private Fields
 
-        private readonly Ls372ConfigurationNodeValidator validator;
+        private Ls372ConfigurationNodeValidator validator;
         private Ls372Settings settings;
 
         #endregion
@@ -160,7 +160,8 @@ namespace PrisaDex.MeasurementSteps
 
         protected override ValidationResult Validate()
         {
-            return validator?.Validate(this) ?? new ValidationResult();
+            validator ??= new Ls372ConfigurationNodeValidator();
+            return validator.Validate(this);
         }
 
         #endregion
@@ -178,7 +179,7 @@ namespace PrisaDex.MeasurementSteps
         {
 
             // Autoscan
-            if (Settings.ApplyScanMode && Settings.Option != OptionType.Standard)
+            if (Settings.ApplyScanMode && Settings.Option != Ls372Option.None)
             {
                 var autoscan = Settings.ScanMode == Ls372ScanMode.AutoScan;
                 var line = InstrumentName + ".AutoscanEnabled = " + autoscan.ToVb();
@@ -186,7 +187,7 @@ namespace PrisaDex.MeasurementSteps
             }
 
             // ActiveChannel
-            if (Settings.ApplyActiveChannel && Settings.Option != OptionType.Standard)
+            if (Settings.ApplyActiveChannel && Settings.Option != Ls372Option.None)
             {
                 var line = $"{InstrumentName}.{nameof(Ls372Settings.ActiveChannel)} = {nameof(Ls372Channel)}.{Settings.ActiveChannel}";
                 sb.Append(ScriptHelpers.Indent(line, currentIndent));
@@ -245,17 +246,17 @@ namespace PrisaDex.MeasurementSteps
 
                 if (setting.Input != Ls372Channel.A) // if autoscan, Input A dwell time is always 10 seconds.
                 {
-                    if (Settings.Option != OptionType.Standard && setting.ApplyDwellTimeInSeconds)
+                    if (Settings.Option != Ls372Option.None && setting.ApplyDwellTimeInSeconds)
                     {
-                        line = InstrumentName + "." + nameof(PrisaDex.Product.Ls372.IInstrument.SetInputAutoscanDwell) +
+                        line = InstrumentName + "." + nameof(Ls372Driver.SetInputAutoscanDwell) +
                                $"({ChannelScriptName(setting.Input)}, {setting.DwellTimeInSeconds})";
                         sb.Append(ScriptHelpers.Indent(line, currentIndent));
                     }
                 }
 
-                if (Settings.Option != OptionType.Standard && setting.ApplyPauseTimeInSeconds)
+                if (Settings.Option != Ls372Option.None && setting.ApplyPauseTimeInSeconds)
                 {
-                    line = InstrumentName + "." + nameof(PrisaDex.Product.Ls372.IInstrument.SetInputChangePause) +
+                    line = InstrumentName + "." + nameof(Ls372Driver.SetInputChangePause) +
                            $"({ChannelScriptName(setting.Input)}, {setting.PauseTimeInSeconds})";
                     sb.Append(ScriptHelpers.Indent(line, currentIndent));
                 }

@@ -467,6 +467,8 @@ namespace PrisaDex
         [OnDeserialized]
         private void OnDeserialized(StreamingContext c)
         {
+            RangeTable = new Ls372RangeTable(Option);
+
             if (CurrentInterface == null)
             {
                 CurrentInterface = "Simulator";
@@ -478,7 +480,7 @@ namespace PrisaDex
             }
 
             // if we have deserialized a smaller hash table than the fully populated default, then we need to import the new settings into the default one to upgrade our settings.
-            if (InputSettings.Count < ((int) Ls372Channel.A + 1)) // Add 1 because we make room for zero in metadata.
+            if (InputSettings.Count < Ls372OptionsHelper.GetChannelsList(Ls372Option.Scanner3726, true).Count) // The "all channels" (zero) entry and channel A are included.
             {
                 FullyPopulateInputSettings();
             }

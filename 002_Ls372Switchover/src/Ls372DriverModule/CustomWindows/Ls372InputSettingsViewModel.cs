@@ -1,3 +1,4 @@
+using PrisaDex.MLInfrastructure;
 using PrisaDex.MLInfrastructure.Models;
 using PrisaDex.MLInfrastructure.ViewModels;
 using MCSPlatformCommon.Drivers;
@@ -838,7 +839,7 @@ namespace PrisaDex
                 ApplyCurveNumber = boolVal;
             }
 
-            RaisePropertyChanged("SetToggleSettingsApplyIsCheckedStatus");
+            RaisePropertyChanged("ToggleSettingsApplyIsChecked");
         }
         #endregion
         #region Model Error Handling

@@ -32,7 +32,7 @@ public static class Ls372ReadingFormatHelper
             return "--";
         }
         EngineeringNotationWithUnitPrefix engineeringNotationWithUnitPrefix = EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(((TemperatureBase)temperature).Value.Value, significantDigits, (EngineeringNotationWithUnitPrefix.OptionFlags)10);
-        string description = ((TemperatureBase)temperature).Units.GetDescription<TemperatureUnits>();
+        string description = ((TemperatureBase)temperature).Units.GetDescription();
         return $"{engineeringNotationWithUnitPrefix}{description}";
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using PrisaDex.Enums;
 using PrisaDex.MLInfrastructure;
@@ -16,6 +17,7 @@ namespace PrisaDex
         {
             InitializeComponent();
             DataContext = viewModel;
+            viewModel.PropertyChanged += ViewModel_PropertyChanged;
         }
 
         
@@ -37,6 +39,15 @@ namespace PrisaDex
         private void RampRate_OnGotFocus(object sender, RoutedEventArgs e)
         {
             RampRate.TemperatureTextBox.SelectAll();
+        }
+
+        private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // OK and Cancel set the view model's DialogResult: it closes the dialog with that result.
+            if (e.PropertyName == nameof(Ls372ChangeControlParametersDialogViewModel.DialogResult))
+            {
+                DialogResult = ((Ls372ChangeControlParametersDialogViewModel)sender).DialogResult;
+            }
         }
     }
 }

@@ -13,37 +13,37 @@ namespace PrisaDex
         {
             var flags = new List<Ls372InputReadingStatus>();
 
-            // Voltage exceeded range on input
-            if ((status & Ls372InputReadingStatus.VCM_OVL) == Ls372InputReadingStatus.VCM_OVL)
-                flags.Add(Ls372InputReadingStatus.VoltageOverload);
+            // Current source overload
+            if ((status & Ls372InputReadingStatus.CS_OVL) == Ls372InputReadingStatus.CS_OVL)
+                flags.Add(Ls372InputReadingStatus.CS_OVL);
 
             // Voltage exceeded range on input
             if ((status & Ls372InputReadingStatus.VCM_OVL) == Ls372InputReadingStatus.VCM_OVL)
-                flags.Add(Ls372InputReadingStatus.VoltageOverload);
+                flags.Add(Ls372InputReadingStatus.VCM_OVL);
 
             // Voltage loading error
             if ((status & Ls372InputReadingStatus.VMIX_OVL) == Ls372InputReadingStatus.VMIX_OVL)
-                flags.Add(Ls372InputReadingStatus.VoltageLoadingError);
+                flags.Add(Ls372InputReadingStatus.VMIX_OVL);
             
             // Voltage exceeded differential reading maximum
             if ((status & Ls372InputReadingStatus.VDIF_OVL) == Ls372InputReadingStatus.VDIF_OVL)
-                flags.Add(Ls372InputReadingStatus.VoltageDifferentialOverflow);
+                flags.Add(Ls372InputReadingStatus.VDIF_OVL);
 
             // Resistance over range
             if ((status & Ls372InputReadingStatus.R_OVER) == Ls372InputReadingStatus.R_OVER)
-                flags.Add(Ls372InputReadingStatus.ResistanceOverRange);
+                flags.Add(Ls372InputReadingStatus.R_OVER);
             
             // Resistance under range
             if ((status & Ls372InputReadingStatus.R_UNDER) == Ls372InputReadingStatus.R_UNDER)
-                flags.Add(Ls372InputReadingStatus.ResistanceUnderRange);
+                flags.Add(Ls372InputReadingStatus.R_UNDER);
 
             // Temperature over range
             if ((status & Ls372InputReadingStatus.T_OVER) == Ls372InputReadingStatus.T_OVER)
-                flags.Add(Ls372InputReadingStatus.TemperatureOverRange);
+                flags.Add(Ls372InputReadingStatus.T_OVER);
 
             // Temperature under range
             if ((status & Ls372InputReadingStatus.T_UNDER) == Ls372InputReadingStatus.T_UNDER)
-                flags.Add(Ls372InputReadingStatus.TemperatureUnderRange);
+                flags.Add(Ls372InputReadingStatus.T_UNDER);
 
             return flags.ToArray();
         }

@@ -67,6 +67,7 @@ namespace PrisaDex
         private const string HeaterRangeCommand = "RANGE";
         private const string OutputModeCommand = "OUTMODE";
         private const string RampCommand = "RAMP";
+        private const string RampStatusQuery = "RAMPST?";
         private const string InputSetupCommand = "INSET";
         private const string WarmupCommand = "WARMUP";
         private const string StillCommand = "STILL";
@@ -215,7 +216,7 @@ namespace PrisaDex
 
         public override void Disconnect()
         {
-            SetDataChannelsInactive();
+            ClearDataChannelValues();
             LastActiveChannel = Ls372Channel.None;
             base.Disconnect();
             Log("Disconnected", Category.Info);
@@ -246,6 +247,21 @@ namespace PrisaDex
                 IsEnabled = true,
                 InstrumentName = Name
             };
+        }
+
+        private void DoFinishOperations()
+        {
+            if (Ls372Settings.ApplyGoToTemperatureAtFinish)
+            {
+                StartGoToTemperature(Ls372Settings.TargetTemperatureAtFinish);
+            }
+
+            if (Ls372Settings.TurnOffHeatersAtFinish)
+            {
+                SampleHeaterRange = Ls372SampleHeaterRange.Off;
+                WarmupHeaterEnabled = false;
+                StillHeaterEnabled = false;
+            }
         }
 
         private string GetFinishOperationDescription()
@@ -326,9 +342,9 @@ namespace PrisaDex
             }
         }
 
-        private void StartNewRampTask()
+        private void StartNewRampTask(Ls372Heater heater)
         {
-            if (cancellationTokenSource == null)
+            if (cancellationTokenSource == null || cancellationTokenSource.IsCancellationRequested)
             {
                 cancellationTokenSource = new CancellationTokenSource();
             }
@@ -340,17 +356,23 @@ namespace PrisaDex
                 Task.Delay(TimeSpan.FromMilliseconds(DefaultStatusPollInterval), token).Wait(token);
 
                 // Check/wait for setpoint ramp status
-                while (ControlState == TemperatureControlState.Ramping || ((Status & Ls372Status.TemperatureLimitError) > 0))
+                while (ControlState == TemperatureControlState.Ramping || ((Status & Ls372Status.ALARM) > 0))
                 {
                     Log($"==>Waiting for setpoint ramp", Category.Debug);
                     Task.Delay(TimeSpan.FromMilliseconds(DefaultStatusPollInterval), token).Wait(token);
                     token.ThrowIfCancellationRequested();
+
+                    if (ControlState == TemperatureControlState.Ramping && !GetSetpointRampStatus(heater))
+                    {
+                        ControlState = TemperatureControlState.RampStarted;
+                    }
                 }
 
                 Log($"==>Setpoint ramp task done", Category.Debug);
 
                 // Try to setpoint
                 var startTime = DateTime.Now;
+                assertionTimePassedInSeconds = 0;
 
                 while (Ramping(startTime))
                 {
@@ -425,6 +447,19 @@ namespace PrisaDex
         private void StopDataChannelUpdates()
         {
             MonitorPaneTemplate.RefreshTimer.Stop();
+        }
+
+        private void ClearDataChannelValues()
+        {
+            if (DataChannels == null)
+            {
+                return;
+            }
+
+            foreach (var dataChannel in DataChannels.Values)
+            {
+                dataChannel.SetInactiveAndClearValue();
+            }
         }
 
         #endregion
@@ -534,9 +569,9 @@ namespace PrisaDex
 
             if (rampSampleReadings.Length > 0)
             {
-                if (bool.TryParse(rampSampleReadings[0], out var enabled))
+                if (int.TryParse(rampSampleReadings[0], out var enabled))
                 {
-                    lastSampleHeaterRampingEnabled = enabled;
+                    lastSampleHeaterRampingEnabled = enabled != 0;
                 }
             }
 
@@ -552,9 +587,9 @@ namespace PrisaDex
 
             if (rampWarmupReadings.Length > 0)
             {
-                if (bool.TryParse(rampWarmupReadings[0], out var enabled))
+                if (int.TryParse(rampWarmupReadings[0], out var enabled))
                 {
-                    lastWarmupHeaterRampingEnabled = enabled;
+                    lastWarmupHeaterRampingEnabled = enabled != 0;
                 }
             }
 
@@ -738,8 +773,8 @@ namespace PrisaDex
                 response = new[]
                 {
                     $"{(byte)Ls372InputSettleStatus.Valid},{(byte)Ls372InputSettleStatus.Valid}",
-                    $"{sampleHeaterSimulator.SetpointRampingEnabled},{sampleHeaterSimulator.SetpointRampRateInKPerMinute}",
-                    $"{warmupHeaterSimulator.SetpointRampingEnabled},{warmupHeaterSimulator.SetpointRampRateInKPerMinute}"
+                    $"{sampleHeaterSimulator.SetpointRampingEnabled.ToScpi()},{sampleHeaterSimulator.SetpointRampRateInKPerMinute}",
+                    $"{warmupHeaterSimulator.SetpointRampingEnabled.ToScpi()},{warmupHeaterSimulator.SetpointRampRateInKPerMinute}"
                 };
             }
             else
@@ -780,9 +815,9 @@ namespace PrisaDex
 
                 if (rampSampleReadings.Length > 0)
                 {
-                    if (bool.TryParse(rampSampleReadings[0], out var enabled))
+                    if (int.TryParse(rampSampleReadings[0], out var enabled))
                     {
-                        lastSampleHeaterRampingEnabled = enabled;
+                        lastSampleHeaterRampingEnabled = enabled != 0;
                     }
                 }
 
@@ -800,9 +835,9 @@ namespace PrisaDex
                 var rampWarmupReadings = ScpiUtilities.SplitResponse(response[2]);
                 if (rampWarmupReadings.Length > 0)
                 {
-                    if (bool.TryParse(rampWarmupReadings[0], out var enabled))
+                    if (int.TryParse(rampWarmupReadings[0], out var enabled))
                     {
-                        lastWarmupHeaterRampingEnabled = enabled;
+                        lastWarmupHeaterRampingEnabled = enabled != 0;
                     }
                 }
 
@@ -1027,13 +1062,14 @@ namespace PrisaDex
                 Log($"Temperature out of settle band (temperature = {temperature}, settle setpoint = " +
                     $"{SetPointTemperature}, settle band = {settleBandInDegrees} " +
                     "degrees). Reset minimum assertion time.", Category.Debug);
+                assertionTimePassedInSeconds = 0;
                 return true;
             }
 
             ControlState = TemperatureControlState.AtSetpoint;
             
             // In settle band - increment assertion time
-            assertionTimePassedInSeconds += DateTime.Now.Subtract(now).TotalSeconds;
+            assertionTimePassedInSeconds += TimeSpan.FromMilliseconds(DefaultStatusPollInterval).TotalSeconds;
 
             // Reached minimum assertion time?
             if (assertionTimePassedInSeconds <= MinimumAssertionTimeInSeconds)
@@ -1068,7 +1104,7 @@ namespace PrisaDex
                 CheckSetpointRampingEnabledForHeater(heater)
                     ? TemperatureControlState.Ramping
                     : TemperatureControlState.RampStarted;
-            StartNewRampTask();
+            StartNewRampTask(heater);
         }
 
         #region Helpers
@@ -1527,6 +1563,17 @@ namespace PrisaDex
 
             Write($"{TemperatureSetpointCommand} {(int)heater},{finalTemperature.Value}");
             StartRamp(heater);
+        }
+
+        private bool GetSetpointRampStatus(Ls372Heater heater)
+        {
+            if (IsSimulated)
+            {
+                var heaterSimulator = Simulator.AllHeaters[(int)heater];
+                return !heaterSimulator.TemperatureSetpoint.Equals(heaterSimulator.FinalTemperatureSetpoint);
+            }
+
+            return Query($"{RampStatusQuery} {(int)heater}").FromScpi();
         }
 
         private void ValidateOutputModeForRamping(Ls372OutputControlMode controlMode)
@@ -2116,7 +2163,7 @@ namespace PrisaDex
                 ThrowIfNotConnected();
                 if (IsSimulated)
                 {
-                    Simulator.WarmupHeater.HeaterRange = value ? Ls372SampleHeaterRange.M50W : Ls372SampleHeaterRange.Off;
+                    Simulator.WarmupHeater.HeaterRange = value ? (Ls372SampleHeaterRange)Ls372StillHeaterRange.Normal : Ls372SampleHeaterRange.Off;
                     return;
                 }
 
@@ -3007,7 +3054,7 @@ namespace PrisaDex
             if (IsSimulated)
             {
                 var heaterSimulator = Simulator.AllHeaters[(int)heater];
-                heaterSimulator.HeaterResistance = values[0].ScpiConvert<int>();
+                heaterSimulator.HeaterResistance = values[0].ScpiConvert<double>();
                 heaterSimulator.MaxCurrent = values[1].FromScpi<Ls372WarmupHeaterMaxCurrent>();
                 heaterSimulator.MaxUserCurrentInAmps = values[2].ScpiConvert<double>();
                 heaterSimulator.Display = values[3].FromScpi<Ls372HeaterOutputDisplay>();

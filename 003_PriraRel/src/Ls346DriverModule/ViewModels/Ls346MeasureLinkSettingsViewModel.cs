@@ -66,13 +66,14 @@ namespace PrisaDex.Zenneria.ViewModels
 
                 Settings.ColdSyncConfigurationFilePath = value;
                 RaisePropertyChanged(nameof(SelectedFilePath));
+                ClearPathCommand.RaiseCanExecuteChanged();
             }
         }
 
-        public bool HasOptionCardE => Settings.OptionCardE != Ls346OptionCards.NoOptionCard;
-        public bool HasOptionCardF => Settings.OptionCardF != Ls346OptionCards.NoOptionCard;
-        public bool HasOptionCardG => Settings.OptionCardG != Ls346OptionCards.NoOptionCard;
-        public bool HasOptionCardH => Settings.OptionCardH != Ls346OptionCards.NoOptionCard;
+        public bool HasOptionCardE => Settings.OptionCardE != Ls346OptionCard.None;
+        public bool HasOptionCardF => Settings.OptionCardF != Ls346OptionCard.None;
+        public bool HasOptionCardG => Settings.OptionCardG != Ls346OptionCard.None;
+        public bool HasOptionCardH => Settings.OptionCardH != Ls346OptionCard.None;
 
         public OptionCards.Ls346OptionCardBase OptionCardESettings => Settings.SelectedOptionCards[Ls346Slot.E];
         public OptionCards.Ls346OptionCardBase OptionCardFSettings => Settings.SelectedOptionCards[Ls346Slot.F];
@@ -263,6 +264,8 @@ namespace PrisaDex.Zenneria.ViewModels
             original346Settings = Settings.Copy() as Ls346Settings;
 
             Utilities.AddWeakPropertyChangedHandler(Settings, Ls346Settings_PropertyChanged);
+            RaisePropertyChanged(string.Empty);
+            ClearPathCommand.RaiseCanExecuteChanged();
         }
 
         private void Browse()

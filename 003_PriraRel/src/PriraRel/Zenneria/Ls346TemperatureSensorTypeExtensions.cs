@@ -13,7 +13,6 @@ namespace PrisaDex
             {
                 case Ls346TemperatureSensorType.Disabled:
                 case Ls346TemperatureSensorType.Diode:
-                case Ls346TemperatureSensorType.Thermocouple:
                     return Ls346SensorUnits.Voltage;
                 case Ls346TemperatureSensorType.PtcRtd:
                 case Ls346TemperatureSensorType.NtcRtd:

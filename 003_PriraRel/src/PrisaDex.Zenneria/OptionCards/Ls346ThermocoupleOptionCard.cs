@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using PrisaDex.Zenneria.Enums;
-using PrisaDex.Zenneria.OptionCards.Commands;
 using PrisaDex.Zenneria.OptionCards.Settings;
 using PrisaDex.Zenneria.OptionCards.ViewModels;
 using PrisaDex.Zenneria.ViewModels;
@@ -22,6 +21,21 @@ public class Ls346ThermocoupleOptionCard : Ls346OptionCardBase
         return InputSettingsCollection
             .Select(inputSettings => (Ls346TemperatureInputSettingsViewModel)inputSettings.BuildSettingsViewModel())
             .ToList();
+    }
+
+    public override void GetDataChannels()
+    {
+        throw new System.NotImplementedException();
+    }
+
+    public override void GetDynamicQueries()
+    {
+        throw new System.NotImplementedException();
+    }
+
+    public override void GetConstantQueries()
+    {
+        throw new System.NotImplementedException();
     }
 
     public override Ls346OptionCardBase Copy()

@@ -11,7 +11,6 @@ using PrisaDex.Zenneria.Validators;
 using PrisaDex.Zenneria.Views;
 using PrisaDex.MLInfrastructure;
 using PrisaDex.MLInfrastructure.Exceptions;
-using MLInfrastructure;
 using Prism.Commands;
 
 namespace PrisaDex.Zenneria.ViewModels

@@ -3,8 +3,6 @@ namespace PrisaDex.Zenneria.ViewModels
     using System;
     using System.Threading.Tasks;
 
-    using Ls346;
-
     using Enums;
 
     using Views;
@@ -64,7 +62,7 @@ namespace PrisaDex.Zenneria.ViewModels
             }
         }
 
-        public bool InputEnabled => input.TemperatureSensorType != Ls346TemperatureSensorType.NoSelection;
+        public bool InputEnabled => input.TemperatureSensorType != Ls346TemperatureSensorType.Disabled;
 
         public Ls346UnitlessReadingType UnitlessReadingType
         {
@@ -83,7 +81,7 @@ namespace PrisaDex.Zenneria.ViewModels
             }
         }
 
-        public bool HasValidTemperatureReading => (model.Connected ? model.GetInputStatus(input.Channel.ToString()) : Ls346InputStatus.NotConnected) == Ls346InputStatus.ValidReading;
+        public bool HasValidTemperatureReading => model.Connected && model.GetInputStatus(input.Channel.ToString()) == Ls346InputStatus.OK;
 
         public string TemperatureValue
         {

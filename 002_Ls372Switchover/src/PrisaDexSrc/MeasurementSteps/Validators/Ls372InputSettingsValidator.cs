@@ -1,5 +1,6 @@
 namespace PrisaDex.Validators {
 
+    using FluentValidation;
     using global::PrisaDex.MLInfrastructure;
     using MCSPlatformCommon.Drivers;
 

@@ -41,7 +41,7 @@ namespace PrisaDex
 
             if (Input == Ls372Channel.A)
             {
-                ExcitationMode = SourceMode.Voltage;
+                ExcitationMode = SourceMode.Current;
             }
         }
 
@@ -55,7 +55,7 @@ namespace PrisaDex
 
             if (IsControlChannel)
             {
-                ExcitationMode = SourceMode.Voltage;
+                ExcitationMode = SourceMode.Current;
             }
 
             validator = new Ls372InputSettingsValidator();

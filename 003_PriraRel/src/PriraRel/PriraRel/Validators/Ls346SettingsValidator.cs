@@ -20,7 +20,7 @@ namespace PrisaDex.Zenneria.Validators
 
             foreach (Ls346OutputSettings settings in outputSettingsCollection)
             {
-                if (settings == null || settings.OutputMode == Enums.Ls346ControlMode.Off)
+                if (settings == null || settings.OutputMode == Ls346OutputMode.Off)
                 {
                     continue;
                 }

@@ -116,6 +116,7 @@ namespace PrisaDex.Zenneria.ViewModels
             BuildInputViewModels(Ls346Slot.H, OptionHInputViewModels);
 
             BuildAvailableInputChannels();
+            RaisePropertyChanged(string.Empty);
         }
 
         private void BuildBaseInputViewModels()
@@ -238,7 +239,7 @@ namespace PrisaDex.Zenneria.ViewModels
 
         private void InputSettingsViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            RaisePropertyChanged(nameof(InputSettingsViewModel_PropertyChanged));
+            RaisePropertyChanged(nameof(BaseInputViewModels));
         }
 
         private void Ls346Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)

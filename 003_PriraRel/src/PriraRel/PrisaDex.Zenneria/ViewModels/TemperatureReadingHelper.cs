@@ -35,7 +35,7 @@ namespace PrisaDex.Zenneria.ViewModels
         /// <returns>The temperature value as string.</returns>
         public static string GenerateTemperatureValueText(Temperature temperature, Ls346InputStatus readingStatus, int sigDigits)
         {
-            if (readingStatus != Ls346InputStatus.Valid)
+            if (readingStatus != Ls346InputStatus.OK)
             {
                 return readingStatus.GetDescription();
             }
@@ -62,7 +62,7 @@ namespace PrisaDex.Zenneria.ViewModels
         /// <returns>The temperature value, including units, as string.</returns>
         public static string GenerateTemperatureTextWithUnits(Temperature temperature, Ls346InputStatus readingStatus, int sigDigits)
         {
-            if (readingStatus != Ls346InputStatus.Valid)
+            if (readingStatus != Ls346InputStatus.OK)
             {
                 return readingStatus.GetDescription();
             }
@@ -90,7 +90,7 @@ namespace PrisaDex.Zenneria.ViewModels
         {
             unitsPrefix = string.Empty;
 
-            if (readingStatus != Ls346InputStatus.Valid)
+            if (readingStatus != Ls346InputStatus.OK)
             {
                 return readingStatus.GetDescription();
             }

@@ -1,4 +1,5 @@
 using System.Text;
+using PrisaDex.MLInfrastructure;
 
 namespace PrisaDex.Zenneria.Commands
 {
@@ -58,7 +59,7 @@ namespace PrisaDex.Zenneria.Commands
 			result.Append("OUTMODE ");
 			result.Append((int)Output + ",");
 			result.Append((int)OutputMode + ",");
-			result.Append(InputChannel + ",");
+			result.Append(InputChannel.GetDescription() + ",");
 			result.Append((PowerupEnabled ? "1" : "0") + ",");
 			result.Append(WarmupEnabled ? "1" : "0");
 

@@ -73,7 +73,7 @@ namespace PrisaDex.Zenneria.OptionCards.Settings
 		#region Properties
 
 		[DataMember]
-		public Ls346TemperatureSensorType TemperatureSensorType
+		public virtual Ls346TemperatureSensorType TemperatureSensorType
 		{
 			get { return temperatureSensorType; }
 			set { SetProperty(ref temperatureSensorType, value); }
@@ -83,7 +83,7 @@ namespace PrisaDex.Zenneria.OptionCards.Settings
 		/// This property represents the programmable auto range mode.
 		/// </summary>
 		[DataMember]
-		public bool AutoRangeEnabled
+		public virtual bool AutoRangeEnabled
 		{
 			get { return autoRangeEnabled; }
 			set
@@ -95,6 +95,11 @@ namespace PrisaDex.Zenneria.OptionCards.Settings
 				}
 			}
 		}
+
+		/// <summary>
+		/// Gets whether the input takes thermocouples only.
+		/// </summary>
+		public virtual bool ThermocoupleOnlyInput => false;
 
 		/// <summary>
 		/// This property represents the curve number used for this channel input.

@@ -1,5 +1,4 @@
 using FluentValidation;
-using PrisaDex.Zenneria.Models;
 using Prism.Mvvm;
 
 namespace PrisaDex.Zenneria.Validators

@@ -1,5 +1,4 @@
 using FluentValidation;
-using PrisaDex.Zenneria.Models;
 using PrisaDex.MLInfrastructure;
 
 namespace PrisaDex.Zenneria.Validators

@@ -1,4 +1,3 @@
-using PrisaDex.Zenneria.Models;
 using PrisaDex.MLInfrastructure;
 
 namespace PrisaDex.Zenneria.ViewModels

@@ -1,5 +1,4 @@
 using FluentValidation.Results;
-using PrisaDex.Zenneria.Models;
 using PrisaDex.Zenneria.Validators;
 using PrisaDex.MLInfrastructure;
 using System;

@@ -709,6 +709,7 @@ namespace PrisaDex.Zenneria
                     break;
                 case nameof(Ls346TemperatureInputSettings.ShowOnMonitorPane):
                 case nameof(Ls346TemperatureInputSettings.IsDriverConnected):
+                default:
                     // No command needed. This property is not driver-related.
                     return;
             }

@@ -272,7 +272,7 @@ namespace PrisaDex.Zenneria.OptionCards.ViewModels
         {
             get
             {
-                var temp = new Temperature(TemperatureInputSettings.TemperatureLimitInKelvin, Enums.TemperatureUnits.Kelvin);
+                var temp = new Temperature(TemperatureInputSettings.TemperatureLimitInKelvin, MLInfrastructure.Enums.TemperatureUnits.Kelvin);
 
                 if (ReadingType != Ls346ReadingType.Temperature)
                     return temp;
@@ -283,7 +283,7 @@ namespace PrisaDex.Zenneria.OptionCards.ViewModels
             }
             set
             {
-                var temperature = value.ConvertTo(Enums.TemperatureUnits.Kelvin);
+                var temperature = value.ConvertTo(MLInfrastructure.Enums.TemperatureUnits.Kelvin);
 
                 if (!temperature.Value.HasValue) return;
 

@@ -6,6 +6,7 @@ using global::PrisaDex.MCSPlatform.Sequence.Enums;
 using global::PrisaDex.MCSPlatform.Sequence.Interfaces;
 using global::PrisaDex.MCSPlatform.Sequence.Models;
 using global::PrisaDex.MeasurementSteps;
+using global::PrisaDex.MeasurementSteps.Views;
 using global::PrisaDex.MLInfrastructure;
 using global::PrisaDex.MLInfrastructure.Interfaces;
 using global::PrisaDex.MLInfrastructure.PrismExtensions;
@@ -29,6 +30,8 @@ public sealed class Ls372Module : IModule
         settings,
         this.container.Resolve<ITimer>(),
         this.container.Resolve<IWaiter>())));
+
+    ContainerExtensions.RegisterForNavigation(container, nameof(Ls372SettingsView), () => this.container.Resolve<Ls372SettingsView>());
 
     SerializerKnownTypes.RegisterType(
       typeof(ProfileSequence),
@@ -72,5 +75,6 @@ public sealed class Ls372Module : IModule
       null,
       image);
     nodeRegistry.Register(ls372Info);
+    ContainerExtensions.RegisterForNavigation(container, nameof(Ls372ConfigurationNodeView), () => this.container.Resolve<Ls372ConfigurationNodeView>());
   }
 }

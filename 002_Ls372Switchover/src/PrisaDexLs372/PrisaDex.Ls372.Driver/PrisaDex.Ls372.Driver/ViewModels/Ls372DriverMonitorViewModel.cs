@@ -138,6 +138,10 @@ namespace PrisaDex
                     case TemperatureControlState.HeaterOffAndValveOpenAndScanning:
                     case TemperatureControlState.HeaterOffAndValveOpenAndNotScanning:
                     case TemperatureControlState.UserDrivenHeaterOffAndValveOpen:
+                    case TemperatureControlState.Idle:
+                    case TemperatureControlState.RampStarted:
+                    case TemperatureControlState.Ramping:
+                    case TemperatureControlState.AtSetpoint:
 
                         monitorPaneTemplate.Status = model.ControlState.GetDescription();
                         monitorPaneTemplate.ClearFault();
@@ -158,7 +162,7 @@ namespace PrisaDex
         private void ProcessPrimaryChannel(MCSPlatformCommon.DataFeed.DataChannel dataChannel, Ls372Settings settings)
         {
             var primaryChannel = settings.PrimaryChannel;
-            var temperatureDataChannelName = Ls372OptionsHelper.GetDataChannelName(primaryChannel.GetDescription());
+            var temperatureDataChannelName = Ls372OptionsHelper.GetDataChannelName(primaryChannel.GetDescription(), Ls372Driver.TemperatureDataChannelName);
             if (dataChannel.ChannelName == temperatureDataChannelName && settings.PrimaryChannelSettings.SensorUnits == Ls372Units.Kelvin)
             {
                 UpdateTemplateTemperatureValue((Temperature)dataChannel.Value, primaryChannel);

@@ -557,16 +557,16 @@ namespace PrisaDex.Zenneria
 
             switch (Output)
             {
-                case Ls346OutputChannel.Output1:
+                case Ls346OutputChannel.Heater1:
                     Input = Ls346InputChannel.A;
                     break;
-                case Ls346OutputChannel.Output2:
+                case Ls346OutputChannel.Heater2:
                     Input = Ls346InputChannel.B;
                     break;
-                case Ls346OutputChannel.Output3:
+                case Ls346OutputChannel.Heater3:
                     Input = Ls346InputChannel.C1;
                     break;
-                case Ls346OutputChannel.Output4:
+                case Ls346OutputChannel.Heater4:
                     Input = Ls346InputChannel.D1;
                     break;
                 default:

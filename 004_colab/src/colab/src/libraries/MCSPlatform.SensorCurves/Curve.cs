@@ -36,7 +36,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
 
             validator = new CurveValidator();
 
-            Utilities.AddWeakCollectionChangedHandler(Breakpoints, Breakpoints_CollectionChanged);
+            MLInfrastructure.Utilities.AddWeakCollectionChangedHandler(Breakpoints, Breakpoints_CollectionChanged);
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             {
                 foreach (Breakpoint bp in e.NewItems)
                 {
-                    Utilities.AddWeakPropertyChangedHandler(bp, Breakpoint_PropertyChanged);
+                    MLInfrastructure.Utilities.AddWeakPropertyChangedHandler(bp, Breakpoint_PropertyChanged);
                 }
             }
 
@@ -246,7 +246,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             {
                 foreach (Breakpoint bp in e.OldItems)
                 {
-                    Utilities.RemoveWeakPropertyChangedHandler(bp, Breakpoint_PropertyChanged);
+                    MLInfrastructure.Utilities.RemoveWeakPropertyChangedHandler(bp, Breakpoint_PropertyChanged);
                 }
             }
 

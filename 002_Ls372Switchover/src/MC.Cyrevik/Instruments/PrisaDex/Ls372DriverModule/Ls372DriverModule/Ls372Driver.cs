@@ -355,6 +355,19 @@ namespace PrisaDex
     }
 
     /// <summary>
+    /// Still (and warm-up) heater output range: on or off.
+    /// </summary>
+    [Scriptable]
+    public enum Ls372StillHeaterRange
+    {
+        [Description("Off")]
+        Off = 0,
+
+        [Description("On")]
+        Normal = 1
+    }
+
+    /// <summary>
     /// Output control mode
     /// </summary>
     [Scriptable]
@@ -388,10 +401,10 @@ namespace PrisaDex
     //Common mode overload                     2
     //Mixer overload                           4
     //Different amplifier overload             8
-    //sensor units over                        10
-    //sensor units under                       16
-    //Temperature over                         32
-    //Temperature under                        64
+    //sensor units over                        16
+    //sensor units under                       32
+    //Temperature over                         64
+    //Temperature under                        128
 
     /// <summary>
     /// Status of Ls372 when reading the temp from PrisaDex 372 AC Resistant Bridge
@@ -415,16 +428,16 @@ namespace PrisaDex
         VDIF_OVL = 8,
 
         [Description("Sensor units over")]
-        R_OVER = 0x0A,
+        R_OVER = 0x10,
 
         [Description("Sensor units under")]
-        R_UNDER = 0x10,
+        R_UNDER = 0x20,
 
         [Description("Temperature over")]
-        T_OVER = 0x20,
+        T_OVER = 0x40,
 
         [Description("Temperature under")]
-        T_UNDER = 0x40
+        T_UNDER = 0x80
     }
 
 

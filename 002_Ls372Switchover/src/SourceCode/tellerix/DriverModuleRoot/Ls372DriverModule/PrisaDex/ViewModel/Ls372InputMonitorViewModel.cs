@@ -116,7 +116,7 @@ namespace PrisaDex
                     var enwup = Ls372ReadingFormatHelper.GenerateTemperatureReadingTextWithUnitPrefix(lastTemperatureReading, userPreferences.PreferredTemperatureDigits, status);
 
                     if (enwup is null)
-                        return status == Ls372InputReadingStatus.None ? "--" : status.GetFlags()?.First().ToString();
+                        return status == Ls372InputReadingStatus.Valid ? "--" : status.GetFlags()?.First().ToString();
 
                     return enwup.Value;
                 }
@@ -171,7 +171,7 @@ namespace PrisaDex
                     var enwup = Ls372ReadingFormatHelper.GenerateSensorReadingTextWithUnitPrefix(lastSensorReading, userPreferences.PreferredResistanceDigits, status);
 
                     if (enwup is null)
-                        return status == Ls372InputReadingStatus.None ? "--" : status.GetFlags()?.First().ToString();
+                        return status == Ls372InputReadingStatus.Valid ? "--" : status.GetFlags()?.First().ToString();
 
                     return enwup.Value;
                 }
@@ -509,7 +509,7 @@ namespace PrisaDex
                     case Ls372AssociatedOutput.Warmup:
                         controlParametersBeforeChange = new Ls372ControlParameters
                         {
-                            Heater = Ls372Heater.Sample,
+                            Heater = Ls372Heater.Warmup,
                             SetpointTemperature = lastSetpointReading,
                             SetpointRampingEnabled = model.LastWarmupHeaterRampingEnabled,
                             SetpointRampRateInKPerMinute = model.LastWarmupHeaterRampRateInKPerMinute

@@ -1,0 +1,139 @@
+using System.Collections.Concurrent;
+using MCSPlatformCommon.Communicators;
+using MCSPlatformCommon.Drivers;
+using PrisaDex.MCSPlatform.SensorCurves;
+using PrisaDex.MLInfrastructure;
+using PrisaDex.MLInfrastructure.Enums;
+using PrisaDex.Zenneria;
+using PrisaDex.Zenneria.Enums;
+using Prism.Ioc;
+using Xunit;
+
+namespace PrisaDex.Tests
+{
+    public sealed class Ls346Tests : IDisposable
+    {
+        private readonly Ls346Driver driver;
+
+        public Ls346Tests()
+        {
+            var registry = (DriverRegistry)TestHost.Start().Resolve<IDriverRegistry>();
+            driver = (Ls346Driver)registry.GetFactory("Ls346")(null);
+        }
+
+        private Ls346Settings Settings => (Ls346Settings)driver.Settings;
+
+        public void Dispose()
+        {
+            if (driver.Connected)
+            {
+                driver.Connected = false;
+            }
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var end = DateTime.Now.AddSeconds(10);
+            var met = condition();
+            while (!met && DateTime.Now < end)
+            {
+                Thread.Sleep(50);
+                met = condition();
+            }
+
+            Assert.True(met);
+        }
+
+        [Fact]
+        public void ModuleRegistersADriverThatResolvesWithDefaultSettings()
+        {
+            Assert.True(driver.IsSimulated);
+            Assert.Equal("Ls346", Settings.Name);
+            Settings.ValidateModel();
+            Assert.False(Settings.HasErrors);
+            Assert.True(Settings.Copy().Equals(Settings));
+        }
+
+        [Fact]
+        public void SetpointIsReadBackAndTheSimulatedTemperatureMovesToward()
+        {
+            driver.Connected = true;
+            var start = driver.GetTemperature("A").Value.Value;
+
+            driver.SetSetPointTemperature(1, Temperature.Kelvin(start + 5));
+
+            Assert.Equal(start + 5, driver.GetSetPointTemperature(1).Value.Value, 6);
+            WaitFor(() => driver.GetTemperature("A").Value > start + 0.3);
+        }
+
+        [Fact]
+        public void HeaterRangeAndPidAreReadBack()
+        {
+            driver.Connected = true;
+
+            driver.SetHeaterRange(2, Ls346HeaterRange.LowOrOn);
+            driver.SetPid(2, 50, 20, 1);
+
+            Assert.Equal(Ls346HeaterRange.LowOrOn, driver.GetHeaterRange(2));
+            Assert.Equal(new[] { 50.0, 20.0, 1.0 }, new[] { driver.GetPidGainParameter(2), driver.GetPidIntegralParameter(2), driver.GetPidDerivativeParameter(2) });
+        }
+
+        [Fact]
+        public void AnInputSettingsEditIsSentAsScpi()
+        {
+            driver.Connected = true;
+            var lines = new ConcurrentQueue<string>();
+            ((ScpiCommunicator)driver.Communicator).LineWritten += lines.Enqueue;
+
+            Settings.BaseInputSettings.First(input => input.Input == Ls346InputChannel.B).Name = "Probe";
+
+            WaitFor(() => lines.Contains("INNAME B, \"Probe\""));
+        }
+
+        [Fact]
+        public void UserCurveIsWrittenReadBackAndDeleted()
+        {
+            driver.Connected = true;
+            var curve = new Curve { Name = "Cernox", SerialNumber = "X1", Format = CurveFormats.LogOhms, Limit = "325" };
+            curve.Breakpoints.Add(new Breakpoint(2.1, 300));
+            curve.Breakpoints.Add(new Breakpoint(3.4, 4.2));
+
+            driver.WriteCurve(21, curve);
+
+            Assert.True(driver.ReadCurve(21).Equals(curve));
+            Assert.Equal(2, driver.PointsInCurve(21));
+            driver.DeleteCurve(21);
+            Assert.False(driver.HasCurveInLocation(21));
+            Assert.Throws<ArgumentOutOfRangeException>(() => driver.WriteCurve(20, curve));
+        }
+
+        [Fact]
+        public void InstrumentCurvesAreTheEmbeddedStandardCurves()
+        {
+            var pt100 = driver.GetAllInstrumentCurves()[6];
+
+            Assert.Equal("PT-100", pt100.Name);
+            Assert.Equal(CurveFormats.Ohms, pt100.Format);
+            Assert.Contains(pt100.Breakpoints, point => Math.Abs(point.Temperature - 300) < 1e-9 && Math.Abs(point.Sensor - 110.45) < 0.01);
+        }
+
+        [Fact]
+        public void ScannerCardAddsItsInputs()
+        {
+            Settings.OptionCardE = Ls346OptionCard.Scanner;
+            driver.Connected = true;
+
+            Assert.Contains("E1", driver.Inputs.Keys);
+            Assert.Contains("A", driver.Inputs.Keys);
+        }
+
+        [Fact]
+        public void InvalidChannelNamesAreRejected()
+        {
+            driver.Connected = true;
+
+            Assert.Throws<ArgumentException>(() => driver.GetTemperature("Z"));
+            Assert.ThrowsAny<ArgumentException>(() => driver.GetSetPointTemperature("11"));
+        }
+    }
+}
