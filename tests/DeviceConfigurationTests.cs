@@ -13,7 +13,7 @@ namespace PrisaDex.Tests
 
             Assert.Equal("Cooldown 12", configuration.Notes);
             Assert.Equal("PrisaDex.Ls346Driver", configuration.Device.DriverInfo.TypeName);
-            Assert.Equal(2, configuration.Curves.Single().Breakpoints.Count);
+            Assert.Equal(new[] { 18.52, 100.0 }, configuration.Curves.Single().Breakpoints.Select(point => point.Sensor));
 
             var copy = configuration.Copy();
             Assert.True(configuration.Equals(copy));

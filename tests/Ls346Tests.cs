@@ -1,4 +1,8 @@
 using System.Collections.Concurrent;
+using ColdSyncCommon.Models;
+using MCSPlatformCommon.Models;
+using Newtonsoft.Json;
+using PrisaDex.MLInfrastructure.Services;
 using MCSPlatformCommon.Communicators;
 using MCSPlatformCommon.Drivers;
 using PrisaDex.MCSPlatform.SensorCurves;
@@ -125,6 +129,31 @@ namespace PrisaDex.Tests
 
             Assert.Contains("E1", driver.Inputs.Keys);
             Assert.Contains("A", driver.Inputs.Keys);
+        }
+
+        [Fact]
+        public void ConfigurationFileLoadsTheSavedSettingsOfThisDriverOnly()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            Settings.DefaultOutputChannel = 2;
+            Settings.OptionCardE = Ls346OptionCard.Scanner;
+            Save(folder, "Cryostat", typeof(Ls346Driver));
+            Save(folder, "Bridge", typeof(Ls372Driver));
+            var service = new Ls346ConfigurationDataService(new Product { PreInstalledTemperaturePlatformConfigurationsDirectory = folder });
+
+            Assert.Equal(new[] { "Bridge", "Cryostat" }, service.AvailableConfigurationFiles.OrderBy(name => name));
+            Assert.True(service.LoadConfigurationFile("Cryostat").Equals(Settings));
+            Assert.Null(service.LoadConfigurationFile("Bridge"));
+            Assert.Throws<FileNotFoundException>(() => service.LoadConfigurationFile("Missing"));
+        }
+
+        private void Save(string folder, string name, Type driverType)
+        {
+            var configuration = new DeviceConfiguration
+            {
+                Device = new DeviceInfo { Name = name, DriverInfo = new DriverInfo { TypeName = driverType.FullName }, DeviceSettings = Settings },
+            };
+            File.WriteAllText(Path.Combine(folder, name + ".csdc"), JsonConvert.SerializeObject(configuration, JsonSerializer<DeviceConfiguration>.Settings));
         }
 
         [Fact]

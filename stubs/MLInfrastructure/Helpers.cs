@@ -5,6 +5,7 @@ using System.IO;
 using System.ComponentModel;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace PrisaDex.MLInfrastructure.Exceptions
 {
@@ -72,12 +73,14 @@ namespace PrisaDex.MLInfrastructure
         }
     }
 
-    /// <summary>Reads and writes a model as JSON, keeping the concrete types of polymorphic members.</summary>
+    /// <summary>Reads a model from JSON, keeping the concrete types of polymorphic members. A member that can be set is
+    /// replaced by what the file holds (not added to the defaults that the constructor made); a read-only collection is filled.</summary>
     public static class JsonSerializer<T>
     {
         public static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             TypeNameHandling = TypeNameHandling.Auto,
+            ContractResolver = new ReplaceWritableMembersResolver(),
             Formatting = Formatting.Indented,
         };
 
@@ -86,9 +89,18 @@ namespace PrisaDex.MLInfrastructure
             return JsonConvert.DeserializeObject<T>(File.ReadAllText(fileName), Settings);
         }
 
-        public static void SaveToFile(T model, string fileName)
+        private sealed class ReplaceWritableMembersResolver : DefaultContractResolver
         {
-            File.WriteAllText(fileName, JsonConvert.SerializeObject(model, typeof(T), Settings));
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                if (property.Writable)
+                {
+                    property.ObjectCreationHandling = ObjectCreationHandling.Replace;
+                }
+
+                return property;
+            }
         }
     }
 }

@@ -7,11 +7,14 @@ using Prism.Mvvm;
 
 namespace PrisaDex.MLInfrastructure.Models
 {
+    // A data contract, so that the [DataMember]s of the models that derive from it are read and written (the serializers run
+    // no constructor or initializer: the state below is made on first use).
     [System.Runtime.Serialization.DataContract]
     public abstract class ModelBase : BindableBase, INotifyDataErrorInfo
     {
         private Dictionary<string, List<string>> errors = new Dictionary<string, List<string>>();
         private List<ModelBase> childModels;
+        private IReadOnlyList<ValidationFailure> displayErrors = new List<ValidationFailure>();
 
         public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
 
@@ -24,7 +27,11 @@ namespace PrisaDex.MLInfrastructure.Models
 
         /// <summary>The failures of the last validation, in the validator's order.</summary>
         [Newtonsoft.Json.JsonIgnore]
-        public IReadOnlyList<ValidationFailure> DisplayErrors { get; private set; } = new List<ValidationFailure>();
+        public IReadOnlyList<ValidationFailure> DisplayErrors
+        {
+            get => displayErrors ??= new List<ValidationFailure>();
+            private set => displayErrors = value;
+        }
 
         public IEnumerable GetErrors(string propertyName)
         {

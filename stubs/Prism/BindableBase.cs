@@ -4,9 +4,11 @@ using System.Runtime.CompilerServices;
 
 namespace Prism.Mvvm
 {
-    [System.Runtime.Serialization.DataContract]
+    // Serializable (its event not), so that the data contract serializer reads the models that derive from it.
+    [Serializable]
     public abstract class BindableBase : INotifyPropertyChanged
     {
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected virtual bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
