@@ -59,6 +59,24 @@ namespace PrisaDex.Tests
         }
 
         [Fact]
+        public void SettingsValidationRejectsTwoOutputsOnOneInput()
+        {
+            var outputs = Settings.AvailableOutputSettings.Take(2).ToList();
+            foreach (var output in outputs)
+            {
+                output.OutputMode = Ls346OutputMode.ClosedLoopPid;
+                output.Input = Ls346InputChannel.B;
+            }
+
+            Settings.ValidateModel();
+            Assert.True(Settings.HasErrors);
+
+            outputs[1].Input = Ls346InputChannel.D2;
+            Settings.ValidateModel();
+            Assert.False(Settings.HasErrors);
+        }
+
+        [Fact]
         public void SetpointIsReadBackAndTheSimulatedTemperatureMovesToward()
         {
             driver.Connected = true;
@@ -154,6 +172,53 @@ namespace PrisaDex.Tests
                 Device = new DeviceInfo { Name = name, DriverInfo = new DriverInfo { TypeName = driverType.FullName }, DeviceSettings = Settings },
             };
             File.WriteAllText(Path.Combine(folder, name + ".csdc"), JsonConvert.SerializeObject(configuration, JsonSerializer<DeviceConfiguration>.Settings));
+        }
+
+        [Fact]
+        public void MonitorServiceHandsTheAnswerPartsToTheInputs()
+        {
+            var container = HostServices.CreateContainer();
+            container.RegisterInstance<ICommunicator>(new FakeInstrument());
+            container.Build();
+            new PriraRel().OnInitialized(container);
+            var instrument = (Ls346Driver)((DriverRegistry)container.Resolve<IDriverRegistry>()).GetFactory("Ls346")(null);
+            instrument.Settings.CurrentInterface = instrument.Settings.SupportedInterfaces.Last().Name;
+
+            instrument.Connected = true;
+
+            WaitFor(() => instrument.Inputs["B"].TemperatureReading?.Value == 123.4);
+            Assert.Equal("Cold finger", instrument.Inputs["B"].Name);
+            instrument.Connected = false;
+        }
+
+        /// <summary>A 346 on a real interface: answers each query of a line.</summary>
+        private sealed class FakeInstrument : ICommunicator
+        {
+            public bool IsConnected { get; private set; }
+
+            public void Connect(MCSPlatformCommon.Settings.InterfaceSettings interfaceSettings) => IsConnected = true;
+
+            public void Disconnect() => IsConnected = false;
+
+            public void Write(string command)
+            {
+            }
+
+            public string Read() => string.Empty;
+
+            public string Query(string query) => string.Join(";", query.Split(';').Where(part => part.Contains('?')).Select(Answer));
+
+            private static string Answer(string query) => query.Split(' ')[0] switch
+            {
+                "*IDN?" => "LSCI,MODEL346,1234,1.0",
+                "INTYPE?" => "1,0,0,0,0",
+                "INNAME?" => "\"Cold finger\"",
+                "FILTER?" => "0,8,10",
+                "ALARM?" => "0,400,0,0,0,0,0",
+                "OUTMODE?" => "0,NONE,0,0",
+                "KRDG?" => "123.4",
+                _ => "0",
+            };
         }
 
         [Fact]
