@@ -124,8 +124,10 @@ namespace PrisaDex.Tests
 
             Assert.True(driver.ReadCurve(21).Equals(curve));
             Assert.Equal(2, driver.PointsInCurve(21));
+            Assert.True(driver.GetAllUserCurves()[21].Equals(curve));
             driver.DeleteCurve(21);
             Assert.False(driver.HasCurveInLocation(21));
+            Assert.False(driver.GetAllUserCurves().ContainsKey(21));
             Assert.Throws<ArgumentOutOfRangeException>(() => driver.WriteCurve(20, curve));
         }
 

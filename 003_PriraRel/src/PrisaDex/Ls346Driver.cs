@@ -1841,15 +1841,15 @@ namespace PrisaDex
                 throw new ArgumentOutOfRangeException(nameof(location), location, $"Location {location} is not a valid user curve location.");
             }
 
+            progressCallback(0);
+            this.DeleteCurve(location);
+            this.Ls346Settings.UserCurves[location] = curve.Copy();
+
             if (this.IsSimulated)
             {
                 this.Simulator.WriteCurve(location, curve);
                 return;
             }
-
-            progressCallback(0);
-            this.DeleteCurve(location);
-            this.Ls346Settings.UserCurves[location] = curve.Copy();
 
             // Get a query suited towards the specific
             // requirements of high-performance writing.
@@ -1898,14 +1898,14 @@ namespace PrisaDex
                 throw new ArgumentOutOfRangeException(nameof(location), location, $"Location {location} is not a valid user curve location.");
             }
 
+            this.Ls346Settings.UserCurves.Remove(location);
+            this.userCurvePointCounts?.Remove(location);
+
             if (this.IsSimulated)
             {
                 this.Simulator.DeleteCurve(location);
                 return;
             }
-
-            this.Ls346Settings.UserCurves.Remove(location);
-            this.userCurvePointCounts?.Remove(location);
             this.Query($"CRVDEL {location};*OPC?");
         }
 
