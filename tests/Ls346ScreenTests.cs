@@ -1,4 +1,3 @@
-using MCSPlatformCommon.Drivers;
 using MCSPlatformCommon.Interfaces;
 using PrisaDex.MLInfrastructure;
 using PrisaDex.Zenneria;
@@ -38,7 +37,7 @@ namespace PrisaDex.Tests
         public void SimulatedOptionCardPickedOnTheRibbonIsImportedOnConnect()
         {
             var container = TestHost.Start();
-            var driver = (Ls346Driver)((DriverRegistry)container.Resolve<IDriverRegistry>()).GetFactory("Ls346")(null);
+            var driver = (Ls346Driver)TestHost.CreateDriver(container, "Ls346");
             var ribbon = container.Resolve<Ls346OptionCardRibbonSettingsViewModel>();
             ribbon.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters { { "DeviceSettings", driver.Settings } }));
 

@@ -4,7 +4,6 @@ using MCSPlatformCommon.Models;
 using Newtonsoft.Json;
 using PrisaDex.MLInfrastructure.Services;
 using MCSPlatformCommon.Communicators;
-using MCSPlatformCommon.Drivers;
 using PrisaDex.MCSPlatform.SensorCurves;
 using PrisaDex.MLInfrastructure;
 using PrisaDex.MLInfrastructure.Enums;
@@ -21,8 +20,7 @@ namespace PrisaDex.Tests
 
         public Ls346Tests()
         {
-            var registry = (DriverRegistry)TestHost.Start().Resolve<IDriverRegistry>();
-            driver = (Ls346Driver)registry.GetFactory("Ls346")(null);
+            driver = (Ls346Driver)TestHost.CreateDriver(TestHost.Start(), "Ls346");
         }
 
         private Ls346Settings Settings => (Ls346Settings)driver.Settings;
@@ -183,7 +181,7 @@ namespace PrisaDex.Tests
             container.RegisterInstance<ICommunicator>(new FakeInstrument());
             container.Build();
             new PriraRel().OnInitialized(container);
-            var instrument = (Ls346Driver)((DriverRegistry)container.Resolve<IDriverRegistry>()).GetFactory("Ls346")(null);
+            var instrument = (Ls346Driver)TestHost.CreateDriver(container, "Ls346");
             instrument.Settings.CurrentInterface = instrument.Settings.SupportedInterfaces.Last().Name;
 
             instrument.Connected = true;

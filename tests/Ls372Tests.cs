@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using System.Xml;
-using MCSPlatformCommon.Drivers;
 using PrisaDex.MCSPlatform.Sequence;
 using PrisaDex.MCSPlatform.Sequence.Interfaces;
 using PrisaDex.MCSPlatform.Sequence.ScriptGenerator;
@@ -16,8 +15,7 @@ namespace PrisaDex.Tests
     {
         private static Ls372Driver CreateDriver()
         {
-            var registry = (DriverRegistry)TestHost.Start().Resolve<IDriverRegistry>();
-            return (Ls372Driver)registry.GetFactory("Ls372")(null);
+            return (Ls372Driver)TestHost.CreateDriver(TestHost.Start(), "Ls372");
         }
 
         [Fact]
@@ -25,7 +23,7 @@ namespace PrisaDex.Tests
         {
             var container = TestHost.Start();
 
-            var driver = Assert.IsType<Ls372Driver>(((DriverRegistry)container.Resolve<IDriverRegistry>()).GetFactory("Ls372")(null));
+            var driver = Assert.IsType<Ls372Driver>(TestHost.CreateDriver(container, "Ls372"));
             Assert.True(driver.IsSimulated);
             var step = Assert.Single(((SequenceNodeRegistry)container.Resolve<IGeneratedSequenceNodeRegistry>()).RegisteredNodes);
             Assert.Equal(typeof(Ls372ConfigurationNode), step.NodeType);

@@ -1,3 +1,4 @@
+using MCSPlatformCommon.Drivers;
 using PrisaDex.MLInfrastructure;
 using Prism.Ioc;
 
@@ -12,6 +13,12 @@ namespace PrisaDex.Tests
             new Ls372Module().OnInitialized(container);
             new PriraRel().OnInitialized(container);
             return container;
+        }
+
+        /// <summary>A driver from the registry's factory with its default settings, as the host makes one.</summary>
+        public static InstrumentDriverBase CreateDriver(IContainerProvider container, string driverName)
+        {
+            return ((DriverRegistry)container.Resolve<IDriverRegistry>()).GetFactory(driverName)(null);
         }
     }
 

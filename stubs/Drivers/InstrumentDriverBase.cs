@@ -118,21 +118,20 @@ namespace MCSPlatformCommon.Drivers
     {
         public static void ThrowIfSensorNameNotValid(this ITemperatureController controller, string sensorName)
         {
-            var sensors = controller.TemperatureSensors ?? Array.Empty<string>();
-            if (sensorName == null || !sensors.Contains(sensorName))
-            {
-                throw new ArgumentException($"\"{sensorName}\" is not a temperature sensor of this instrument (valid: {string.Join(", ", sensors)}).",
-                                            nameof(sensorName));
-            }
+            ThrowIfNotOneOf(controller.TemperatureSensors, sensorName, "temperature sensor", nameof(sensorName));
         }
 
         public static void ThrowIfControlNameNotValid(this ITemperatureController controller, string controlName)
         {
-            var controls = controller.TemperatureControls ?? Array.Empty<string>();
-            if (controlName == null || !controls.Contains(controlName))
+            ThrowIfNotOneOf(controller.TemperatureControls, controlName, "temperature control", nameof(controlName));
+        }
+
+        private static void ThrowIfNotOneOf(IReadOnlyCollection<string> names, string name, string kind, string parameterName)
+        {
+            names ??= Array.Empty<string>();
+            if (name == null || !names.Contains(name))
             {
-                throw new ArgumentException($"\"{controlName}\" is not a temperature control of this instrument (valid: {string.Join(", ", controls)}).",
-                                            nameof(controlName));
+                throw new ArgumentException($"\"{name}\" is not a {kind} of this instrument (valid: {string.Join(", ", names)}).", parameterName);
             }
         }
     }
@@ -153,14 +152,6 @@ namespace MCSPlatformCommon.Drivers
         public bool IsEnabled { get; set; }
 
         public string InstrumentName { get; set; }
-
-        public void Execute()
-        {
-            if (IsEnabled)
-            {
-                Operation?.Invoke();
-            }
-        }
     }
 
     public abstract class InstrumentDriverBase : BindableBase, IDriver, IInstrument, IInteractiveDriver

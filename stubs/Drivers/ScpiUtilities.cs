@@ -1,8 +1,8 @@
 // Stand-in for the host SDK (MCSPlatformCommon.Drivers.ScpiUtilities): SCPI text conversions (extension methods) and the IEEE 488.2
 // status registers, written from this repo's callers. The parsing is real.
-using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
+using PrisaDex.MLInfrastructure;
 
 namespace MCSPlatformCommon.Drivers
 {
@@ -139,8 +139,7 @@ namespace MCSPlatformCommon.Drivers
 
             var fields = type.GetFields(BindingFlags.Public | BindingFlags.Static);
             var match = fields.FirstOrDefault(field => string.Equals(field.Name, text, StringComparison.OrdinalIgnoreCase))
-                ?? fields.FirstOrDefault(field => string.Equals(field.GetCustomAttribute<DescriptionAttribute>()?.Description, text,
-                    StringComparison.OrdinalIgnoreCase));
+                ?? fields.FirstOrDefault(field => string.Equals(((Enum)field.GetValue(null)).GetDescription(), text, StringComparison.OrdinalIgnoreCase));
             if (match != null)
             {
                 return match.GetValue(null);
@@ -151,7 +150,7 @@ namespace MCSPlatformCommon.Drivers
 
         private static string Clean(string response)
         {
-            return (response ?? string.Empty).Trim().TrimEnd('\r', '\n').Trim();
+            return (response ?? string.Empty).Trim();
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the host SDK (MCSPlatformCommon.Drivers): the driver registry, the monitor pane and utility template services and
 // the temperature control states, written from this repo's callers. The registry really keeps the drivers and their factories;
-// the monitor pane is plain (it records what it is told).
+// the monitor pane is plain (it keeps the values it is given; reported errors go nowhere).
 using System.ComponentModel;
 using System.Windows;
 using MCSPlatformCommon.Settings;
@@ -113,28 +113,14 @@ namespace MCSPlatformCommon.Drivers
     {
     }
 
-    /// <summary>Plain monitor pane: keeps the values it is given and records faults and reported errors.</summary>
+    /// <summary>Plain monitor pane: keeps the values it is given.</summary>
     public sealed class MonitorPaneTemplate : IMonitorPaneTemplate
     {
-        private readonly List<string> errors = new List<string>();
-
-        public MonitorPaneTemplate()
-            : this(new SystemTimer())
-        {
-        }
-
-        public MonitorPaneTemplate(PrisaDex.ITimer refreshTimer)
-        {
-            RefreshTimer = refreshTimer;
-        }
-
         public event EventHandler TemplateClosing;
-
-        public InstrumentDriverBase Driver { get; set; }
 
         public object Owner { get; set; }
 
-        public PrisaDex.ITimer RefreshTimer { get; }
+        public PrisaDex.ITimer RefreshTimer { get; } = new SystemTimer();
 
         public ICommonDialogService DialogService { get; set; }
 
@@ -154,61 +140,24 @@ namespace MCSPlatformCommon.Drivers
 
         public string Value { get; set; }
 
-        /// <summary>The fault shown on the pane, or null.</summary>
-        public string Fault { get; private set; }
-
-        /// <summary>Every error reported to the pane, oldest first.</summary>
-        public IReadOnlyList<string> Errors
-        {
-            get
-            {
-                lock (errors)
-                {
-                    return errors.ToList();
-                }
-            }
-        }
-
         public void ReportMonitorPaneOperationException(Exception exception, string message)
         {
-            AddError($"{message}: {exception?.Message}");
         }
 
         public void ReportMonitorPaneOperationExceptionAndDisconnect(Exception exception, string message)
         {
-            var text = $"{message}: {exception?.Message}";
-            AddError(text);
-            Fault = text;
         }
 
         public void SetFault(string message)
         {
-            Fault = message;
         }
 
         public void ClearFault()
         {
-            Fault = null;
         }
 
         public void ShowErrorDialog(string title, string message, MessageBoxImage image)
         {
-            AddError($"{title}: {message}");
-        }
-
-        /// <summary>The host closes the pane.</summary>
-        public void Close()
-        {
-            RefreshTimer.Stop();
-            TemplateClosing?.Invoke(this, EventArgs.Empty);
-        }
-
-        private void AddError(string text)
-        {
-            lock (errors)
-            {
-                errors.Add(text);
-            }
         }
     }
 
@@ -221,7 +170,7 @@ namespace MCSPlatformCommon.Drivers
             var templateName = Guid.NewGuid().ToString();
             lock (templates)
             {
-                templates.Add(templateName, new MonitorPaneTemplate { Driver = driver });
+                templates.Add(templateName, new MonitorPaneTemplate());
             }
 
             return templateName;

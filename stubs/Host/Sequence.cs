@@ -108,14 +108,6 @@ namespace PrisaDex.MCSPlatform.Models
                 }
             }
         }
-
-        public static IReadOnlyList<Type> GetKnownTypes(Type type)
-        {
-            lock (KnownTypes)
-            {
-                return KnownTypes.TryGetValue(type, out var types) ? types.ToList() : new List<Type>();
-            }
-        }
     }
 }
 
@@ -229,22 +221,10 @@ namespace PrisaDex.MCSPlatform.Sequence.Models
     {
     }
 
-    /// <summary>A measurement sequence: its steps in order.</summary>
+    /// <summary>A measurement sequence (the modules name its type only).</summary>
     [DataContract(Namespace = "")]
     public class ProfileSequence
     {
-        [DataMember]
-        public NodeList Nodes { get; private set; } = new NodeList();
-
-        /// <summary>Gives each step its address ("1", "2", ...) and lets it write its part of the script.</summary>
-        public void BuildScript(IScriptBuilder scriptBuilder)
-        {
-            for (var index = 0; index < Nodes.Count; index++)
-            {
-                Nodes[index].CurrentAddress = (index + 1).ToString();
-                Nodes[index].BuildScript(scriptBuilder);
-            }
-        }
     }
 }
 

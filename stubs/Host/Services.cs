@@ -163,43 +163,14 @@ namespace PrisaDex.MLInfrastructure.Services
         }
     }
 
-    /// <summary>Keeps every entry in <see cref="Entries"/> and, if given a writer, also writes it there.</summary>
+    /// <summary>Writes each entry to the trace listeners.</summary>
     public sealed class Logger : ILoggerFacade
     {
-        private readonly List<LogEntry> entries = new List<LogEntry>();
-        private readonly TextWriter writer;
-
-        public Logger()
-        {
-        }
-
-        public Logger(TextWriter writer)
-        {
-            this.writer = writer;
-        }
-
-        public IReadOnlyList<LogEntry> Entries
-        {
-            get
-            {
-                lock (entries)
-                {
-                    return entries.ToList();
-                }
-            }
-        }
-
         public void Log(string message, Category category, Priority priority = Priority.None)
         {
-            lock (entries)
-            {
-                entries.Add(new LogEntry(message, category, priority));
-                writer?.WriteLine($"[{category}] {message}");
-            }
+            System.Diagnostics.Trace.WriteLine($"[{category}] {message}");
         }
     }
-
-    public sealed record LogEntry(string Message, Category Category, Priority Priority);
 
     public sealed class Product : IProduct
     {

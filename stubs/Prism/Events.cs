@@ -29,31 +29,15 @@ namespace Prism.Events
     {
     }
 
-    public sealed class SubscriptionToken
-    {
-    }
-
     public class PubSubEvent<TPayload> : EventBase
     {
-        private readonly List<KeyValuePair<SubscriptionToken, Action<TPayload>>> subscriptions =
-            new List<KeyValuePair<SubscriptionToken, Action<TPayload>>>();
+        private readonly List<Action<TPayload>> subscriptions = new List<Action<TPayload>>();
 
-        public SubscriptionToken Subscribe(Action<TPayload> action)
-        {
-            var token = new SubscriptionToken();
-            lock (subscriptions)
-            {
-                subscriptions.Add(new KeyValuePair<SubscriptionToken, Action<TPayload>>(token, action));
-            }
-
-            return token;
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
+        public void Subscribe(Action<TPayload> action)
         {
             lock (subscriptions)
             {
-                subscriptions.RemoveAll(s => s.Key == token);
+                subscriptions.Add(action);
             }
         }
 
@@ -62,7 +46,7 @@ namespace Prism.Events
             List<Action<TPayload>> actions;
             lock (subscriptions)
             {
-                actions = subscriptions.Select(s => s.Value).ToList();
+                actions = subscriptions.ToList();
             }
 
             foreach (var action in actions)

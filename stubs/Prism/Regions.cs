@@ -1,6 +1,5 @@
 // Stand-in for Prism (Prism.Regions), which is not served here: navigation requests and parameters, written from this repo's callers.
-// The region manager is plain: it records each navigation and hands it to a target registered under the view's name.
-// A view registered for navigation (RegisterViewForNavigation) is created by name on each navigation, as the host's container does:
+// The region manager is plain: a view registered for navigation (RegisterViewForNavigation) is created by name on each navigation, as the host's container does:
 // the view's DataContext (its view model) and the view itself get OnNavigatedTo with the parameters; an error goes to the callback.
 using System.Collections;
 using System.Windows;
@@ -93,16 +92,7 @@ namespace Prism.Regions
 
     public class RegionManager : IRegionManager
     {
-        private readonly Dictionary<string, INavigationAware> targets = new Dictionary<string, INavigationAware>();
         private readonly Dictionary<string, Func<object>> views = new Dictionary<string, Func<object>>();
-        private readonly List<NavigationContext> navigations = new List<NavigationContext>();
-
-        public IReadOnlyList<NavigationContext> Navigations => navigations;
-
-        public void RegisterNavigationTarget(string source, INavigationAware target)
-        {
-            targets[source] = target;
-        }
 
         // A factory, so that the registering code names no WPF type until the view is navigated to.
         public void RegisterViewForNavigation(string source, Func<object> createView)
@@ -113,15 +103,9 @@ namespace Prism.Regions
         public void RequestNavigate(string regionName, string source, Action<NavigationResult> navigationCallback, NavigationParameters navigationParameters)
         {
             var context = new NavigationContext(regionName, new Uri(source, UriKind.RelativeOrAbsolute), navigationParameters);
-            navigations.Add(context);
 
             NavigationResult result;
-            if (targets.TryGetValue(source, out var target))
-            {
-                target.OnNavigatedTo(context);
-                result = new NavigationResult(context, true);
-            }
-            else if (views.TryGetValue(source, out var createView))
+            if (views.TryGetValue(source, out var createView))
             {
                 try
                 {
