@@ -75,15 +75,15 @@ namespace PrisaDex.Tests
         }
 
         [Fact]
-        public void SetpointIsReadBackAndTheSimulatedTemperatureMovesToward()
+        public void SetpointIsReadBackAndMovesTheInputItsOutputNames()
         {
             driver.Connected = true;
-            var start = driver.GetTemperature("A").Value.Value;
+            var start = driver.GetTemperature("D1").Value.Value;
 
-            driver.SetSetPointTemperature(1, Temperature.Kelvin(start + 5));
+            driver.SetSetPointTemperature(4, Temperature.Kelvin(start + 5));
 
-            Assert.Equal(start + 5, driver.GetSetPointTemperature(1).Value.Value, 6);
-            WaitFor(() => driver.GetTemperature("A").Value > start + 0.3);
+            Assert.Equal(start + 5, driver.GetSetPointTemperature(4).Value.Value, 6);
+            WaitFor(() => driver.GetTemperature("D1").Value > start + 0.3);
         }
 
         [Fact]
@@ -228,6 +228,7 @@ namespace PrisaDex.Tests
 
             Assert.Throws<ArgumentException>(() => driver.GetTemperature("Z"));
             Assert.ThrowsAny<ArgumentException>(() => driver.GetSetPointTemperature("11"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => driver.GetAnalogMonitorOutHighValue(9));
         }
     }
 }

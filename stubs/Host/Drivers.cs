@@ -1,6 +1,7 @@
 // Stand-in for the host SDK (MCSPlatformCommon.Drivers): the driver registry, the monitor pane and utility template services and
 // the temperature control states, written from this repo's callers. The registry really keeps the drivers and their factories;
-// the monitor pane is plain (it keeps the values it is given; reported errors go nowhere).
+// the monitor pane is plain: it keeps the values it is given and the host's dialog service; an error reported with a disconnect
+// disconnects its driver, other reported errors go nowhere.
 using System.ComponentModel;
 using System.Windows;
 using MCSPlatformCommon.Settings;
@@ -116,13 +117,21 @@ namespace MCSPlatformCommon.Drivers
     /// <summary>Plain monitor pane: keeps the values it is given.</summary>
     public sealed class MonitorPaneTemplate : IMonitorPaneTemplate
     {
+        private readonly InstrumentDriverBase driver;
+
+        public MonitorPaneTemplate(InstrumentDriverBase driver, ICommonDialogService dialogService)
+        {
+            this.driver = driver;
+            DialogService = dialogService;
+        }
+
         public event EventHandler TemplateClosing;
 
         public object Owner { get; set; }
 
         public PrisaDex.ITimer RefreshTimer { get; } = new SystemTimer();
 
-        public ICommonDialogService DialogService { get; set; }
+        public ICommonDialogService DialogService { get; }
 
         public string Header { get; set; }
 
@@ -146,6 +155,7 @@ namespace MCSPlatformCommon.Drivers
 
         public void ReportMonitorPaneOperationExceptionAndDisconnect(Exception exception, string message)
         {
+            driver.Disconnect();
         }
 
         public void SetFault(string message)
@@ -164,13 +174,19 @@ namespace MCSPlatformCommon.Drivers
     public sealed class MonitorPaneTemplateService : IMonitorPaneTemplateService
     {
         private readonly Dictionary<string, MonitorPaneTemplate> templates = new Dictionary<string, MonitorPaneTemplate>();
+        private readonly ICommonDialogService dialogService;
+
+        public MonitorPaneTemplateService(ICommonDialogService dialogService)
+        {
+            this.dialogService = dialogService;
+        }
 
         public string AddTemplate(InstrumentDriverBase driver)
         {
             var templateName = Guid.NewGuid().ToString();
             lock (templates)
             {
-                templates.Add(templateName, new MonitorPaneTemplate());
+                templates.Add(templateName, new MonitorPaneTemplate(driver, dialogService));
             }
 
             return templateName;

@@ -71,7 +71,10 @@ namespace PrisaDex
         PtcRtd,
 
         [Description("NTC RTD")]
-        NtcRtd
+        NtcRtd,
+
+        [Description("Thermocouple")]
+        Thermocouple
     }
 }
 

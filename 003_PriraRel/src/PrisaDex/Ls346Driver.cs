@@ -2101,7 +2101,7 @@ namespace PrisaDex
 
         private void ThrowIfNotAnalogOutChannel(int outputChannel)
         {
-            if (outputChannel < (int)Ls346OutputChannel.Heater5)
+            if (outputChannel < (int)Ls346OutputChannel.Heater5 || outputChannel > (int)Ls346OutputChannel.Heater8)
             {
                 throw new ArgumentOutOfRangeException(nameof(outputChannel), $"Invalid analog out channel ({outputChannel}).  Analog out channels are 5-8.");
             }

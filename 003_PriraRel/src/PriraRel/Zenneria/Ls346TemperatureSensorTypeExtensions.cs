@@ -13,6 +13,7 @@ namespace PrisaDex
             {
                 case Ls346TemperatureSensorType.Disabled:
                 case Ls346TemperatureSensorType.Diode:
+                case Ls346TemperatureSensorType.Thermocouple:
                     return Ls346SensorUnits.Voltage;
                 case Ls346TemperatureSensorType.PtcRtd:
                 case Ls346TemperatureSensorType.NtcRtd:

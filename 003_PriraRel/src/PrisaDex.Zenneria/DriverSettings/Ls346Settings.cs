@@ -782,7 +782,9 @@ namespace PrisaDex.Zenneria
                                                   {
                                                       { "*IDN?" , "LSCI,MODEL346,3460000/3000,1.0\n" } ,
                                                       { "*STB?" , "0" } ,
-                                                      { "*ESR?" , "0" }
+                                                      { "*ESR?" , "0" } ,
+                                                      { "STAT:OPER:COND?" , "0" } ,
+                                                      { "STAT:OPER:EVEN?" , "0" }
                                                   };
         }
 
