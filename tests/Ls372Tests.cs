@@ -75,7 +75,7 @@ namespace PrisaDex.Tests
         }
 
         [Fact]
-        public void SimulatorRampsTheSetpointAndAutoscanMovesTheActiveChannel()
+        public void SimulatorRampsTheSetpointDrivesTheHeaterAndAutoscanMovesTheActiveChannel()
         {
             var timer = new ManualTimer();
             var simulator = new Ls372Simulator(new Ls372Settings { Option = Ls372Option.Scanner3708 }, timer, new Waiter());
@@ -86,6 +86,11 @@ namespace PrisaDex.Tests
 
             timer.Fire(10);
             Assert.Equal(11, simulator.SampleHeater.TemperatureSetpoint.Value.Value, 6);
+
+            simulator.SampleHeater.ControlMode = Ls372OutputControlMode.OpenLoop;
+            simulator.SampleHeater.ManualOutput = 5;
+            timer.Fire(1);
+            Assert.Equal(5, simulator.SampleHeater.Output);
 
             simulator.Autoscan = true;
             timer.Fire(1);

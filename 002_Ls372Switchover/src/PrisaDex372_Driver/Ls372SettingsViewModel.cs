@@ -305,6 +305,7 @@ namespace PrisaDex
             BuildInputsViewModels();
             BuildOutputsViewModels();
             BuildEnumLists();
+            RaisePropertyChanged(string.Empty);
         }
 
         public void UpdateOptionDisplay()

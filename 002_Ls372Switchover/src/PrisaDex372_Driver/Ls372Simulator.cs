@@ -229,6 +229,14 @@ namespace PrisaDex
                 // temperature of the inputs so that temp change waiters work in the driver
                 var controlInput = GetInputSimulator(SampleHeater.ControlInputChannel);
                 SampleHeater.SimulationTick(controlInput, 2.0);
+
+                //Heater outputs: the manual output in open loop; in closed loop, the gain times how far the input is below its setpoint
+                foreach (var heater in AllHeaters)
+                {
+                    heater.Output = heater.ControlMode == Ls372OutputControlMode.OpenLoop ? heater.ManualOutput
+                        : heater.ControlMode == Ls372OutputControlMode.ClosedLoop ? Math.Clamp(heater.P * (heater.TemperatureSetpoint.Value.GetValueOrDefault() - GetInputSimulator(heater.ControlInputChannel).TemperatureInK), 0, 100)
+                        : 0;
+                }
             }
             finally
             {

@@ -1210,6 +1210,11 @@ namespace PrisaDex
             {
                 ActiveChannel = Ls372Settings.ActiveChannel;
             }
+
+            if (Ls372Settings.ApplyEnableCommonModeReduction)
+            {
+                CommonModeReduction = Ls372Settings.EnableCommonModeReduction;
+            }
         }
 
         private void CheckScannerOption()

@@ -51,6 +51,7 @@ namespace PrisaDex.MeasurementSteps.ViewModels {
         public override void SetModel(Node node) {
             base.SetModel(node);
             Node = (Ls372ConfigurationNode)node;
+            RaisePropertyChanged(nameof(Node));
             SettingsViewModel.Model = Node.Settings;
             SettingsViewModel.Initialize(false);
             Utilities.AddWeakPropertyChangedHandler(SettingsViewModel.Settings, OnSettingsViewModelPropertyChanged);

@@ -41,7 +41,7 @@ namespace PrisaDex
 
             if (Input == Ls372Channel.A)
             {
-                ExcitationMode = SourceMode.Current;
+                ExcitationMode = SourceMode.Voltage;
             }
         }
 
@@ -55,7 +55,7 @@ namespace PrisaDex
 
             if (IsControlChannel)
             {
-                ExcitationMode = SourceMode.Current;
+                ExcitationMode = SourceMode.Voltage;
             }
 
             validator = new Ls372InputSettingsValidator();

@@ -71,7 +71,7 @@ namespace PrisaDex
             TemperatureLimit = Temperature.Kelvin(0);
             ExcitationEnabled = true;
             ExcitationMode = channel == Ls372Channel.A ? SourceMode.Current : SourceMode.Voltage;
-            ExcitationRange = channel == Ls372Channel.A ? 7 : 5;
+            ExcitationRange = channel == Ls372Channel.A ? 4 : 5;
             AutoRange = Ls372AutoRange.Off;
             Range = Ls372ResistanceMeasurementRange.R200kOhm;
             CurrentSourceShuntOn = false;

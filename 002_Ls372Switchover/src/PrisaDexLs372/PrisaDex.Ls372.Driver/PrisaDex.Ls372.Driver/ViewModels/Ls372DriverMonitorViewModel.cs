@@ -138,6 +138,7 @@ namespace PrisaDex
                     case TemperatureControlState.HeaterOffAndValveOpenAndScanning:
                     case TemperatureControlState.HeaterOffAndValveOpenAndNotScanning:
                     case TemperatureControlState.UserDrivenHeaterOffAndValveOpen:
+                    case TemperatureControlState.Nothing:
                     case TemperatureControlState.Idle:
                     case TemperatureControlState.RampStarted:
                     case TemperatureControlState.Ramping:
