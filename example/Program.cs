@@ -7,6 +7,7 @@ using System.Reflection;
 using MCSPlatformCommon.Drivers;
 using PrisaDex;
 using PrisaDex.MCSPlatform.Sequence;
+using PrisaDex.MCSPlatform.SensorCurves;
 using PrisaDex.MCSPlatform.Sequence.Interfaces;
 using PrisaDex.MLInfrastructure;
 using PrisaDex.MLInfrastructure.Enums;
@@ -28,6 +29,7 @@ foreach (var node in ((SequenceNodeRegistry)container.Resolve<IGeneratedSequence
 }
 
 var drivers = new Dictionary<string, InstrumentDriverBase>(StringComparer.OrdinalIgnoreCase);
+var curveFiles = new CurveFileService(() => new CurveFileReader(), null, null, null);
 string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 {
@@ -39,7 +41,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 
     try
     {
-        Console.WriteLine(Run(words[0], words[1], words.Skip(2).ToArray()));
+        Console.WriteLine(Run(words[0], words[1], words.Skip(2).ToArray(), line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(2)));
     }
     catch (Exception exception)
     {
@@ -48,7 +50,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     }
 }
 
-string Run(string driverName, string command, string[] args)
+string Run(string driverName, string command, string[] args, string rest)
 {
     if (!drivers.TryGetValue(driverName, out var driver))
     {
@@ -70,7 +72,7 @@ string Run(string driverName, string command, string[] args)
             driver.Connected = true;
             return "connected";
         case "disconnect":
-            driver.Connected = false;
+            driver.Disconnect();
             return "disconnected";
         case "channels":
             return driver.DataChannels == null
@@ -90,8 +92,15 @@ string Run(string driverName, string command, string[] args)
         return "ok";
     }
 
-    var method = driver.GetType().GetMethods().FirstOrDefault(m => m.Name == command && m.GetParameters().Length == args.Length)
-        ?? throw new MissingMemberException(driver.GetType().Name, command);
+    var method = driver.GetType().GetMethods().FirstOrDefault(m => m.Name == command && m.GetParameters().Length == args.Length);
+    if (method == null && rest != null)
+    {
+        // A member that takes one string (Write, Query) takes the rest of the line after its name.
+        method = driver.GetType().GetMethods().FirstOrDefault(m => m.Name == command && !m.IsGenericMethod && m.GetParameters().Select(p => p.ParameterType).SequenceEqual([typeof(string)]));
+        args = [rest];
+    }
+
+    method = method ?? throw new MissingMemberException(driver.GetType().Name, command);
     var parameters = method.GetParameters();
     var result = method.Invoke(driver, args.Select((arg, i) => Convert(arg, parameters[i].ParameterType)).ToArray());
     return method.ReturnType == typeof(void) ? "ok" : Show(result);
@@ -103,6 +112,11 @@ object Convert(string text, Type type)
     if (type == typeof(Temperature))
     {
         return new Temperature(double.Parse(text, CultureInfo.InvariantCulture), TemperatureUnits.Kelvin);
+    }
+
+    if (type == typeof(Curve))
+    {
+        return curveFiles.ReadCurveFile(text);
     }
 
     if (type.IsEnum)
@@ -119,6 +133,8 @@ string Show(object value)
     {
         null => "null",
         string text => text,
+        Curve curve => $"{curve.Name}, serial number {curve.SerialNumber}, format {curve.Format.GetDescription()}, {curve.Breakpoints.Count} points:"
+            + string.Concat(curve.Breakpoints.Select(point => $"{Environment.NewLine}  {Show(point.Sensor)} {Show(point.Temperature)}")),
         IDictionary dictionary => string.Join(", ", dictionary.Keys.Cast<object>().Select(key => $"{key}: {Show(dictionary[key])}")),
         IEnumerable items => string.Join(", ", items.Cast<object>().Select(Show)),
         _ => System.Convert.ToString(value, CultureInfo.InvariantCulture),
