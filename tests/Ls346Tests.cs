@@ -194,11 +194,13 @@ namespace PrisaDex.Tests
         /// <summary>A 346 on a real interface: answers each query of a line.</summary>
         private sealed class FakeInstrument : ICommunicator
         {
-            public bool IsConnected { get; private set; }
+            public void Connect(MCSPlatformCommon.Settings.InterfaceSettings interfaceSettings)
+            {
+            }
 
-            public void Connect(MCSPlatformCommon.Settings.InterfaceSettings interfaceSettings) => IsConnected = true;
-
-            public void Disconnect() => IsConnected = false;
+            public void Disconnect()
+            {
+            }
 
             public void Write(string command)
             {

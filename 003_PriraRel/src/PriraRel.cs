@@ -1,8 +1,6 @@
-using System;
 using PrisaDex.Zenneria;
 using PrisaDex.Zenneria.Views;
 using PrisaDex.MCSPlatform.SensorCurves;
-using PrisaDex.MLInfrastructure.Interfaces;
 using PrisaDex.MLInfrastructure.PrismExtensions;
 using MCSPlatformCommon.Drivers;
 using MCSPlatformCommon.Settings;
@@ -18,9 +16,6 @@ namespace PrisaDex
         public void OnInitialized(IContainerProvider containerProvider)
         {
             container = containerProvider;
-            ContainerExtensions.RegisterCustomFactory<Func<Ls346Settings, Ls346Simulator>>(
-                container,
-                () => new Func<Ls346Settings, Ls346Simulator>(settings => new Ls346Simulator(settings, container.Resolve<ITimer>())));
             ContainerExtensions.RegisterCustomFactory<ILs346SettingsService>(container, () => container.Resolve<Ls346SettingsService>());
             ContainerExtensions.RegisterCustomFactory<ICurveCacheReader>(container, () => new CurveCacheReader(new CurveFileReader()));
             ContainerExtensions.RegisterForNavigation(container, nameof(Ls346MeasureLinkSettingsView), () => container.Resolve<Ls346MeasureLinkSettingsView>());

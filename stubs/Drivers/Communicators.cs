@@ -9,8 +9,6 @@ namespace MCSPlatformCommon.Communicators
 {
     public interface ICommunicator
     {
-        bool IsConnected { get; }
-
         /// <summary>Opens the interface; throws <see cref="InstrumentCommunicationException"/> if no instrument answers on it.</summary>
         void Connect(InterfaceSettings interfaceSettings);
 
@@ -47,13 +45,10 @@ namespace MCSPlatformCommon.Communicators
     /// <summary>The instrument reported a command, execution, device or query error in its standard event status register.</summary>
     public class ScpiErrorException : Exception
     {
-        public ScpiErrorException(string message, ScpiUtilities.StandardEventStatusRegister eventStatus)
+        public ScpiErrorException(string message)
             : base(message)
         {
-            EventStatus = eventStatus;
         }
-
-        public ScpiUtilities.StandardEventStatusRegister EventStatus { get; }
     }
 
     /// <summary>The stand-in communicator (see the file's header).</summary>
@@ -254,7 +249,7 @@ namespace MCSPlatformCommon.Communicators
                 answers.RemoveAt(answers.Count - 1);
                 if ((eventStatus & ErrorBits) != 0)
                 {
-                    throw new ScpiErrorException($"The instrument reported {eventStatus} for \"{line}\".", eventStatus);
+                    throw new ScpiErrorException($"The instrument reported {eventStatus} for \"{line}\".");
                 }
             }
 

@@ -31,20 +31,11 @@ namespace MCSPlatformCommon.DataFeed
         {
             InstrumentName = instrumentName;
             ChannelName = channelName;
-            Description = description;
-            DataType = dataType;
-            RefreshFrequencyInMs = refreshFrequencyInMs;
         }
 
         public string InstrumentName { get; }
 
         public string ChannelName { get; }
-
-        public string Description { get; }
-
-        public DataType DataType { get; }
-
-        public double RefreshFrequencyInMs { get; }
 
         /// <summary>The instrument's default channel of this kind (the one a chart shows first).</summary>
         public bool IsDefault

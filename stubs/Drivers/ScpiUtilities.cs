@@ -12,25 +12,16 @@ namespace MCSPlatformCommon.Drivers
         [Flags]
         public enum StandardEventStatusRegister
         {
-            None = 0,
-            OperationComplete = 1,
-            RequestControl = 2,
             QueryError = 4,
             DeviceDependentError = 8,
             ExecutionError = 16,
             CommandError = 32,
-            UserRequest = 64,
-            PowerOn = 128,
         }
 
         /// <summary>IEEE 488.2 status byte (*STB?).</summary>
         [Flags]
         public enum StatusRegister
         {
-            None = 0,
-            MessageAvailable = 16,
-            EventSummary = 32,
-            RequestService = 64,
         }
 
         public static string ToScpi(this bool value)

@@ -197,7 +197,6 @@ namespace PrisaDex.MCSPlatform.Sequence.Models
             Name = name;
             Description = description;
             GroupName = groupName;
-            Options = options;
             Image = image;
         }
 
@@ -210,8 +209,6 @@ namespace PrisaDex.MCSPlatform.Sequence.Models
         public string Description { get; }
 
         public string GroupName { get; }
-
-        public object Options { get; }
 
         public object Image { get; }
     }

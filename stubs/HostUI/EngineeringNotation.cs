@@ -17,8 +17,6 @@ namespace PrisaDex.MLInfrastructure
         [Flags]
         public enum OptionFlags
         {
-            None = 0,
-
             /// <summary>Writes "+" before positive numbers.</summary>
             ShowPlusSign = 1,
 

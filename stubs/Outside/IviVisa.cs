@@ -4,25 +4,17 @@ namespace Ivi.Visa
     public enum SerialParity
     {
         None = 0,
-        Odd = 1,
-        Even = 2,
-        Mark = 3,
-        Space = 4
+        Odd = 1
     }
 
     public enum SerialStopBitsMode
     {
-        One = 10,
-        OneAndOneHalf = 15,
-        Two = 20
+        One = 10
     }
 
     [Flags]
     public enum SerialFlowControlModes
     {
-        None = 0,
-        XOnXOff = 1,
-        RtsCts = 2,
-        DtrDsr = 4
+        None = 0
     }
 }

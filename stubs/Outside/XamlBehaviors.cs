@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Xaml.Behaviors (Behavior<T>), which is not served here: attach/detach of a behavior, written from this repo's callers.
+// Stand-in for Microsoft.Xaml.Behaviors (Behavior<T>), which is not served here: attaching a behavior, written from this repo's callers.
 using System.Windows;
 
 namespace Microsoft.Xaml.Behaviors
@@ -11,12 +11,6 @@ namespace Microsoft.Xaml.Behaviors
         {
             AssociatedObject = (T)dependencyObject;
             OnAttached();
-        }
-
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
         }
 
         protected virtual void OnAttached()

@@ -1,4 +1,4 @@
-// Stand-in for Prism (Prism.Events), which is not served here: event aggregator with real publish/subscribe, written from this repo's callers.
+// Stand-in for Prism (Prism.Events), which is not served here: event aggregator (one event object per type; publishing reaches no subscriber, as nothing here subscribes), written from this repo's callers.
 namespace Prism.Events
 {
     public interface IEventAggregator
@@ -31,28 +31,9 @@ namespace Prism.Events
 
     public class PubSubEvent<TPayload> : EventBase
     {
-        private readonly List<Action<TPayload>> subscriptions = new List<Action<TPayload>>();
-
-        public void Subscribe(Action<TPayload> action)
-        {
-            lock (subscriptions)
-            {
-                subscriptions.Add(action);
-            }
-        }
-
+        /// <summary>Hands the payload to the event's subscribers: nothing in this repo subscribes.</summary>
         public virtual void Publish(TPayload payload)
         {
-            List<Action<TPayload>> actions;
-            lock (subscriptions)
-            {
-                actions = subscriptions.ToList();
-            }
-
-            foreach (var action in actions)
-            {
-                action(payload);
-            }
         }
     }
 }

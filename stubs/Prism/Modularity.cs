@@ -13,9 +13,6 @@ namespace Prism.Modularity
     {
         public ModuleDependencyAttribute(string moduleName)
         {
-            ModuleName = moduleName;
         }
-
-        public string ModuleName { get; }
     }
 }

@@ -56,12 +56,9 @@ namespace Prism.Regions
     {
         public NavigationContext(string regionName, Uri uri, NavigationParameters parameters)
         {
-            RegionName = regionName;
             Uri = uri;
             Parameters = parameters ?? new NavigationParameters();
         }
-
-        public string RegionName { get; }
 
         public Uri Uri { get; }
 
@@ -70,22 +67,18 @@ namespace Prism.Regions
 
     public class NavigationResult
     {
-        public NavigationResult(NavigationContext context, bool? result)
+        public NavigationResult(NavigationContext context)
         {
             Context = context;
-            Result = result;
         }
 
         public NavigationResult(NavigationContext context, Exception error)
         {
             Context = context;
             Error = error;
-            Result = false;
         }
 
         public NavigationContext Context { get; }
-
-        public bool? Result { get; }
 
         public Exception Error { get; }
     }
@@ -110,7 +103,7 @@ namespace Prism.Regions
                 try
                 {
                     NavigateToView(createView(), context);
-                    result = new NavigationResult(context, true);
+                    result = new NavigationResult(context);
                 }
                 catch (Exception exception)
                 {

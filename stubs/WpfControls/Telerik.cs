@@ -1,6 +1,5 @@
 // Stand-in for Telerik UI for WPF (Telerik.Windows.Controls), which is not served here: the grid the XAML and behaviors use,
 // mapped to Telerik's XAML namespace.
-using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Markup;
 
@@ -9,18 +8,6 @@ using System.Windows.Markup;
 namespace Telerik.Windows.Controls
 {
     public class RadGridView : Control
-    {
-        public RadGridView()
-        {
-            SelectedItems.CollectionChanged += (sender, e) => SelectionChanged?.Invoke(this, new SelectionChangeEventArgs());
-        }
-
-        public ObservableCollection<object> SelectedItems { get; } = new ObservableCollection<object>();
-
-        public event EventHandler<SelectionChangeEventArgs> SelectionChanged;
-    }
-
-    public class SelectionChangeEventArgs : EventArgs
     {
     }
 }

@@ -706,7 +706,7 @@ namespace PrisaDex.Zenneria
             DefaultSettleBandInDegrees = 0.01;
             DefaultMinimumAssertionTimeInSeconds = 3.0;
             DefaultSettleTimeoutInSeconds = 7200.0;
-            DefaultInputChannel = Ls346InputChannel.A.ToString( );
+            DefaultInputChannel = Ls346InputChannel.A.GetDescription( );
             DefaultOutputChannel = 1;
         }
 

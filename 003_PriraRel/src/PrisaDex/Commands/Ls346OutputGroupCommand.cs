@@ -42,7 +42,7 @@ public class Ls346OutputGroupCommand : Ls346ScpiCommand
     {
         response = response.Trim();
         var value = ScpiUtilities.FromScpi<Ls346OutputChannel>(response);
-        if ((int)value is not (> 0 and < 9))
+        if ((int)value is not 0 and < 9)
         {
             throw new InstrumentCommunicationException("ZENNERIA",
                 $"Expected a heater output number response between 1 and 4 from the \"OUTGROUP?\" query. Response = \"{response}\".");

@@ -1,4 +1,5 @@
 using FluentValidation;
+using PrisaDex.Zenneria.Models;
 using Prism.Mvvm;
 
 namespace PrisaDex.Zenneria.Validators

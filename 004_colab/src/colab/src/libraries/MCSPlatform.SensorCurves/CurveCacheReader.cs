@@ -33,7 +33,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             int GetCurveKey(string curveName)
             {
                 var numbers = curveName.Split(' ');
-                var key = int.Parse(numbers[1].Split('.')[0]);
+                var key = int.Parse(numbers[1]);
                 return key;
             }
 
