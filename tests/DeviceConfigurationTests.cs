@@ -17,6 +17,8 @@ namespace PrisaDex.Tests
 
             var copy = configuration.Copy();
             Assert.True(configuration.Equals(copy));
+            var bare = new DeviceConfiguration();
+            Assert.Equal(bare.GetHashCode(), bare.Copy().GetHashCode());
 
             copy.Curves[0].Breakpoints[0].Temperature = 74;
             Assert.False(configuration.Equals(copy));

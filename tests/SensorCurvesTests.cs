@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using PrisaDex.MCSPlatform.SensorCurves;
 using Xunit;
@@ -15,6 +16,14 @@ namespace PrisaDex.Tests
             return curve;
         }
 
+        private static void InCommaDecimalCulture(Action action)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { action(); }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
         [Theory]
         [InlineData(".curve")]
         [InlineData(".340")]
@@ -23,8 +32,11 @@ namespace PrisaDex.Tests
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
             var curve = MakeCurve(CurveFormats.Volts);
 
-            new CurveFileWriter().WriteToFile(curve, file);
+            InCommaDecimalCulture(() => new CurveFileWriter().WriteToFile(curve, file));
             var read = new CurveFileReader().ReadFile(file);
+            Curve readInCommaCulture = null;
+            InCommaDecimalCulture(() => readInCommaCulture = new CurveFileReader().ReadFile(file));
+            Assert.True(read.Equals(readInCommaCulture));
 
             Assert.Equal("DT-670", read.Name);
             Assert.Equal("D6001", read.SerialNumber);
@@ -48,13 +60,14 @@ namespace PrisaDex.Tests
         [Fact]
         public void CurveCacheReadsEmbeddedCurvesOfTheDriver()
         {
-            var cache = new CurveCacheReader(new CurveFileReader()).ReadCurveCache(typeof(SensorCurvesTests).Assembly, "TestDriver");
+            CurveDictionary cache = null;
+            InCommaDecimalCulture(() => cache = new CurveCacheReader(new CurveFileReader()).ReadCurveCache(typeof(SensorCurvesTests).Assembly, "TestDriver"));
 
             var curve = Assert.Single(cache);
             Assert.Equal(5, curve.Key);
             Assert.Equal("Test Diode", curve.Value.Name);
             Assert.Equal(CurveFormats.Volts, curve.Value.Format);
-            Assert.Equal(3, curve.Value.Breakpoints.Count);
+            Assert.Equal(new[] { 0.1, 1.0, 1.5 }, curve.Value.SortedBreakpoints.Select(bp => bp.Sensor));
         }
 
         [Fact]
@@ -101,7 +114,7 @@ namespace PrisaDex.Tests
 
             service.WriteCurveFile(MakeCurve(CurveFormats.Volts), null);
 
-            Assert.StartsWith("Sensor Model:\tDT-670", File.ReadAllText(Path.Combine(folder, "New Curve")));
+            Assert.StartsWith("Sensor Model:\tDT-670", File.ReadAllText(Path.Combine(folder, "New Curve.curve")));
         }
 
     }

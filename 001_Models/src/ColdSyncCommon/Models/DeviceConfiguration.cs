@@ -83,12 +83,10 @@ namespace ColdSyncCommon.Models
 
         public override int GetHashCode()
         {
-            return Device?.GetHashCode() ?? -1 ^ 
-                CreatedDate.GetHashCode() ^
-                CreatedVersion.GetHashCode() ^
+            return (Device?.GetHashCode() ?? -1) ^
                 Notes.GetHashCode() ^
                 ChartRecorderConfiguration.GetHashCode() ^
-                Curves.GetHashCode();
+                Curves.Count;
         }
 
         public bool Equals(DeviceConfiguration other)

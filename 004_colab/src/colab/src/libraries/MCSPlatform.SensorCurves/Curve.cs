@@ -234,7 +234,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
 
         private void Breakpoints_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 foreach (Breakpoint bp in e.NewItems)
                 {
@@ -242,7 +242,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
                 }
             }
 
-            if (e.Action == NotifyCollectionChangedAction.Remove)
+            if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 foreach (Breakpoint bp in e.OldItems)
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -13,7 +14,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
         {
             var extension = Path.GetExtension(filename);
 
-            return extension == ".curve" ? ReadDotCurve(filename) : ReadDot340(filename);
+            return string.Equals(extension, ".curve", StringComparison.OrdinalIgnoreCase) ? ReadDotCurve(filename) : ReadDot340(filename);
         }
 
         public Curve ReadDotCurve(Stream curveStream)
@@ -81,7 +82,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             {
                 try
                 {
-                    return double.Parse(val);
+                    return double.Parse(val, CultureInfo.InvariantCulture);
                 }
                 catch (FormatException ex)
                 {
@@ -138,7 +139,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             {
                 try
                 {
-                    return double.Parse(line.Split(Array.Empty<char>(), StringSplitOptions.RemoveEmptyEntries)[1].Trim());
+                    return double.Parse(line.Split(Array.Empty<char>(), StringSplitOptions.RemoveEmptyEntries)[1].Trim(), CultureInfo.InvariantCulture);
                 }
                 catch (FormatException ex)
                 {
@@ -154,7 +155,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             {
                 try
                 {
-                    return double.Parse(line.Split(Array.Empty<char>(), StringSplitOptions.RemoveEmptyEntries)[2].Trim());
+                    return double.Parse(line.Split(Array.Empty<char>(), StringSplitOptions.RemoveEmptyEntries)[2].Trim(), CultureInfo.InvariantCulture);
                 }
                 catch (FormatException ex)
                 {

@@ -79,7 +79,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             {
                 if (string.IsNullOrEmpty(fileName))
                 {
-                    fileName = Path.Combine(userPreferences.PreferredDocumentsFolder, "New Curve");
+                    fileName = Path.Combine(userPreferences.PreferredDocumentsFolder, "New Curve." + CurveExtension);
                 }
 
                 curveFileWriter.WriteToFile(curve, fileName);

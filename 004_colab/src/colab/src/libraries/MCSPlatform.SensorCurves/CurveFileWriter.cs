@@ -54,9 +54,9 @@ namespace PrisaDex.MCSPlatform.SensorCurves
 
         private string GetDotCurveLine(Breakpoint bp, bool spline)
         {
-            var dstr = bp.Temperature.ToString("0.000000E+00");
-            var vstr = bp.Sensor.ToString("0.000000E+00");
-            var curvatureString = spline ? "\t" + bp.Curvature.ToString("0.000000E+00") : string.Empty;
+            var dstr = bp.Temperature.ToString("0.000000E+00", CultureInfo.InvariantCulture);
+            var vstr = bp.Sensor.ToString("0.000000E+00", CultureInfo.InvariantCulture);
+            var curvatureString = spline ? "\t" + bp.Curvature.ToString("0.000000E+00", CultureInfo.InvariantCulture) : string.Empty;
             return vstr + "\t" + dstr + curvatureString;
         }
 
