@@ -34,6 +34,19 @@ namespace PrisaDex.Tests
         }
 
         [Fact]
+        public void HeaterOutputModeChangeAnnouncesTheInputSelector()
+        {
+            var viewModel = new Ls346HeaterOutputViewModel(new Ls346OutputSettings(Ls346OutputChannel.Heater1), new Ls346Settings(), new List<Ls346InputSelectionViewModel>());
+            var raised = new List<string>();
+            viewModel.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+
+            viewModel.OutputMode = Ls346OutputMode.OpenLoop;
+
+            Assert.Contains(nameof(viewModel.ShowInputDisplayControl), raised);
+            Assert.False(viewModel.ShowInputDisplayControl);
+        }
+
+        [Fact]
         public void SimulatedOptionCardPickedOnTheRibbonIsImportedOnConnect()
         {
             var container = TestHost.Start();

@@ -277,9 +277,24 @@ namespace PrisaDex.Zenneria.ViewModels
             if (string.IsNullOrWhiteSpace(result))
                 return;
 
-            DeviceConfiguration config = JsonSerializer<DeviceConfiguration>.CreateFromFile(result);
+            DeviceConfiguration config;
+            try
+            {
+                config = JsonSerializer<DeviceConfiguration>.CreateFromFile(result);
+            }
+            catch (Exception ex)
+            {
+                commonDialogService.ShowErrorDialog(this, "Invalid Device Configuration", $"The selected file could not be read: {ex.Message}");
+                return;
+            }
 
-            DeviceInfo device = config.Device;
+            DeviceInfo device = config?.Device;
+            if (device?.DriverInfo == null || device.DeviceSettings == null)
+            {
+                commonDialogService.ShowErrorDialog(this, "Invalid Device Configuration", "The selected file holds no device configuration.");
+                return;
+            }
+
             if (device.DriverInfo.Type == typeof(Ls346Driver))
             {
                 if (commonDialogService.ShowMessageBox(this, "Existing settings will be overwritten.", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation) != MessageBoxResult.OK)

@@ -26,6 +26,7 @@ namespace PrisaDex.Zenneria.ViewModels
 
         private bool inputUsesSensorUnits;
         private Ls346HeaterOutputViewModelValidator validator;
+        private int editCount;
 
         public Ls346HeaterOutputViewModel(Ls346OutputSettings model, Ls346Settings settings, IReadOnlyCollection<Ls346InputSelectionViewModel> availableInputs)
         {
@@ -33,7 +34,7 @@ namespace PrisaDex.Zenneria.ViewModels
             Model.PropertyChanged += Model_PropertyChanged;
 
             this.settings = settings;
-            this.settings.PropertyChanged += Settings_PropertyChanged;
+            this.settings.AddWeakPropertyChangedHandler(Settings_PropertyChanged);
 
             AvailableInputs = availableInputs;
             if (model.Input != Ls346InputChannel.None)
@@ -80,6 +81,7 @@ namespace PrisaDex.Zenneria.ViewModels
 
                 RaisePropertyChanged(nameof(ShowPidControls));
                 RaisePropertyChanged(nameof(ShowMonitorOutControls));
+                RaisePropertyChanged(nameof(ShowInputDisplayControl));
 
                 RaisePropertyChanged(nameof(OutputMode));
             }
@@ -327,6 +329,7 @@ namespace PrisaDex.Zenneria.ViewModels
 
                 RaisePropertyChanged(nameof(OutputUnits));
                 RaisePropertyChanged(nameof(DisplayUnits));
+                RaisePropertyChanged(nameof(MaxOutputDisplayValue));
             }
         }
 
@@ -537,6 +540,7 @@ namespace PrisaDex.Zenneria.ViewModels
 
                 RaisePropertyChanged(nameof(ShowPidControls));
                 RaisePropertyChanged(nameof(ShowMonitorOutControls));
+                RaisePropertyChanged(nameof(ShowInputDisplayControl));
             }
             if (e.PropertyName == nameof(Ls346OutputSettings.TemperatureSetpoint))
             {
@@ -657,6 +661,7 @@ namespace PrisaDex.Zenneria.ViewModels
 
         private void ShowEditOutputSettingsDialog()
         {
+            var edit = ++editCount;
             try
             {
                 //pause monitor service while in edit mode
@@ -753,7 +758,8 @@ namespace PrisaDex.Zenneria.ViewModels
             {
                 if (Model.MonitorService != null)
                 {
-                    _ = System.Threading.Tasks.Task.Delay(2000).ContinueWith(_ => Model.MonitorService.MonitorServicePaused = false);
+                    // a later edit, begun within the delay, resumes monitoring when it ends
+                    _ = System.Threading.Tasks.Task.Delay(2000).ContinueWith(_ => { if (edit == editCount) Model.MonitorService.MonitorServicePaused = false; });
                 }
             }
 
@@ -779,6 +785,8 @@ namespace PrisaDex.Zenneria.ViewModels
 
             if (inputSettings == null)
             {
+                associatedInputSettings?.RemoveWeakPropertyChangedHandler(AssociatedInputSettings_PropertyChanged);
+                associatedInputSettings = null;
                 return;
             }
 

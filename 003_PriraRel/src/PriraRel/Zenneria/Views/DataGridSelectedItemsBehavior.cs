@@ -10,6 +10,8 @@ namespace PrisaDex.Zenneria.Views
 
     public class DataGridSelectedItemsBehavior : Behavior<DataGrid>
     {
+        private bool updatingFromGrid;
+
         public IList SelectedItems
         {
             get => (IList)GetValue(SelectedItemsProperty);
@@ -37,7 +39,7 @@ namespace PrisaDex.Zenneria.Views
 
         private static void OnSelectedItemsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is DataGridSelectedItemsBehavior behavior && behavior.AssociatedObject != null)
+            if (d is DataGridSelectedItemsBehavior behavior && behavior.AssociatedObject != null && !behavior.updatingFromGrid)
             {
                 behavior.AssociatedObject.SelectedItems.Clear();
                 if (e.NewValue is IList list)
@@ -52,6 +54,8 @@ namespace PrisaDex.Zenneria.Views
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // The list set here comes from the grid: it must not be copied back to the grid, which would clear its selection
+            updatingFromGrid = true;
             if (SelectedItems == null)
             {
                 SelectedItems = new List<Ls346Zone>();
@@ -68,6 +72,7 @@ namespace PrisaDex.Zenneria.Views
             {
                 SelectedItems = selectedItems;
             }
+            updatingFromGrid = false;
         }
     }
 }

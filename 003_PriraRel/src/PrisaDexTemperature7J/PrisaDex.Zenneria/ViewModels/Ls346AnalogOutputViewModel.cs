@@ -25,6 +25,7 @@ namespace PrisaDex.Zenneria.ViewModels
         private string inputSensorUnits;
         private Ls346TemperatureInputSettings associatedInputSettings;
         private Ls346InputUnits inputTemperatureUnits;
+        private int editCount;
 
         public Ls346AnalogOutputViewModel(Ls346OutputSettings model, Ls346Settings settings, IReadOnlyCollection<Ls346InputSelectionViewModel> availableInputs, ICommonDialogService dialogService, IUserPreferences userPreferences)
         {
@@ -178,7 +179,7 @@ namespace PrisaDex.Zenneria.ViewModels
             {
                 if (associatedInputSettings == null)
                 {
-                    return Temperature.Kelvin(0);
+                    return Temperature.Kelvin(Model.Setpoint);
                 }
 
                 return new Temperature(Model.Setpoint, associatedInputSettings.Units.ToTemperatureUnits());
@@ -777,6 +778,7 @@ namespace PrisaDex.Zenneria.ViewModels
 
         private void ShowEditOutputSettingsDialog()
         {
+            var edit = ++editCount;
             try
             {
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
@@ -798,6 +800,7 @@ namespace PrisaDex.Zenneria.ViewModels
                 {
                     var errorMessage = $"An error occurred while attempting to display the edit dialog: {exception}.";
                     dialogService.ShowMessageBox(Application.Current.MainWindow, errorMessage, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                    return;
                 }
 
                 if (Input != copiedModel.Input)
@@ -835,7 +838,8 @@ namespace PrisaDex.Zenneria.ViewModels
                 Mouse.OverrideCursor = null;
                 if (Model.MonitorService != null)
                 {
-                    Task.Delay(2000).ContinueWith(_ => Model.MonitorService.MonitorServicePaused = false);
+                    // a later edit, begun within the delay, resumes monitoring when it ends
+                    Task.Delay(2000).ContinueWith(_ => { if (edit == editCount) Model.MonitorService.MonitorServicePaused = false; });
                 }
             }
 
@@ -872,6 +876,12 @@ namespace PrisaDex.Zenneria.ViewModels
             var inputSettings = settings.BaseInputSettings.FirstOrDefault(s => s.Input == Input);
             if (inputSettings == null)
             {
+                if (associatedInputSettings != null)
+                {
+                    Utilities.RemoveWeakPropertyChangedHandler(associatedInputSettings, AssociatedInputSettings_PropertyChanged);
+                }
+
+                associatedInputSettings = null;
                 return;
             }
 

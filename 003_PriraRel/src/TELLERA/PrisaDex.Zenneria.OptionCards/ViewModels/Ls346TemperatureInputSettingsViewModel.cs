@@ -7,6 +7,7 @@ using Prism.Ioc;
 using PrisaDex.MCSPlatform.SensorCurves;
 using PrisaDex.MCSPlatform.SensorCurves.ViewModels;
 using PrisaDex.MLInfrastructure;
+using PrisaDex.MLInfrastructure.Interfaces;
 using PrisaDex.MLInfrastructure.Types;
 using PrisaDex.Zenneria.OptionCards.Settings;
 using PrisaDex.Zenneria.OptionCards.Views;
@@ -541,6 +542,7 @@ namespace PrisaDex.Zenneria.OptionCards.ViewModels
             if (e.PropertyName == nameof(TemperatureInputSettings.IsDriverConnected))
             {
                 RaisePropertyChanged(nameof(IsDriverConnected));
+                launchCurvePickerCommand.RaiseCanExecuteChanged();
             }
 
             if (e.PropertyName == nameof(Ls346TemperatureInputSettings.Units))
@@ -645,7 +647,13 @@ namespace PrisaDex.Zenneria.OptionCards.ViewModels
                 int index = 21;
                 if (curveMonitorService.UserCurves.Count > 0)
                 {
-                    var emptyCurve = curveMonitorService.UserCurves.First(c => c.OriginalCurve == null);
+                    var emptyCurve = curveMonitorService.UserCurves.FirstOrDefault(c => c.OriginalCurve == null);
+                    if (emptyCurve == null)
+                    {
+                        ContainerLocator.Container.Resolve<ICommonDialogService>().ShowErrorDialog(this, "Curve Import", "No user curve location is free.");
+                        return;
+                    }
+
                     index = curveMonitorService.UserCurves.IndexOf(emptyCurve) + 21;
                 }
 
