@@ -72,6 +72,10 @@ namespace PrisaDex.Tests
             Assert.True(table.IsValidRangeSetting(Ls372Channel._1, channel1.VoltageRange, channel1.ResistanceRange));
             var invalid = table.GetAllMeasurementRanges(Ls372Channel._1).Except(table.GetValidMeasurementRanges(Ls372Channel._1, channel1.VoltageRange)).First();
             Assert.False(table.IsValidRangeSetting(Ls372Channel._1, channel1.VoltageRange, invalid));
+
+            // The merged scanner inputs are copies of the all-channels settings; they keep the range table.
+            var settings = new Ls372Settings { Option = Ls372Option.Scanner3708 };
+            Assert.All(settings.MergeInputSettings().Take(8), input => Assert.True(input.RangesAreValid()));
         }
 
         [Fact]

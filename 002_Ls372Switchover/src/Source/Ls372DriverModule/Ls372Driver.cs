@@ -349,6 +349,7 @@ namespace PrisaDex
                 cancellationTokenSource = new CancellationTokenSource();
             }
 
+            var source = cancellationTokenSource;
             var token = cancellationTokenSource.Token;
             rampTask = Task.Factory.StartNew(() =>
             {
@@ -374,7 +375,7 @@ namespace PrisaDex
                 var startTime = DateTime.Now;
                 assertionTimePassedInSeconds = 0;
 
-                while (Ramping(startTime))
+                while (Ramping(startTime, heater))
                 {
                     Log($"==>Waiting to get to and settle at setpoint", Category.Debug);
                     Task.Delay(TimeSpan.FromMilliseconds(DefaultStatusPollInterval), token).Wait(token);
@@ -383,7 +384,7 @@ namespace PrisaDex
                 Log($"==>At setpoint", Category.Debug);
             }, token);
 
-            rampTask.ContinueWith(task => { cancellationTokenSource.Dispose(); cancellationTokenSource = null; }, token);
+            rampTask.ContinueWith(task => { if (task == rampTask && cancellationTokenSource == source) { cancellationTokenSource = null; source.Dispose(); } }, token);
         }
 
         private void SetupOutputDataChannels()
@@ -577,7 +578,7 @@ namespace PrisaDex
 
             if (rampSampleReadings.Length > 1)
             {
-                if (double.TryParse(rampSampleReadings[1], out var rampRate))
+                if (double.TryParse(rampSampleReadings[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var rampRate))
                 {
                     lastSampleHeaterRampRateInKPerMinute = Temperature.Kelvin(rampRate);
                 }
@@ -595,7 +596,7 @@ namespace PrisaDex
 
             if (rampWarmupReadings.Length > 1)
             {
-                if (double.TryParse(rampWarmupReadings[1], out var rampRate))
+                if (double.TryParse(rampWarmupReadings[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var rampRate))
                 {
                     lastWarmupHeaterRampRateInKPerMinute = Temperature.Kelvin(rampRate);
                 }
@@ -617,7 +618,7 @@ namespace PrisaDex
             string[] response;
             if (IsSimulated)
             {
-                response = ChannelsList.Select(channel => $"{Simulator.GetInputTemperature(channel).Value}")
+                response = ChannelsList.Select(channel => FormattableString.Invariant($"{Simulator.GetInputTemperature(channel).Value}"))
                                        .ToArray();
             }
             else
@@ -633,7 +634,7 @@ namespace PrisaDex
 
             for (var index = 0; index < response.Length; index++)
             {
-                if (double.TryParse(response[index], out var temperature))
+                if (double.TryParse(response[index], NumberStyles.Float, CultureInfo.InvariantCulture, out var temperature))
                 {
                     var channel = DataChannels[Ls372OptionsHelper.GetDataChannelName(EnumExtensions.GetDescription(ChannelsList[index]), TemperatureDataChannelName)];
                     channel.UpdateCurrentValue(Temperature.Kelvin(temperature));
@@ -657,7 +658,7 @@ namespace PrisaDex
             if (IsSimulated)
             {
                 response =
-                    ChannelsList.Select(channel => $"{Simulator.GetInputResistanceInOhms(channel)}").ToArray();
+                    ChannelsList.Select(channel => FormattableString.Invariant($"{Simulator.GetInputResistanceInOhms(channel)}")).ToArray();
             }
             else
             {
@@ -672,7 +673,7 @@ namespace PrisaDex
 
             for (var index = 0; index < response.Length; index++)
             {
-                if (double.TryParse(response[index], out var resistance))
+                if (double.TryParse(response[index], NumberStyles.Float, CultureInfo.InvariantCulture, out var resistance))
                 {
                     var channel =
                         DataChannels[Ls372OptionsHelper.GetDataChannelName(EnumExtensions.GetDescription(ChannelsList[index]),
@@ -698,7 +699,7 @@ namespace PrisaDex
             if (IsSimulated)
             {
                 response =
-                    ChannelsList.Select(channel => $"{Simulator.GetInputQuadratureInOhms(channel)}").ToArray();
+                    ChannelsList.Select(channel => FormattableString.Invariant($"{Simulator.GetInputQuadratureInOhms(channel)}")).ToArray();
             }
             else
             {
@@ -713,7 +714,7 @@ namespace PrisaDex
 
             for (var index = 0; index < response.Length; index++)
             {
-                if (double.TryParse(response[index], out var quadrature))
+                if (double.TryParse(response[index], NumberStyles.Float, CultureInfo.InvariantCulture, out var quadrature))
                 {
                     var channel =
                         DataChannels[Ls372OptionsHelper.GetDataChannelName(EnumExtensions.GetDescription(ChannelsList[index]),
@@ -773,8 +774,8 @@ namespace PrisaDex
                 response = new[]
                 {
                     $"{(byte)Ls372InputSettleStatus.Valid},{(byte)Ls372InputSettleStatus.Valid}",
-                    $"{sampleHeaterSimulator.SetpointRampingEnabled.ToScpi()},{sampleHeaterSimulator.SetpointRampRateInKPerMinute}",
-                    $"{warmupHeaterSimulator.SetpointRampingEnabled.ToScpi()},{warmupHeaterSimulator.SetpointRampRateInKPerMinute}"
+                    FormattableString.Invariant($"{sampleHeaterSimulator.SetpointRampingEnabled.ToScpi()},{sampleHeaterSimulator.SetpointRampRateInKPerMinute}"),
+                    FormattableString.Invariant($"{warmupHeaterSimulator.SetpointRampingEnabled.ToScpi()},{warmupHeaterSimulator.SetpointRampRateInKPerMinute}")
                 };
             }
             else
@@ -823,7 +824,7 @@ namespace PrisaDex
 
                 if (rampSampleReadings.Length > 1)
                 {
-                    if (double.TryParse(rampSampleReadings[1], out var rampRate))
+                    if (double.TryParse(rampSampleReadings[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var rampRate))
                     {
                         lastSampleHeaterRampRateInKPerMinute = Temperature.Kelvin(rampRate);
                     }
@@ -843,7 +844,7 @@ namespace PrisaDex
 
                 if (rampWarmupReadings.Length > 1)
                 {
-                    if (double.TryParse(rampWarmupReadings[1], out var rampRate))
+                    if (double.TryParse(rampWarmupReadings[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var rampRate))
                     {
                         lastWarmupHeaterRampRateInKPerMinute = Temperature.Kelvin(rampRate);
                     }
@@ -870,12 +871,12 @@ namespace PrisaDex
                 response = new[]
                 {
                     $"{0}",
-                    $"{Simulator.GetInputTemperature(Ls372Channel.A).Value}",
-                    $"{Simulator.GetInputResistanceInOhms(Ls372Channel.A)}",
+                    FormattableString.Invariant($"{Simulator.GetInputTemperature(Ls372Channel.A).Value}"),
+                    FormattableString.Invariant($"{Simulator.GetInputResistanceInOhms(Ls372Channel.A)}"),
                     $"{0}",
-                    $"{Simulator.GetInputTemperature(activeChannel).Value}",
-                    $"{Simulator.GetInputResistanceInOhms(activeChannel)}",
-                    $"{Simulator.GetInputQuadratureInOhms(activeChannel)}",
+                    FormattableString.Invariant($"{Simulator.GetInputTemperature(activeChannel).Value}"),
+                    FormattableString.Invariant($"{Simulator.GetInputResistanceInOhms(activeChannel)}"),
+                    FormattableString.Invariant($"{Simulator.GetInputQuadratureInOhms(activeChannel)}"),
                 };
             }
             else
@@ -906,7 +907,7 @@ namespace PrisaDex
             var channelName = Ls372OptionsHelper.GetDataChannelName(Ls372Channel.A.GetDescription(), TemperatureDataChannelName);
             if (response.Length > 1) // CH A temperature
             {
-                if (double.TryParse(response[1], out var temperature))
+                if (double.TryParse(response[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var temperature))
                 {
                     DataChannels[channelName].UpdateCurrentValue(Temperature.Kelvin(temperature));
                 }
@@ -915,7 +916,7 @@ namespace PrisaDex
             channelName = Ls372OptionsHelper.GetDataChannelName(Ls372Channel.A.GetDescription(), ResistanceDataChannelName);
             if (response.Length > 2) // CH A resistance
             {
-                if (double.TryParse(response[2], out var resistance))
+                if (double.TryParse(response[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var resistance))
                 {
                     DataChannels[channelName].UpdateCurrentValue(resistance);
                 }
@@ -932,7 +933,7 @@ namespace PrisaDex
             channelName = Ls372OptionsHelper.GetDataChannelName(activeChannel.GetDescription(), TemperatureDataChannelName);
             if (response.Length > 4) // control channel temperature
             {
-                if (double.TryParse(response[4], out var temperature))
+                if (double.TryParse(response[4], NumberStyles.Float, CultureInfo.InvariantCulture, out var temperature))
                 {
                     DataChannels[channelName].UpdateCurrentValue(Temperature.Kelvin(temperature));
                 }
@@ -941,7 +942,7 @@ namespace PrisaDex
             channelName = Ls372OptionsHelper.GetDataChannelName(activeChannel.GetDescription(), ResistanceDataChannelName);
             if (response.Length > 5) // control channel resistance
             {
-                if (double.TryParse(response[5], out var resistance))
+                if (double.TryParse(response[5], NumberStyles.Float, CultureInfo.InvariantCulture, out var resistance))
                 {
                     DataChannels[channelName].UpdateCurrentValue(resistance);
                 }
@@ -950,7 +951,7 @@ namespace PrisaDex
             channelName = Ls372OptionsHelper.GetDataChannelName(activeChannel.GetDescription(), QuadratureDataChannelName);
             if (response.Length > 6) // control channel quadrature
             {
-                if (double.TryParse(response[6], out var quadrature))
+                if (double.TryParse(response[6], NumberStyles.Float, CultureInfo.InvariantCulture, out var quadrature))
                 {
                     DataChannels[channelName].UpdateCurrentValue(quadrature);
                 }
@@ -972,11 +973,11 @@ namespace PrisaDex
 
                 response = new[]
                 {
-                    $"{sampleHeaterSimulator.TemperatureSetpoint.Value}",
-                    $"{warmupHeaterSimulator.TemperatureSetpoint.Value}",
-                    $"{sampleHeaterSimulator.Output}",
+                    FormattableString.Invariant($"{sampleHeaterSimulator.TemperatureSetpoint.Value}"),
+                    FormattableString.Invariant($"{warmupHeaterSimulator.TemperatureSetpoint.Value}"),
+                    FormattableString.Invariant($"{sampleHeaterSimulator.Output}"),
                     $"{(int)sampleHeaterSimulator.HeaterRange}",
-                    $"{warmupHeaterSimulator.Output}"
+                    FormattableString.Invariant($"{warmupHeaterSimulator.Output}")
                 };
             }
             else
@@ -997,7 +998,7 @@ namespace PrisaDex
 
             if (response.Length > 0) // sample setpoint
             {
-                if (double.TryParse(response[0], out var temperature))
+                if (double.TryParse(response[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var temperature))
                 {
                     SampleSetpointDataChannel.UpdateCurrentValue(Temperature.Kelvin(temperature));
                 }
@@ -1005,7 +1006,7 @@ namespace PrisaDex
 
             if (response.Length > 1) // warmup setpoint
             {
-                if (double.TryParse(response[1], out var temperature))
+                if (double.TryParse(response[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var temperature))
                 {
                     WarmupSetpointDataChannel.UpdateCurrentValue(Temperature.Kelvin(temperature));
                 }
@@ -1013,7 +1014,7 @@ namespace PrisaDex
 
             if (response.Length > 2) // sample heater output
             {
-                if (double.TryParse(response[2], out var output))
+                if (double.TryParse(response[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var output))
                 {
                     SampleHeaterOutputDataChannel.UpdateCurrentValue(output);
                 }
@@ -1029,16 +1030,17 @@ namespace PrisaDex
 
             if (response.Length > 4) // warmup heater output
             {
-                if (double.TryParse(response[4], out var output))
+                if (double.TryParse(response[4], NumberStyles.Float, CultureInfo.InvariantCulture, out var output))
                 {
                     WarmupHeaterOutputDataChannel.UpdateCurrentValue(output);
                 }
             }
         }
 
-        private bool Ramping(DateTime startTime)
+        private bool Ramping(DateTime startTime, Ls372Heater heater)
         {
-            if (SetPointTemperature.Value == null)
+            var setPointTemperature = GetHeaterSetpoint(heater);
+            if (setPointTemperature.Value == null)
             {
                 return false;
             }
@@ -1046,7 +1048,7 @@ namespace PrisaDex
             var now = DateTime.Now;
             var elapsed = now.Subtract(startTime);
             var temperature = Temperature;
-            var settleBandInDegrees = SetPointTemperature.Value.Value * DefaultSettleBandFactor;
+            var settleBandInDegrees = setPointTemperature.Value.Value * DefaultSettleBandFactor;
 
             // Timed out?
             if (elapsed.TotalSeconds > ChannelSettleTimeoutInSeconds)
@@ -1057,10 +1059,10 @@ namespace PrisaDex
             }
 
             // In settle band?
-            if (!IsInSettleBand(temperature, settleBandInDegrees))
+            if (!IsInSettleBand(temperature, setPointTemperature, settleBandInDegrees))
             {
                 Log($"Temperature out of settle band (temperature = {temperature}, settle setpoint = " +
-                    $"{SetPointTemperature}, settle band = {settleBandInDegrees} " +
+                    $"{setPointTemperature}, settle band = {settleBandInDegrees} " +
                     "degrees). Reset minimum assertion time.", Category.Debug);
                 assertionTimePassedInSeconds = 0;
                 return true;
@@ -1075,20 +1077,20 @@ namespace PrisaDex
             if (assertionTimePassedInSeconds <= MinimumAssertionTimeInSeconds)
             {
                 Log($"Temperature in settle band (temperature = {temperature}, settle setpoint = " +
-                    $"{SetPointTemperature}, settle band = {settleBandInDegrees} " +
+                    $"{setPointTemperature}, settle band = {settleBandInDegrees} " +
                     $"degrees, assertion time = {elapsed} of " +
                     $"{MinimumAssertionTimeInSeconds} s).", Category.Debug);
                 return true;
             }
             Log($"Settle successful (temperature = {temperature}, settle setpoint = " +
-                $"{SetPointTemperature}).", Category.Debug);
+                $"{setPointTemperature}).", Category.Debug);
             StopTemperatureRamp();
             return false;
         }
 
-        private bool IsInSettleBand(Temperature temperature, double settleBandInDegrees)
+        private bool IsInSettleBand(Temperature temperature, Temperature setPointTemperature, double settleBandInDegrees)
         {
-            return Math.Abs(SetPointTemperature.Value.Value - temperature.Value.Value) <= settleBandInDegrees;
+            return Math.Abs(setPointTemperature.Value.Value - temperature.Value.Value) <= settleBandInDegrees;
         }
 
         private void StopTemperatureRamp()
@@ -1167,7 +1169,7 @@ namespace PrisaDex
                 heaterSimulator.ManualOutput = value;
             }
 
-            Write($"{HeaterManualOutputCommand} {(int)heater},{value}");
+            Write(FormattableString.Invariant($"{HeaterManualOutputCommand} {(int)heater},{value}"));
         }
 
         private double GetHeaterManualOutputHelper(Ls372Heater heater, Ls372HeaterSimulator heaterSimulator)
@@ -1412,7 +1414,7 @@ namespace PrisaDex
 
             if (settings.ApplySetpointRampRateInKelvinPerMin && heater != Ls372Heater.Still)
             {
-                QueryAndSetHelper(heater, 1, settings.SetpointRampRateInKelvinPerMin.Value.ToString(), GetHeaterRamp, SetHeaterRamp);
+                QueryAndSetHelper(heater, 1, FormattableString.Invariant($"{settings.SetpointRampRateInKelvinPerMin.Value}"), GetHeaterRamp, SetHeaterRamp);
             }
 
             if (settings.ApplySetpointChangeDelayInSeconds && heater != Ls372Heater.Still)
@@ -1566,7 +1568,7 @@ namespace PrisaDex
                 return;
             }
 
-            Write($"{TemperatureSetpointCommand} {(int)heater},{finalTemperature.Value}");
+            Write(FormattableString.Invariant($"{TemperatureSetpointCommand} {(int)heater},{finalTemperature.Value}"));
             StartRamp(heater);
         }
 
@@ -3017,7 +3019,7 @@ namespace PrisaDex
                 return;
             }
 
-            var command = $"{TemperatureLimitCommand} {channel.GetDescription()},{limitInKelvin.Value}";
+            var command = FormattableString.Invariant($"{TemperatureLimitCommand} {channel.GetDescription()},{limitInKelvin.Value}");
             Write(command);
         }
 
@@ -3104,7 +3106,7 @@ namespace PrisaDex
                 return;
             }
 
-            var command = $"{PidCommand} {(int)heater},{p},{i},{d}";
+            var command = FormattableString.Invariant($"{PidCommand} {(int)heater},{p},{i},{d}");
             Write(command);
         }
 

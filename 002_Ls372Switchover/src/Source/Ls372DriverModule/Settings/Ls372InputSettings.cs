@@ -394,6 +394,7 @@ namespace PrisaDex
         public override DeviceSettings Copy()
         {
             Ls372InputSettings copy = (Ls372InputSettings)base.Copy();
+            copy.RangeTable = RangeTable;
             copy.ExcitationMode = ExcitationMode;
             
             #region Apply Channel State

@@ -135,13 +135,14 @@ namespace PrisaDex
                 cancellationTokenSource?.Cancel();
                 if (value)
                 {
-                    cancellationTokenSource = new CancellationTokenSource();
+                    var source = cancellationTokenSource = new CancellationTokenSource();
                     CancellationToken cancelToken = cancellationTokenSource.Token;
-                    Task.Run(SettleReadings, cancelToken)
+                    Task.Run(() => SettleReadings(cancelToken), cancelToken)
                         .ContinueWith(task =>
                         {
-                            cancellationTokenSource?.Dispose();
-                            cancellationTokenSource = null;
+                            if (cancellationTokenSource == source)
+                                cancellationTokenSource = null;
+                            source.Dispose();
                         });
                 }
             }
@@ -228,17 +229,17 @@ namespace PrisaDex
             }
         }
 
-        private void SettleReadings()
+        private void SettleReadings(CancellationToken cancelToken)
         {
             SettleStatus = Ls372InputSettleStatus.Hardware;
 
             var hardwareSettleTime = GetRandomDouble(1.0, 3.0);
-            waiter.WaitUntilWaitTimeElapsed(hardwareSettleTime, CancellationToken.None);
+            waiter.WaitUntilWaitTimeElapsed(hardwareSettleTime, cancelToken);
 
             if (FilterEnable)
             {
                 SettleStatus = Ls372InputSettleStatus.FirmwareFilter;
-                waiter.WaitUntilWaitTimeElapsed(FilterSettleTimeInSeconds, CancellationToken.None);
+                waiter.WaitUntilWaitTimeElapsed(FilterSettleTimeInSeconds, cancelToken);
             }
 
             SettleStatus = Ls372InputSettleStatus.Valid;
