@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Globalization;
 using ColdSyncCommon.Models;
 using MCSPlatformCommon.Models;
 using Newtonsoft.Json;
@@ -72,6 +73,34 @@ namespace PrisaDex.Tests
             outputs[1].Input = Ls346InputChannel.D2;
             Settings.ValidateModel();
             Assert.False(Settings.HasErrors);
+
+            outputs[1].Input = Ls346InputChannel.B;
+            outputs[1].OutputMode = Ls346OutputMode.Off;
+            Settings.ValidateModel();
+            Assert.False(Settings.HasErrors);
+        }
+
+        [Fact]
+        public void OutputSettingsAreSentWithPointDecimalsUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                driver.Connected = true;
+                var lines = new ConcurrentQueue<string>();
+                ((ScpiCommunicator)driver.Communicator).LineWritten += lines.Enqueue;
+                var output = Settings.AvailableOutputSettings.First(settings => settings.Output == Ls346OutputChannel.Heater5);
+
+                output.TemperatureSetpoint = Temperature.Kelvin(12.5);
+                output.MonitorOutHighValue = 7.5;
+
+                WaitFor(() => lines.Contains("SETP 5,12.5") && lines.Contains("ANALOG 5,7.5,0"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -12,7 +12,6 @@ namespace PrisaDex.Zenneria
     {
         #region Fields
         #region Private Fields
-        private readonly int uniqueId = UniqueIdService.GetNextId(nameof(Ls346InputSettingsBase));
         private bool showOnMonitorPane;
         private bool isDriverConnected;
         private string name;
@@ -98,7 +97,8 @@ namespace PrisaDex.Zenneria
         {
             return new Ls346InputSettingsBase(Input)
             {
-                Name = Name
+                Name = Name,
+                ShowOnMonitorPane = ShowOnMonitorPane
             };
         }
 
@@ -120,7 +120,7 @@ namespace PrisaDex.Zenneria
 
         public override int GetHashCode()
         {
-            return uniqueId;
+            return HashCode.Combine(Input, ShowOnMonitorPane, Name);
         }
         #endregion //Public Methods
         #endregion //Methods

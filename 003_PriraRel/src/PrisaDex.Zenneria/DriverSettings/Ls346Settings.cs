@@ -497,13 +497,13 @@ namespace PrisaDex.Zenneria
         /// </param>
         public void CopyFrom( Ls346Settings ls346Settings )
         {
-            BaseInputSettingsList = ls346Settings.BaseInputSettingsList;
+            BaseInputSettingsList = ls346Settings.BaseInputSettingsList.Select( inputSetting => (Ls346TemperatureInputSettings)inputSetting.Copy( ) ).ToList( );
             OptionCardE = ls346Settings.OptionCardE;
             OptionCardF = ls346Settings.OptionCardF;
             OptionCardG = ls346Settings.OptionCardG;
             OptionCardH = ls346Settings.OptionCardH;
-            SelectedOptionCardsDictionary = ls346Settings.SelectedOptionCardsDictionary;
-            AvailableOutputSettingsList = ls346Settings.AvailableOutputSettingsList;
+            SelectedOptionCardsDictionary = ls346Settings.SelectedOptionCardsDictionary.ToDictionary( pair => pair.Key , pair => pair.Value?.Copy( ) );
+            AvailableOutputSettingsList = ls346Settings.AvailableOutputSettingsList.Select( outputSetting => outputSetting.Copy( ) ).ToList( );
             UserCurves = ls346Settings.UserCurves.Copy( );
             Ls346SimulatorSettings = ls346Settings.Ls346SimulatorSettings.Copy();
             DefaultInputChannel = ls346Settings.DefaultInputChannel;

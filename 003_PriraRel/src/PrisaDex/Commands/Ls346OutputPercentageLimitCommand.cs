@@ -1,3 +1,4 @@
+using System.Globalization;
 using PrisaDex.MLInfrastructure;
 using MCSPlatform.SensorCurves.Data;
 using MCSPlatformCommon.Commands;
@@ -25,13 +26,13 @@ public class Ls346OutputPercentageLimitCommand : Ls346ScpiCommand
     /// <inheritdoc />
     public override string ToScpi()
     {
-        return $"OUTLIMIT {(int)Output.Output},{Output.OutputPercentageLimit}";
+        return FormattableString.Invariant($"OUTLIMIT {(int)Output.Output},{Output.OutputPercentageLimit}");
     }
 
     /// <inheritdoc />
     public override void FromScpi(string response)
     {
-        Output.OutputPercentageLimit = double.Parse(response);
+        Output.OutputPercentageLimit = double.Parse(response, CultureInfo.InvariantCulture);
     }
 
     /// <inheritdoc />

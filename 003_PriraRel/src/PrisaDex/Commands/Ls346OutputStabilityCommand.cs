@@ -1,3 +1,4 @@
+using System.Globalization;
 using PrisaDex.MLInfrastructure;
 using MCSPlatform.SensorCurves.Data;
 using MCSPlatformCommon.Commands;
@@ -31,7 +32,7 @@ public class Ls346OutputStabilityCommand : Ls346ScpiCommand
     public override string ToScpi()
     {
         return
-            $"OUTSTABLE {(int)Output.Output},{(Output.StabilityDetectionEnabled ? 1 : 0)},{Output.StabilitySetpointError},{Output.StabilitySettleTimeInSeconds},{(Output.StabilityAudible ? 1 : 0)},{(Output.StabilityVisible ? 1 : 0)}";
+            FormattableString.Invariant($"OUTSTABLE {(int)Output.Output},{(Output.StabilityDetectionEnabled ? 1 : 0)},{Output.StabilitySetpointError},{Output.StabilitySettleTimeInSeconds},{(Output.StabilityAudible ? 1 : 0)},{(Output.StabilityVisible ? 1 : 0)}");
     }
 
     /// <inheritdoc />
@@ -39,8 +40,8 @@ public class Ls346OutputStabilityCommand : Ls346ScpiCommand
     {
         var responseCollection = response.Split(',');
         Output.StabilityDetectionEnabled = responseCollection[0] == "1";
-        Output.StabilitySetpointError = double.Parse(responseCollection[1]);
-        Output.StabilitySettleTimeInSeconds = double.Parse(responseCollection[2]);
+        Output.StabilitySetpointError = double.Parse(responseCollection[1], CultureInfo.InvariantCulture);
+        Output.StabilitySettleTimeInSeconds = double.Parse(responseCollection[2], CultureInfo.InvariantCulture);
         Output.StabilityAudible = responseCollection[3] == "1";
         Output.StabilityVisible = responseCollection[4] == "1";
     }

@@ -45,7 +45,7 @@ public class Ls346ZoneSettingsCommand : Ls346ScpiCommand
     {
         var upperTemperature = ZoneSettings.UpperBoundary.ConvertTo(TemperatureUnits.Kelvin);
         return
-            $"ZONE {(int)Output.Output},{ZoneSettings.ZoneNumber},{upperTemperature.Value},{ZoneSettings.Proportional},{ZoneSettings.Integral},{ZoneSettings.Derivative},{ZoneSettings.ManualOutput},{ZoneSettings.OutputLimitInPercent},{(int)ZoneSettings.Range},{ZoneSettings.InputChannel.ToString()},{ZoneSettings.RampRate}";
+            FormattableString.Invariant($"ZONE {(int)Output.Output},{ZoneSettings.ZoneNumber},{upperTemperature.Value},{ZoneSettings.Proportional},{ZoneSettings.Integral},{ZoneSettings.Derivative},{ZoneSettings.ManualOutput},{ZoneSettings.OutputLimitInPercent},{(int)ZoneSettings.Range},{ZoneSettings.InputChannel.ToString()},{ZoneSettings.RampRate}");
     }
 
     /// <inheritdoc />

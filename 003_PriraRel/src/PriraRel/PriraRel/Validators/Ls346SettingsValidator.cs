@@ -32,7 +32,7 @@ namespace PrisaDex.Zenneria.Validators
                     continue;
                 }
 
-                int count = outputSettingsCollection.Count(s => s.Input == input);
+                int count = outputSettingsCollection.Count(s => s != null && s.OutputMode != Ls346OutputMode.Off && s.Input == input);
 
                 if (count > 1)
                 {

@@ -16,8 +16,6 @@ namespace PrisaDex.Zenneria
     {
         #region Fields
 
-        private readonly int uniqueId = UniqueIdService.GetNextId($"{nameof(Ls346Zone)}");
-
         private readonly Ls346ZoneValidator zoneValidator = new Ls346ZoneValidator();
         private int zoneNumber;
         private Temperature upperBoundary = Temperature.Kelvin(0);
@@ -301,7 +299,7 @@ namespace PrisaDex.Zenneria
 
         public override int GetHashCode()
         {
-            return uniqueId;
+            return HashCode.Combine(Output, ManualOutputUnits, Range, InputChannel);
         }
 
         #endregion

@@ -67,7 +67,7 @@ namespace PrisaDex.Zenneria.Commands
 		public override string ToScpi()
 		{
 			return $"ALARM {InputChannel}, {AlarmEnabled.ToScpi()}, " +
-			       $"{HighLimit}, {LowLimit}, {Deadband}, {LatchEnabled.ToScpi()}, " +
+			       FormattableString.Invariant($"{HighLimit}, {LowLimit}, {Deadband}, {LatchEnabled.ToScpi()}, ") +
 			       $"{Audible.ToScpi()}, {Visible.ToScpi()}";
 		}
 	}

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 
 namespace PrisaDex.Zenneria.Commands
@@ -46,8 +47,8 @@ namespace PrisaDex.Zenneria.Commands
 
 			result.Append("ANALOG ");
 			result.Append(((int)Output) + ",");
-			result.Append(HighValue + ",");
-			result.Append(LowValue);
+			result.Append(HighValue.ToString(CultureInfo.InvariantCulture) + ",");
+			result.Append(LowValue.ToString(CultureInfo.InvariantCulture));
 
 			return result.ToString();
 		}

@@ -33,7 +33,7 @@ namespace PrisaDex.Zenneria.Commands
 		/// <returns>The SCPI command to send.</returns>
 		public override string ToScpi()
 		{
-			return $"SETP {(int)Output},{Setpoint}";
+			return FormattableString.Invariant($"SETP {(int)Output},{Setpoint}");
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace PrisaDex.Zenneria.Commands
 		/// <returns>The SCPI command to send.</returns>
 		public override string ToScpi()
 		{
-			return $"HTRLIM {(int) Output},{Enabled.ToScpi()},{ShortResistance},{OpenResistance}";
+			return FormattableString.Invariant($"HTRLIM {(int) Output},{Enabled.ToScpi()},{ShortResistance},{OpenResistance}");
 		}
 	}
 }

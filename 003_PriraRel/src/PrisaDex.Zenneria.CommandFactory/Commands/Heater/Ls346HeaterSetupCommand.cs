@@ -44,7 +44,7 @@ namespace PrisaDex.Zenneria.Commands
 		/// <inheritdoc />
 		public override string ToScpi()
 		{
-			return $"HTRSET {(int) Output},{HeaterResistance},{MaxOutput},{(int) OutputUnit}";
+			return FormattableString.Invariant($"HTRSET {(int) Output},{HeaterResistance},{MaxOutput},{(int) OutputUnit}");
 		}
 	}
 }

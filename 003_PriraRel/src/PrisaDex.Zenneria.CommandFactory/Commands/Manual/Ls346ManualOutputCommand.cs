@@ -31,7 +31,7 @@ namespace PrisaDex.Zenneria.Commands
 		/// <returns>The SCPI command to send.</returns>
 		public override string ToScpi()
 		{
-			return $"MOUT {(int)Output},{ManualOutput}";
+			return FormattableString.Invariant($"MOUT {(int)Output},{ManualOutput}");
 		}
 	}
 }

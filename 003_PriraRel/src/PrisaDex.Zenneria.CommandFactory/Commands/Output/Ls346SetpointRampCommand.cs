@@ -41,7 +41,7 @@ namespace PrisaDex.Zenneria.Commands
 		/// <returns>The SCPI command to send.</returns>
 		public override string ToScpi()
 		{
-			return $"RAMP {(int)Output},{IsEnabled.ToScpi()},{RampRateInDegreesPerMin}";
+			return FormattableString.Invariant($"RAMP {(int)Output},{IsEnabled.ToScpi()},{RampRateInDegreesPerMin}");
 		}
 	}
 }

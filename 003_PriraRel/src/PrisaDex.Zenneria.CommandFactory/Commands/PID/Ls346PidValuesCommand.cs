@@ -46,8 +46,8 @@ namespace PrisaDex.Zenneria.Commands
 		/// <returns>The SCPI command to send.</returns>
 		public override string ToScpi()
 		{
-			return $"PID {(int)Output},{Proportional}," +
-			       $"{Integral},{Derivative}";
+			return FormattableString.Invariant($"PID {(int)Output},{Proportional},") +
+			       FormattableString.Invariant($"{Integral},{Derivative}");
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace PrisaDex.Zenneria.Commands
 		/// <returns>The SCPI command to send.</returns>
 		public override string ToScpi()
 		{
-			return $"TLIMIT {InputChannel},{TemperatureLimit}";
+			return FormattableString.Invariant($"TLIMIT {InputChannel},{TemperatureLimit}");
 		}
 	}
 }

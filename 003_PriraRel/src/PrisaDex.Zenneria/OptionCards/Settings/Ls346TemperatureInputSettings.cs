@@ -292,6 +292,7 @@ namespace PrisaDex.Zenneria.OptionCards.Settings
 		{
 			return new Ls346TemperatureInputSettings(Input)
 			{
+				Name = Name,
 				TemperatureSensorType = TemperatureSensorType,
 				CurveNumber = CurveNumber,
 				AutoRangeEnabled = AutoRangeEnabled,

@@ -37,6 +37,7 @@ public class Ls346ThermocoupleInputSettings : Ls346TemperatureInputSettings
     {
         return new Ls346ThermocoupleInputSettings(Input)
         {
+            Name = Name,
             TemperatureSensorType = TemperatureSensorType,
             CurveNumber = CurveNumber,
             AutoRangeEnabled = AutoRangeEnabled,
