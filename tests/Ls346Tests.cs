@@ -177,23 +177,35 @@ namespace PrisaDex.Tests
         [Fact]
         public void MonitorServiceHandsTheAnswerPartsToTheInputs()
         {
-            var container = HostServices.CreateContainer();
-            container.RegisterInstance<ICommunicator>(new FakeInstrument());
-            container.Build();
-            new PriraRel().OnInitialized(container);
-            var instrument = (Ls346Driver)TestHost.CreateDriver(container, "Ls346");
-            instrument.Settings.CurrentInterface = instrument.Settings.SupportedInterfaces.Last().Name;
+            var instrument = CreateRealInstrument(new FakeInstrument { Answers = { ["OUTMODE?"] = "1,A,0,0" } });
+            instrument.Ls346Settings.AvailableOutputSettings.First().Range = Ls346HeaterRange.High;
 
             instrument.Connected = true;
 
             WaitFor(() => instrument.Inputs["B"].TemperatureReading?.Value == 123.4);
             Assert.Equal("Cold finger", instrument.Inputs["B"].Name);
+            WaitFor(() => instrument.Ls346Settings.AvailableOutputSettings.First().Range == Ls346HeaterRange.Off);
             instrument.Connected = false;
+        }
+
+        /// <summary>A driver on a real interface, which <paramref name="communicator"/> answers.</summary>
+        private static Ls346Driver CreateRealInstrument(ICommunicator communicator)
+        {
+            var container = HostServices.CreateContainer();
+            container.RegisterInstance(communicator);
+            container.Build();
+            new PriraRel().OnInitialized(container);
+            var instrument = (Ls346Driver)TestHost.CreateDriver(container, "Ls346");
+            instrument.Settings.CurrentInterface = instrument.Settings.SupportedInterfaces.Last().Name;
+            return instrument;
         }
 
         /// <summary>A 346 on a real interface: answers each query of a line.</summary>
         private sealed class FakeInstrument : ICommunicator
         {
+            /// <summary>Answers by query name (e.g. "SETP?") that come before the ones below.</summary>
+            public Dictionary<string, string> Answers { get; } = new Dictionary<string, string>();
+
             public void Connect(MCSPlatformCommon.Settings.InterfaceSettings interfaceSettings)
             {
             }
@@ -208,7 +220,7 @@ namespace PrisaDex.Tests
 
             public string Read() => string.Empty;
 
-            public string Query(string query) => string.Join(";", query.Split(';').Where(part => part.Contains('?')).Select(Answer));
+            public string Query(string query) => string.Join(";", query.Split(';').Where(part => part.Contains('?')).Select(part => Answers.GetValueOrDefault(part.Split(' ')[0]) ?? Answer(part)));
 
             private static string Answer(string query) => query.Split(' ')[0] switch
             {
@@ -219,6 +231,11 @@ namespace PrisaDex.Tests
                 "ALARM?" => "0,400,0,0,0,0,0",
                 "OUTMODE?" => "0,NONE,0,0",
                 "KRDG?" => "123.4",
+                "RAMP?" => "0,10",
+                "PID?" => "20,10,0",
+                "HTRSET?" => "25,1,1",
+                "HTRLIM?" => "1,15,500",
+                "ANALOG?" => "0,0",
                 _ => "0",
             };
         }
@@ -231,6 +248,63 @@ namespace PrisaDex.Tests
             Assert.Throws<ArgumentException>(() => driver.GetTemperature("Z"));
             Assert.ThrowsAny<ArgumentException>(() => driver.GetSetPointTemperature("11"));
             Assert.Throws<ArgumentOutOfRangeException>(() => driver.GetAnalogMonitorOutHighValue(9));
+        }
+
+        [Fact]
+        public void SettingsEditsAndSetpointsAreSentWhole()
+        {
+            var outputs = Settings.AvailableOutputSettings.ToList();
+            outputs[0].WarmupEnabled = true;
+            outputs[4].TemperatureSetpoint = new Temperature(null, TemperatureUnits.Kelvin);
+            driver.Connected = true;
+            var lines = new ConcurrentQueue<string>();
+            ((ScpiCommunicator)driver.Communicator).LineWritten += lines.Enqueue;
+
+            outputs[0].OutputMode = Ls346OutputMode.Off;
+            outputs[4].TemperatureSetpoint = Temperature.Kelvin(42);
+            driver.SetSetPointTemperature(4, new Temperature(26.85, TemperatureUnits.Celsius));
+
+            WaitFor(() => lines.Contains("OUTMODE 1,0,A,0,1") && lines.Contains("SETP 5,42"));
+            Assert.Contains("SETP 4,300", lines);
+        }
+
+        [Fact]
+        public void OutputsBeyondTheFreeInputsAreNotSimulated()
+        {
+            Settings.ForceInputsAndOutputs(Settings.BaseInputSettings.Take(2).ToList(), Settings.AvailableOutputSettings.ToList());
+            Settings.AvailableOutputSettings.ElementAt(2).Input = Ls346InputChannel.None;
+            Settings.AvailableOutputSettings.ElementAt(3).Input = Ls346InputChannel.None;
+
+            driver.Connected = true;
+            driver.SetHeaterRange(2, Ls346HeaterRange.LowOrOn);
+
+            Assert.Equal(Ls346HeaterRange.LowOrOn, driver.GetHeaterRange(2));
+        }
+
+        [Fact]
+        public void ImportReadsOptionCardSetpointsAndAFailedImportStillDisconnects()
+        {
+            var fake = new FakeInstrument();
+            var instrument = CreateRealInstrument(fake);
+            instrument.Ls346Settings.OptionCardE = Ls346OptionCard.Scanner;
+            instrument.Ls346Settings.ImportSettingsOnConnect = true;
+
+            // The answer "0" to CARDS? fails the import, on the first connect and on a later one.
+            Record.Exception(() => instrument.Connected = true);
+            instrument.Connected = false;
+            fake.Answers["CARDS?"] = "1,0,0,0";
+            fake.Answers["OUTMODE?"] = "1,E1,0,0";
+            fake.Answers["SETP?"] = "42.5";
+            instrument.Connected = true;
+            var settings = (Ls346Settings)instrument.GetDefaultSettings();
+            Assert.True(new Ls346SettingsService(() => new ScpiQueryBuilder()).ReadSettingsFromInstrument(settings, instrument));
+            Assert.Equal(42.5, settings.AvailableOutputSettings.First().TemperatureSetpoint.Value);
+            instrument.Connected = false;
+            fake.Answers.Remove("CARDS?");
+            Record.Exception(() => instrument.Connected = true);
+            instrument.Connected = false;
+
+            Assert.False(instrument.Connected);
         }
     }
 }

@@ -167,7 +167,7 @@ namespace PrisaDex.Zenneria
                 }
 
                 associatedOutput = value;
-                if (associatedOutput.Input != this)
+                if (associatedOutput != null && associatedOutput.Input != this)
                 {
                     associatedOutput.Input = this;
                 }

@@ -4,6 +4,7 @@ namespace PrisaDex
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.ComponentModel;
+    using System.Globalization;
     using System.Linq;
     using System.Reflection;
     using System.Text;
@@ -271,7 +272,8 @@ namespace PrisaDex
 
                 const int settingsMonitorStopDelay = 200;
 
-                if (!value)
+                // A connect that failed before it started its settings monitor has none of its own to stop.
+                if (!value && this.settingsMonitorCancellationTokenSource != null)
                 {
                     this.SettingsMonitor.StopSettingsMonitor();
                     Thread.Sleep(settingsMonitorStopDelay);
@@ -330,7 +332,7 @@ namespace PrisaDex
                     }
 
                     this.settingsMonitorCancellationTokenSource = new CancellationTokenSource();
-                    this.SettingsMonitor = new Ls346SettingsMonitor(this.Ls346Settings, this.Communicator, this.settingsMonitorCancellationTokenSource);
+                    this.SettingsMonitor = new Ls346SettingsMonitor(this.Ls346Settings, this.Communicator, this.settingsMonitorCancellationTokenSource, this.ReportCommunicationsError);
 
                     // Start instrument polling monitor
                     this.MonitorService = new Ls346MonitorService(
@@ -356,7 +358,7 @@ namespace PrisaDex
                         {
                             if (task.IsFaulted && task.Exception != null)
                             {
-                                throw task.Exception;
+                                this.MonitorPaneTemplate.ReportMonitorPaneOperationExceptionAndDisconnect(task.Exception, "An error occurred in LS346 while monitoring the instrument");
                             }
                         });
 
@@ -379,7 +381,7 @@ namespace PrisaDex
 
                     void ClearDataChannels()
                     {
-                        foreach (var dataChannel in this.DataChannels.Values)
+                        foreach (var dataChannel in this.DataChannels?.Values ?? Enumerable.Empty<DataChannel>())
                         {
                             dataChannel.SetInactiveAndClearValue();
                         }
@@ -715,7 +717,7 @@ namespace PrisaDex
             }
             else
             {
-                return double.Parse(this.Query("SRDG? " + sensorName));
+                return double.Parse(this.Query("SRDG? " + sensorName), CultureInfo.InvariantCulture);
             }
         }
 
@@ -943,7 +945,7 @@ namespace PrisaDex
             }
             else
             {
-                this.Write($"RAMP {outputChannel},{scpiEnable},{rateInDegreesPerMinute}");
+                this.Write($"RAMP {outputChannel},{scpiEnable},{rateInDegreesPerMinute.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
@@ -988,7 +990,7 @@ namespace PrisaDex
             }
             else
             {
-                this.Write($"MOUT {outputChannel},{percentage}");
+                this.Write($"MOUT {outputChannel},{percentage.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
@@ -1198,8 +1200,8 @@ namespace PrisaDex
 
             void SetSetpoint()
             {
-                var newSetpoint = setPoint;
-                this.Write($"SETP {outputChannel},{newSetpoint.Value}");
+                var newSetpoint = setPoint.ConvertTo(this.IsSimulated ? this.userPreferences.PreferredTemperatureUnits : this.MonitorService.Outputs[outputChannel].ConfiguredInputUnits.ToTemperatureUnits());
+                this.Write($"SETP {outputChannel},{newSetpoint.Value.Value.ToString(CultureInfo.InvariantCulture)}");
                 this.Log($"Temperature setpoint set to {setPoint} on channel {outputChannel}", Category.Info);
                 StoreSetpointValue(newSetpoint);
             }
@@ -1528,7 +1530,7 @@ namespace PrisaDex
             }
             else
             {
-                this.Write($"PID {outputChannel},{gain},{integral},{derivative}");
+                this.Write($"PID {outputChannel},{gain.ToString(CultureInfo.InvariantCulture)},{integral.ToString(CultureInfo.InvariantCulture)},{derivative.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
@@ -1605,7 +1607,7 @@ namespace PrisaDex
             else
             {
                 // Form the query string
-                string queryString = $"HTRLIM {outputChannel},{protectionEnabled.ToScpi()},{shortResistanceProtectionLimit},{openResistanceProtectionLimit};*OPC?";
+                string queryString = $"HTRLIM {outputChannel},{protectionEnabled.ToScpi()},{shortResistanceProtectionLimit.ToString(CultureInfo.InvariantCulture)},{openResistanceProtectionLimit.ToString(CultureInfo.InvariantCulture)};*OPC?";
                 this.Query(queryString);
             }
         }
@@ -1874,7 +1876,7 @@ namespace PrisaDex
             int i = 1;
             foreach (var breakpoint in curve.Breakpoints)
             {
-                var breakpointString = $"CRVPT {location},{i},{breakpoint.Sensor},{breakpoint.Temperature}";
+                var breakpointString = $"CRVPT {location},{i},{breakpoint.Sensor.ToString(CultureInfo.InvariantCulture)},{breakpoint.Temperature.ToString(CultureInfo.InvariantCulture)}";
                 queryBuilder.RegisterQuery(breakpointString, _ => { }, () => { });
                 if (i % 10 == 0)
                 {
@@ -2536,7 +2538,7 @@ namespace PrisaDex
                 throw new InstrumentCommunicationException(this.Name, "Empty response to TLIMIT? query");
             }
 
-            if (!Double.TryParse(response, out var result))
+            if (!Double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
             {
                 throw new InstrumentCommunicationException(this.Name, $"Invalid response to TLIMIT? query. Error parsing response to double. Response = \"{response}\"");
             }

@@ -91,13 +91,15 @@ namespace PrisaDex.Zenneria
           }
         }
       }
-      // An output paired with no input takes, in order, one of the inputs that no output names.
+      // An output paired with no input takes, in order, one of the inputs that no output names; with none left, it is not simulated.
       List<Ls346InputSimulator> freeInputs = this.Inputs.Where(input => this.settings.AvailableOutputSettings.All(output => output.Input.ToString() != input.Key)).Select(input => input.Value).ToList();
       int num = 0;
       this.Outputs.Clear();
       foreach (Ls346OutputSettings availableOutputSetting in this.settings.AvailableOutputSettings)
       {
-        Ls346InputSimulator controlInput = this.Inputs.GetValueOrDefault(availableOutputSetting.Input.ToString()) ?? freeInputs[num++];
+        Ls346InputSimulator controlInput = this.Inputs.GetValueOrDefault(availableOutputSetting.Input.ToString()) ?? freeInputs.ElementAtOrDefault(num++);
+        if (controlInput == null)
+          continue;
         this.Outputs.Add((int) availableOutputSetting.Output, new Ls346OutputSimulator(availableOutputSetting, controlInput, dataChannels));
       }
       this.timer.Start();

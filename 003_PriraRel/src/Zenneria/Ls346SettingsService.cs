@@ -241,7 +241,10 @@ namespace PrisaDex.Zenneria
                         {
                             if (outputSetting.Input == Ls346InputChannel.None) return;
 
-                            var inputSettings = settings.BaseInputSettings.FirstOrDefault(s => s.Input == outputSetting.Input);
+                            var inputSettings = settings.BaseInputSettings
+                                .Concat(settings.SelectedOptionCards.Values.Where(card => card?.InputSettingsCollection != null)
+                                    .SelectMany(card => card.InputSettingsCollection.OfType<Ls346TemperatureInputSettings>()))
+                                .FirstOrDefault(s => s.Input == outputSetting.Input);
                             if (inputSettings == null) return;
                             outputSetting.TemperatureSetpoint = new Temperature(response.ScpiConvert<double>(), inputSettings.Units.ToTemperatureUnits());
                         }, () => { });

@@ -154,7 +154,7 @@ namespace PrisaDex.Zenneria
                 void BuildBreakpoints()
                 {
                     var currentSensorValue = endingTemperature;
-                    var sensorValueIncrement = (endingTemperature - startingTemperature) / numberOfPoints;
+                    var sensorValueIncrement = (endingTemperature - startingTemperature) / (numberOfPoints - 1);
                     for (var i = 1; i < numberOfPoints; i++)
                     {
                         var breakpoint = new Breakpoint(i * .01, currentSensorValue);

@@ -23,6 +23,7 @@ namespace PrisaDex.Zenneria
         private readonly ICommunicator communicator;
         private readonly CancellationTokenSource cancellationTokenSource;
         private readonly BlockingCollection<string> commandsToExecute;
+        private readonly Action<InstrumentCommunicationException> reportCommunicationsError;
 
         private bool isStarted;
 
@@ -31,11 +32,13 @@ namespace PrisaDex.Zenneria
         #region Constructor
 
         public Ls346SettingsMonitor(Ls346Settings settings, ICommunicator communicator,
-                                    CancellationTokenSource cancellationTokenSource)
+                                    CancellationTokenSource cancellationTokenSource,
+                                    Action<InstrumentCommunicationException> reportCommunicationsError)
         {
             this.settings = settings;
             this.communicator = communicator;
             this.cancellationTokenSource = cancellationTokenSource;
+            this.reportCommunicationsError = reportCommunicationsError;
             commandsToExecute = new BlockingCollection<string>();
             InitializeInputSettingsCommands();
             InitializeOutputSettingsCommands();
@@ -73,7 +76,15 @@ namespace PrisaDex.Zenneria
                     {
                         if (!PauseSettingsMonitor)
                         {
-                            communicator.Write(scpiCommand);
+                            try
+                            {
+                                communicator.Write(scpiCommand);
+                            }
+                            catch (InstrumentCommunicationException exception)
+                            {
+                                // Reported; the commands queued after it are still sent.
+                                reportCommunicationsError(exception);
+                            }
                         }
                     }
                 }
@@ -435,6 +446,7 @@ namespace PrisaDex.Zenneria
                 {
                     OutputMode = outputSettings.OutputMode,
                     PowerupEnabled = outputSettings.PowerUpEnabled,
+                    WarmupEnabled = outputSettings.WarmupEnabled,
                     InputChannel = outputSettings.Input
                 };
                 outputCommands.Add(modeCommand);
@@ -475,15 +487,13 @@ namespace PrisaDex.Zenneria
                 };
                 outputCommands.Add(heaterSetupCommand);
 
-                if (outputSettings.TemperatureSetpoint.Value.HasValue)
-                {
-                    Ls346ControlSetpointCommand controlSetpointCommand =
-                        new Ls346ControlSetpointCommand(outputSettings.Output)
-                        {
-                            Setpoint = outputSettings.TemperatureSetpoint.Value.Value
-                        };
-                    outputCommands.Add(controlSetpointCommand);
-                }
+                // An output with no setpoint yet gets the command too, so that a setpoint assigned later is sent.
+                Ls346ControlSetpointCommand controlSetpointCommand =
+                    new Ls346ControlSetpointCommand(outputSettings.Output)
+                    {
+                        Setpoint = outputSettings.TemperatureSetpoint.Value ?? 0.0
+                    };
+                outputCommands.Add(controlSetpointCommand);
 
                 Ls346SetpointRampCommand setpointRampCommand = new Ls346SetpointRampCommand(outputSettings.Output)
                 {

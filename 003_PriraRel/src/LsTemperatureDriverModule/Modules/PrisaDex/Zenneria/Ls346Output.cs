@@ -11,7 +11,6 @@ namespace PrisaDex.Zenneria
     {
         private Temperature temperatureSetpoint;
         private Temperature temperatureRampSetpoint;
-        private Ls346HeaterRange heaterRange;
         private ILs346Input input;
         private Ls346InputUnits configuredInputUnits;
 
@@ -378,16 +377,15 @@ namespace PrisaDex.Zenneria
         /// </value>
         public Ls346HeaterRange HeaterRange
         {
-            get => heaterRange;
+            get => Settings.Range;
             set
             {
-                if (heaterRange == value)
+                if (Settings.Range == value)
                 {
                     return;
                 }
 
                 Settings.Range = value;
-                heaterRange = value;
                 Input?.HeaterRangeDataChannel.UpdateCurrentValue((int) value);
             }
         }

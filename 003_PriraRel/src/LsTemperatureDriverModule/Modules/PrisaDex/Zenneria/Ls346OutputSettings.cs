@@ -17,7 +17,6 @@ namespace PrisaDex.Zenneria
     {
         #region Fields
 
-        private readonly int uniqueId = UniqueIdService.GetNextId(nameof(Ls346OutputSettings));
         private Ls346OutputChannel output;
         private Ls346OutputMode outputMode;
         private Ls346InputChannel input;
@@ -506,7 +505,7 @@ namespace PrisaDex.Zenneria
         /// </returns>
         public override int GetHashCode()
         {
-            return uniqueId;
+            return Output.GetHashCode();
         }
 
         #endregion
