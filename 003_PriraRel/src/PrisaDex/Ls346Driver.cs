@@ -912,7 +912,7 @@ namespace PrisaDex
                 throw new InstrumentCommunicationException(this.Name, $"Invalid response to RAMP? query. Expected two values separated by a comma. Response = \"{response}\"");
             }
 
-            if (!Double.TryParse(responseParts[1], out var result))
+            if (!Double.TryParse(responseParts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
             {
                 throw new InstrumentCommunicationException(this.Name, $"Invalid response to RAMP? query. Error parsing second value returned to a double. Response = \"{response}\"");
             }
