@@ -120,7 +120,7 @@ namespace PrisaDex.Zenneria
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(Input, ShowOnMonitorPane, Name);
+            return Input.GetHashCode();
         }
         #endregion //Public Methods
         #endregion //Methods

@@ -299,7 +299,7 @@ namespace PrisaDex.Zenneria
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(Output, ManualOutputUnits, Range, InputChannel);
+            return Output.GetHashCode();
         }
 
         #endregion
