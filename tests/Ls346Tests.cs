@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Globalization;
 using ColdSyncCommon.Models;
 using MCSPlatformCommon.Models;
 using Newtonsoft.Json;
@@ -83,9 +82,7 @@ namespace PrisaDex.Tests
         [Fact]
         public void OutputSettingsAreSentWithPointDecimalsUnderACommaCulture()
         {
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try
+            TestHost.InCommaDecimalCulture(() =>
             {
                 driver.Connected = true;
                 var lines = new ConcurrentQueue<string>();
@@ -96,11 +93,7 @@ namespace PrisaDex.Tests
                 output.MonitorOutHighValue = 7.5;
 
                 WaitFor(() => lines.Contains("SETP 5,12.5") && lines.Contains("ANALOG 5,7.5,0"));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]

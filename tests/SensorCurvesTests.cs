@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.IO;
 using PrisaDex.MCSPlatform.SensorCurves;
 using Xunit;
@@ -16,14 +15,6 @@ namespace PrisaDex.Tests
             return curve;
         }
 
-        private static void InCommaDecimalCulture(Action action)
-        {
-            var culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try { action(); }
-            finally { CultureInfo.CurrentCulture = culture; }
-        }
-
         [Theory]
         [InlineData(".curve")]
         [InlineData(".340")]
@@ -32,10 +23,10 @@ namespace PrisaDex.Tests
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
             var curve = MakeCurve(CurveFormats.Volts);
 
-            InCommaDecimalCulture(() => new CurveFileWriter().WriteToFile(curve, file));
+            TestHost.InCommaDecimalCulture(() => new CurveFileWriter().WriteToFile(curve, file));
             var read = new CurveFileReader().ReadFile(file);
             Curve readInCommaCulture = null;
-            InCommaDecimalCulture(() => readInCommaCulture = new CurveFileReader().ReadFile(file));
+            TestHost.InCommaDecimalCulture(() => readInCommaCulture = new CurveFileReader().ReadFile(file));
             Assert.True(read.Equals(readInCommaCulture));
 
             Assert.Equal("DT-670", read.Name);
@@ -61,7 +52,7 @@ namespace PrisaDex.Tests
         public void CurveCacheReadsEmbeddedCurvesOfTheDriver()
         {
             CurveDictionary cache = null;
-            InCommaDecimalCulture(() => cache = new CurveCacheReader(new CurveFileReader()).ReadCurveCache(typeof(SensorCurvesTests).Assembly, "TestDriver"));
+            TestHost.InCommaDecimalCulture(() => cache = new CurveCacheReader(new CurveFileReader()).ReadCurveCache(typeof(SensorCurvesTests).Assembly, "TestDriver"));
 
             var curve = Assert.Single(cache);
             Assert.Equal(5, curve.Key);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using MCSPlatformCommon.Drivers;
 using PrisaDex.MLInfrastructure;
 using Prism.Ioc;
@@ -19,6 +20,15 @@ namespace PrisaDex.Tests
         public static InstrumentDriverBase CreateDriver(IContainerProvider container, string driverName)
         {
             return ((DriverRegistry)container.Resolve<IDriverRegistry>()).GetFactory(driverName)(null);
+        }
+
+        /// <summary>Runs <paramref name="action"/> under a culture whose decimal separator is a comma.</summary>
+        public static void InCommaDecimalCulture(Action action)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { action(); }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
     }
 
