@@ -945,7 +945,7 @@ namespace PrisaDex
             }
             else
             {
-                this.Write($"RAMP {outputChannel},{scpiEnable},{rateInDegreesPerMinute.ToString(CultureInfo.InvariantCulture)}");
+                this.Write(FormattableString.Invariant($"RAMP {outputChannel},{scpiEnable},{rateInDegreesPerMinute}"));
             }
         }
 
@@ -990,7 +990,7 @@ namespace PrisaDex
             }
             else
             {
-                this.Write($"MOUT {outputChannel},{percentage.ToString(CultureInfo.InvariantCulture)}");
+                this.Write(FormattableString.Invariant($"MOUT {outputChannel},{percentage}"));
             }
         }
 
@@ -1201,7 +1201,7 @@ namespace PrisaDex
             void SetSetpoint()
             {
                 var newSetpoint = setPoint.ConvertTo(this.IsSimulated ? this.userPreferences.PreferredTemperatureUnits : this.MonitorService.Outputs[outputChannel].ConfiguredInputUnits.ToTemperatureUnits());
-                this.Write($"SETP {outputChannel},{newSetpoint.Value.Value.ToString(CultureInfo.InvariantCulture)}");
+                this.Write(FormattableString.Invariant($"SETP {outputChannel},{newSetpoint.Value}"));
                 this.Log($"Temperature setpoint set to {setPoint} on channel {outputChannel}", Category.Info);
                 StoreSetpointValue(newSetpoint);
             }
@@ -1530,7 +1530,7 @@ namespace PrisaDex
             }
             else
             {
-                this.Write($"PID {outputChannel},{gain.ToString(CultureInfo.InvariantCulture)},{integral.ToString(CultureInfo.InvariantCulture)},{derivative.ToString(CultureInfo.InvariantCulture)}");
+                this.Write(FormattableString.Invariant($"PID {outputChannel},{gain},{integral},{derivative}"));
             }
         }
 
@@ -1607,7 +1607,7 @@ namespace PrisaDex
             else
             {
                 // Form the query string
-                string queryString = $"HTRLIM {outputChannel},{protectionEnabled.ToScpi()},{shortResistanceProtectionLimit.ToString(CultureInfo.InvariantCulture)},{openResistanceProtectionLimit.ToString(CultureInfo.InvariantCulture)};*OPC?";
+                string queryString = FormattableString.Invariant($"HTRLIM {outputChannel},{protectionEnabled.ToScpi()},{shortResistanceProtectionLimit},{openResistanceProtectionLimit};*OPC?");
                 this.Query(queryString);
             }
         }
@@ -1876,7 +1876,7 @@ namespace PrisaDex
             int i = 1;
             foreach (var breakpoint in curve.Breakpoints)
             {
-                var breakpointString = $"CRVPT {location},{i},{breakpoint.Sensor.ToString(CultureInfo.InvariantCulture)},{breakpoint.Temperature.ToString(CultureInfo.InvariantCulture)}";
+                var breakpointString = FormattableString.Invariant($"CRVPT {location},{i},{breakpoint.Sensor},{breakpoint.Temperature}");
                 queryBuilder.RegisterQuery(breakpointString, _ => { }, () => { });
                 if (i % 10 == 0)
                 {
