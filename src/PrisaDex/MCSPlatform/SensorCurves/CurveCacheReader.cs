@@ -20,21 +20,20 @@ namespace PrisaDex.MCSPlatform.SensorCurves
         {
             string GetCurveName(string resourceName)
             {
-                var periods = resourceName.Split('.');
-                if (periods.Length < 2)
+                var parts = resourceName.Split('.');
+                if (parts.Length < 2)
                 {
                     return null;
                 }
 
-                var name = periods[periods.Length - 2] + "." + periods[periods.Length - 1];
+                var name = parts[parts.Length - 2] + "." + parts[parts.Length - 1];
                 return !name.ToUpper().StartsWith("CURVE") ? null : name;
             }
 
             int GetCurveKey(string curveName)
             {
-                var numbers = curveName.Split(' ');
-                var key = int.Parse(numbers[1]);
-                return key;
+                var words = curveName.Split(' ');
+                return int.Parse(words[1]);
             }
 
             var curveDictionary = new CurveDictionary();

@@ -186,8 +186,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             {
                 for (int lineNumber = 7; lineNumber < lines.Length; ++lineNumber)
                 {
-                    var curveLine = new Breakpoint(ParseSensorUnitValueFromLine(lines[lineNumber]), ParseTemperatureValueFromLine(lines[lineNumber]));
-                    curve.Breakpoints.Add(curveLine);
+                    curve.Breakpoints.Add(new Breakpoint(ParseSensorUnitValueFromLine(lines[lineNumber]), ParseTemperatureValueFromLine(lines[lineNumber])));
                 }
             }
             #endregion

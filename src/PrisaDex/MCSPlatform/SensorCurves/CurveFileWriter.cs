@@ -54,10 +54,10 @@ namespace PrisaDex.MCSPlatform.SensorCurves
 
         private string GetDotCurveLine(Breakpoint bp, bool spline)
         {
-            var dstr = bp.Temperature.ToString("0.000000E+00", CultureInfo.InvariantCulture);
-            var vstr = bp.Sensor.ToString("0.000000E+00", CultureInfo.InvariantCulture);
+            var temperatureString = bp.Temperature.ToString("0.000000E+00", CultureInfo.InvariantCulture);
+            var sensorString = bp.Sensor.ToString("0.000000E+00", CultureInfo.InvariantCulture);
             var curvatureString = spline ? "\t" + bp.Curvature.ToString("0.000000E+00", CultureInfo.InvariantCulture) : string.Empty;
-            return vstr + "\t" + dstr + curvatureString;
+            return sensorString + "\t" + temperatureString + curvatureString;
         }
 
         private string GetHeaderDotCurve(Curve curve)
@@ -70,7 +70,7 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             header.AppendLine("SetPoint Limit:\t" + curve.Limit);
             header.AppendLine();
             header.Append("Measurement (" + curve.UnitsType + ")\tTemp (K)");
-            if ((int)curve.Format < 5)
+            if (curve.Format < CurveFormats.VoltsSpline)
             {
                 header.AppendLine();
             }
@@ -114,62 +114,62 @@ namespace PrisaDex.MCSPlatform.SensorCurves
             return builder.ToString();
         }
 
-        private string FormatTempString(double p)
+        private string FormatTempString(double temperature)
         {
             var culture = CultureInfo.CreateSpecificCulture("en-US");
             string format;
-            if (Math.Abs(p) < 10)
+            if (Math.Abs(temperature) < 10)
             {
-                format = p.ToString("'  '0.000", culture);
+                format = temperature.ToString("'  '0.000", culture);
             }
-            else if (Math.Abs(p) < 100)
+            else if (Math.Abs(temperature) < 100)
             {
-                format = p.ToString("' '00.000", culture);
+                format = temperature.ToString("' '00.000", culture);
             }
             else
             {
-                format = p.ToString("000.000", culture);
+                format = temperature.ToString("000.000", culture);
             }
 
             return format;
         }
 
-        private string FormatUnitString(double p)
+        private string FormatUnitString(double sensor)
         {
             string format;
 
             var culture = CultureInfo.CreateSpecificCulture("en-US");
-            if (Math.Abs(p) < 1)
+            if (Math.Abs(sensor) < 1)
             {
-                format = p.ToString("0.00000E00", culture) + Spaces(3); // 0.00000E-00
+                format = sensor.ToString("0.00000E00", culture) + Spaces(3); // 0.00000E-00
             }
-            else if (Math.Abs(p) < 10)
+            else if (Math.Abs(sensor) < 10)
             {
-                format = p.ToString("0.00000", culture) + Spaces(7); // 0.00000
+                format = sensor.ToString("0.00000", culture) + Spaces(7); // 0.00000
             }
-            else if (Math.Abs(p) < 100)
+            else if (Math.Abs(sensor) < 100)
             {
-                format = p.ToString("00.0000", culture) + Spaces(7); // 00.0000
+                format = sensor.ToString("00.0000", culture) + Spaces(7); // 00.0000
             }
-            else if (Math.Abs(p) < 1000)
+            else if (Math.Abs(sensor) < 1000)
             {
-                format = p.ToString("000.000", culture) + Spaces(7); // 000.000
+                format = sensor.ToString("000.000", culture) + Spaces(7); // 000.000
             }
-            else if (Math.Abs(p) < 10000)
+            else if (Math.Abs(sensor) < 10000)
             {
-                format = p.ToString("0000.00", culture) + Spaces(7); //  0000.00
+                format = sensor.ToString("0000.00", culture) + Spaces(7); //  0000.00
             }
-            else if (Math.Abs(p) < 100000)
+            else if (Math.Abs(sensor) < 100000)
             {
-                format = p.ToString("00000.0", culture) + Spaces(7); // 00000.0
+                format = sensor.ToString("00000.0", culture) + Spaces(7); // 00000.0
             }
-            else if (Math.Abs(p) < 1000000)
+            else if (Math.Abs(sensor) < 1000000)
             {
-                format = p.ToString("000000", culture) + Spaces(7); // 000000
+                format = sensor.ToString("000000", culture) + Spaces(7); // 000000
             }
             else
             {
-                format = p.ToString("0.00000E00", culture) + Spaces(3);
+                format = sensor.ToString("0.00000E00", culture) + Spaces(3);
             }
 
             return format;
