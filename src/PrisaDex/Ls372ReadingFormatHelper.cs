@@ -10,84 +10,84 @@ public static class Ls372ReadingFormatHelper
 
     public static string GenerateTemperatureReadingText(Temperature temperature, int significantDigits, Ls372InputReadingStatus readingStatus)
     {
-        if (readingStatus != 0)
+        if (readingStatus != Ls372InputReadingStatus.Valid)
         {
             return readingStatus.ToString();
         }
-        if ((temperature == null || !((TemperatureBase)temperature).Value.HasValue) ? true : false)
+        if ((temperature == null || !temperature.Value.HasValue) ? true : false)
         {
-            return "--";
+            return NotAvailableValue;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotation(((TemperatureBase)temperature).Value.Value, significantDigits, (EngineeringNotationWithUnitPrefix.OptionFlags)10);
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotation(temperature.Value.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
     }
 
     public static string GenerateTemperatureReadingTextWithUnits(Temperature temperature, int significantDigits, Ls372InputReadingStatus readingStatus)
     {
-        if (readingStatus != 0)
+        if (readingStatus != Ls372InputReadingStatus.Valid)
         {
             return readingStatus.ToString();
         }
-        if ((temperature == null || !((TemperatureBase)temperature).Value.HasValue) ? true : false)
+        if ((temperature == null || !temperature.Value.HasValue) ? true : false)
         {
-            return "--";
+            return NotAvailableValue;
         }
-        EngineeringNotationWithUnitPrefix engineeringNotationWithUnitPrefix = EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(((TemperatureBase)temperature).Value.Value, significantDigits, (EngineeringNotationWithUnitPrefix.OptionFlags)10);
-        string description = ((TemperatureBase)temperature).Units.GetDescription();
+        EngineeringNotationWithUnitPrefix engineeringNotationWithUnitPrefix = EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(temperature.Value.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
+        string description = temperature.Units.GetDescription();
         return $"{engineeringNotationWithUnitPrefix}{description}";
     }
 
     public static EngineeringNotationWithUnitPrefix GenerateTemperatureReadingTextWithUnitPrefix(Temperature temperature, int significantDigits, Ls372InputReadingStatus readingStatus)
     {
-        if (readingStatus != 0)
+        if (readingStatus != Ls372InputReadingStatus.Valid)
         {
             return null;
         }
-        if ((temperature == null || !((TemperatureBase)temperature).Value.HasValue) ? true : false)
+        if ((temperature == null || !temperature.Value.HasValue) ? true : false)
         {
             return null;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(((TemperatureBase)temperature).Value.Value, significantDigits, (EngineeringNotationWithUnitPrefix.OptionFlags)10);
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(temperature.Value.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
     }
 
     public static EngineeringNotationWithUnitPrefix GenerateTemperatureReadingTextWithUnitPrefix(Temperature temperature, int significantDigits)
     {
-        if ((temperature == null || !((TemperatureBase)temperature).Value.HasValue) ? true : false)
+        if ((temperature == null || !temperature.Value.HasValue) ? true : false)
         {
             return null;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(((TemperatureBase)temperature).Value.Value, significantDigits, (EngineeringNotationWithUnitPrefix.OptionFlags)10);
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(temperature.Value.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
     }
 
     public static string GenerateSensorReadingText(double? reading, int significantDigits, Ls372InputReadingStatus readingStatus)
     {
-        if (readingStatus != 0)
+        if (readingStatus != Ls372InputReadingStatus.Valid)
         {
             return readingStatus.ToString();
         }
         if (!reading.HasValue)
         {
-            return "--";
+            return NotAvailableValue;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotation(reading.Value, significantDigits, (EngineeringNotationWithUnitPrefix.OptionFlags)10);
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotation(reading.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
     }
 
     public static string GenerateSensorReadingTextWithUnits(double? reading, int significantDigits, Ls372InputReadingStatus readingStatus)
     {
-        if (readingStatus != 0)
+        if (readingStatus != Ls372InputReadingStatus.Valid)
         {
             return readingStatus.ToString();
         }
         if (!reading.HasValue)
         {
-            return "--";
+            return NotAvailableValue;
         }
-        EngineeringNotationWithUnitPrefix engineeringNotationWithUnitPrefix = EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithUnitPrefix(reading.Value, significantDigits, (EngineeringNotationWithUnitPrefix.OptionFlags)10, "pmnkuµfazyrqMGT");
-        return $"{engineeringNotationWithUnitPrefix}{"Ω"}";
+        EngineeringNotationWithUnitPrefix engineeringNotationWithUnitPrefix = EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithUnitPrefix(reading.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign, "pmnkuµfazyrqMGT");
+        return $"{engineeringNotationWithUnitPrefix}{SensorUnits}";
     }
 
     public static EngineeringNotationWithUnitPrefix GenerateSensorReadingTextWithUnitPrefix(double? reading, int significantDigits, Ls372InputReadingStatus readingStatus)
     {
-        if (readingStatus != 0)
+        if (readingStatus != Ls372InputReadingStatus.Valid)
         {
             return null;
         }
@@ -95,6 +95,6 @@ public static class Ls372ReadingFormatHelper
         {
             return null;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithUnitPrefix(reading.Value, significantDigits, (EngineeringNotationWithUnitPrefix.OptionFlags)10, "pmnkuµfazyrqMGT");
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithUnitPrefix(reading.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign, "pmnkuµfazyrqMGT");
     }
 }
