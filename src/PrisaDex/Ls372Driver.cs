@@ -477,7 +477,7 @@ namespace PrisaDex
             LastInputReadingStatus = new Dictionary<Ls372Channel, Ls372InputReadingStatus>();
             foreach (var channel in ChannelsList)
             {
-                LastInputReadingStatus.Add(channel, (Ls372InputReadingStatus)0);
+                LastInputReadingStatus.Add(channel, Ls372InputReadingStatus.Valid);
             }
 
             LastInputSettleStatus = new Dictionary<Ls372Channel, Ls372InputSettleStatus>();
@@ -780,7 +780,7 @@ namespace PrisaDex
             }
             else
             {
-                var query = $"{SettleStatusQuery};{RampCommand}? {0};{RampCommand}? {1}";
+                var query = $"{SettleStatusQuery};{RampCommand}? {(int)Ls372Heater.Sample};{RampCommand}? {(int)Ls372Heater.Warmup}";
                 response = Query(query)?.Split(';');
             }
 
@@ -870,10 +870,10 @@ namespace PrisaDex
             {
                 response = new[]
                 {
-                    $"{0}",
+                    $"{(byte)Ls372InputReadingStatus.Valid}",
                     FormattableString.Invariant($"{Simulator.GetInputTemperature(Ls372Channel.A).Value}"),
                     FormattableString.Invariant($"{Simulator.GetInputResistanceInOhms(Ls372Channel.A)}"),
-                    $"{0}",
+                    $"{(byte)Ls372InputReadingStatus.Valid}",
                     FormattableString.Invariant($"{Simulator.GetInputTemperature(activeChannel).Value}"),
                     FormattableString.Invariant($"{Simulator.GetInputResistanceInOhms(activeChannel)}"),
                     FormattableString.Invariant($"{Simulator.GetInputQuadratureInOhms(activeChannel)}"),
@@ -968,8 +968,8 @@ namespace PrisaDex
             string[] response;
             if (IsSimulated)
             {
-                var sampleHeaterSimulator = Simulator.AllHeaters[0];
-                var warmupHeaterSimulator = Simulator.AllHeaters[1];
+                var sampleHeaterSimulator = Simulator.AllHeaters[(int)Ls372Heater.Sample];
+                var warmupHeaterSimulator = Simulator.AllHeaters[(int)Ls372Heater.Warmup];
 
                 response = new[]
                 {
@@ -1181,9 +1181,9 @@ namespace PrisaDex
                 return heaterSimulator.ManualOutput;
             }
 
-            var value = $"{HeaterManualOutputCommand}? {(int)heater}";
+            var query = $"{HeaterManualOutputCommand}? {(int)heater}";
 
-            return Query<double>(value);
+            return Query<double>(query);
         }
 
         #endregion
@@ -2014,10 +2014,9 @@ namespace PrisaDex
                     return Simulator.WarmupHeater.WarmupMode;
                 }
 
-                var query = Query(WarmupCommand + "?");
-                var values = query.SplitResponse();
-                var warmupMode = values[0].FromScpi<Ls372WarmupMode>();
-                return warmupMode;
+                var response = Query(WarmupCommand + "?");
+                var values = response.SplitResponse();
+                return values[0].FromScpi<Ls372WarmupMode>();
             }
             set
             {
@@ -2029,8 +2028,8 @@ namespace PrisaDex
                 }
 
                 var warmupMode = ((int)value).ToString();
-                var query = Query(WarmupCommand + "?");
-                var values = query.SplitResponse();
+                var response = Query(WarmupCommand + "?");
+                var values = response.SplitResponse();
                 if (values[0] == warmupMode)
                 {
                     return;
@@ -2052,10 +2051,9 @@ namespace PrisaDex
                     return Simulator.WarmupHeater.WarmupHeaterPercentage;
                 }
 
-                var query = Query(WarmupCommand + "?");
-                var values = query.SplitResponse();
-                var warmupPercentage = values[1].ScpiConvert<double>();
-                return warmupPercentage;
+                var response = Query(WarmupCommand + "?");
+                var values = response.SplitResponse();
+                return values[1].ScpiConvert<double>();
             }
             set
             {
@@ -2067,8 +2065,8 @@ namespace PrisaDex
                 }
 
                 var warmupPercentage = value.ToString(CultureInfo.InvariantCulture);
-                var query = Query(WarmupCommand + "?");
-                var values = query.SplitResponse();
+                var response = Query(WarmupCommand + "?");
+                var values = response.SplitResponse();
                 if (values[1] == warmupPercentage)
                 {
                     return;
@@ -2093,10 +2091,9 @@ namespace PrisaDex
                     return Simulator.StillHeater.StillOutputPercentage;
                 }
 
-                var query = Query(StillCommand + "?");
-                var values = query.SplitResponse();
-                var stillPercentage = values[0].ScpiConvert<double>();
-                return stillPercentage;
+                var response = Query(StillCommand + "?");
+                var values = response.SplitResponse();
+                return values[0].ScpiConvert<double>();
             }
             set
             {
@@ -2108,8 +2105,8 @@ namespace PrisaDex
                 }
 
                 var stillPercentage = value.ToString(CultureInfo.InvariantCulture);
-                var query = Query(StillCommand + "?");
-                var values = query.SplitResponse();
+                var response = Query(StillCommand + "?");
+                var values = response.SplitResponse();
                 if (values[0] == stillPercentage)
                 {
                     return;
@@ -2132,9 +2129,8 @@ namespace PrisaDex
                     return Simulator.SampleHeater.HeaterRange;
                 }
 
-                var response = Query("RANGE? 0");
-                var heaterRange = response.FromScpi<Ls372SampleHeaterRange>();
-                return heaterRange;
+                var response = Query($"{HeaterRangeCommand}? {(int)Ls372Heater.Sample}");
+                return response.FromScpi<Ls372SampleHeaterRange>();
             }
             set
             {
@@ -2145,7 +2141,7 @@ namespace PrisaDex
                     return;
                 }
 
-                var command = $"{HeaterRangeCommand} 0,{(int)value}";
+                var command = $"{HeaterRangeCommand} {(int)Ls372Heater.Sample},{(int)value}";
                 Write(command);
             }
         }
@@ -2161,9 +2157,8 @@ namespace PrisaDex
                     return Simulator.WarmupHeater.HeaterRange != Ls372SampleHeaterRange.Off;
                 }
 
-                var response = Query("RANGE? 1");
-                var enabled = response.FromScpi();
-                return enabled;
+                var response = Query($"{HeaterRangeCommand}? {(int)Ls372Heater.Warmup}");
+                return response.FromScpi();
             }
             set
             {
@@ -2174,7 +2169,7 @@ namespace PrisaDex
                     return;
                 }
 
-                var command = "RANGE 1," + value.ToScpi();
+                var command = $"{HeaterRangeCommand} {(int)Ls372Heater.Warmup}," + value.ToScpi();
                 Write(command);
             }
         }
@@ -2190,9 +2185,8 @@ namespace PrisaDex
                     return Simulator.StillHeater.HeaterRange != Ls372SampleHeaterRange.Off;
                 }
 
-                var response = Query("RANGE? 2");
-                var enabled = response.FromScpi();
-                return enabled;
+                var response = Query($"{HeaterRangeCommand}? {(int)Ls372Heater.Still}");
+                return response.FromScpi();
             }
             set
             {
@@ -2204,7 +2198,7 @@ namespace PrisaDex
                     return;
                 }
 
-                var command = $"{HeaterRangeCommand} 2,{valueConverted}";
+                var command = $"{HeaterRangeCommand} {(int)Ls372Heater.Still},{valueConverted}";
                 Write(command);
             }
         }
@@ -2388,8 +2382,8 @@ namespace PrisaDex
                     };
                 }
 
-                var query = Query(SettleStatusQuery);
-                return query.SplitResponse();
+                var response = Query(SettleStatusQuery);
+                return response.SplitResponse();
             }
         }
         #endregion
@@ -2536,7 +2530,7 @@ namespace PrisaDex
                 return Simulator.GetExcitationFrequency(channel);
             }
 
-            var frequencyChannel = (Ls372Channel)(channel == Ls372Channel.A ? -1 : 0);
+            var frequencyChannel = channel == Ls372Channel.A ? Ls372Channel.A : Ls372Channel.All;
             return Query($"{ExcitationFrequencyCommand}? {frequencyChannel.GetDescription()}").FromScpi<Ls372Frequency>();
         }
 
@@ -2551,7 +2545,7 @@ namespace PrisaDex
                 Simulator.SetExcitationFrequency(channel, frequency);
             }
 
-            var frequencyChannel = (Ls372Channel)(channel == Ls372Channel.A ? -1 : 0);
+            var frequencyChannel = channel == Ls372Channel.A ? Ls372Channel.A : Ls372Channel.All;
             var command = $"{ExcitationFrequencyCommand} {frequencyChannel.GetDescription()},{(int)frequency}";
             Write(command);
         }
@@ -3404,15 +3398,15 @@ namespace PrisaDex
 
         private static class CurrentExcitationParameterTranslator
         {
-            private const int Index = 1;
+            private const int ExcitationRangeIndex = 1;
             private const int DifferenceBetweenInputAndControlChannel = 5;
 
             public static void Translate(string[] response, Ls372Channel channel)
             {
                 if (channel == Ls372Channel.A)
                 {
-                    var excitationRange = int.Parse(response[Index]) + DifferenceBetweenInputAndControlChannel;
-                    response[Index] = excitationRange.ToString();
+                    var excitationRange = int.Parse(response[ExcitationRangeIndex]) + DifferenceBetweenInputAndControlChannel;
+                    response[ExcitationRangeIndex] = excitationRange.ToString();
                 }
             }
 
@@ -3421,7 +3415,7 @@ namespace PrisaDex
                 if (channel == Ls372Channel.A)
                 {
                     excitationRange -= DifferenceBetweenInputAndControlChannel;
-                    values[Index] = excitationRange.ToString();
+                    values[ExcitationRangeIndex] = excitationRange.ToString();
                 }
             }
         }
