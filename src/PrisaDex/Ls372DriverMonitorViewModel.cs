@@ -171,7 +171,7 @@ namespace PrisaDex
                 return;
             }
 
-            var resistanceDataChannelName = Ls372OptionsHelper.GetDataChannelName(primaryChannel.GetDescription(), "Resistance");
+            var resistanceDataChannelName = Ls372OptionsHelper.GetDataChannelName(primaryChannel.GetDescription(), Ls372Driver.ResistanceDataChannelName);
             if (dataChannel.ChannelName != resistanceDataChannelName)
             {
                 return;

@@ -113,12 +113,12 @@ namespace PrisaDex
 
                     var status = model.LastInputReadingStatus[channel];
 
-                    var enwup = Ls372ReadingFormatHelper.GenerateTemperatureReadingTextWithUnitPrefix(lastTemperatureReading, userPreferences.PreferredTemperatureDigits, status);
+                    var formattedTemperature = Ls372ReadingFormatHelper.GenerateTemperatureReadingTextWithUnitPrefix(lastTemperatureReading, userPreferences.PreferredTemperatureDigits, status);
 
-                    if (enwup is null)
+                    if (formattedTemperature is null)
                         return status == Ls372InputReadingStatus.Valid ? "--" : status.GetFlags()?.First().ToString();
 
-                    return enwup.Value;
+                    return formattedTemperature.Value;
                 }
                 catch (Exception ex)
                 {
@@ -141,9 +141,9 @@ namespace PrisaDex
                         return string.Empty;
                     }
 
-                    var enwup = Ls372ReadingFormatHelper.GenerateTemperatureReadingTextWithUnitPrefix(lastTemperatureReading, userPreferences.PreferredTemperatureDigits, model.LastInputReadingStatus[channel]);
+                    var formattedTemperature = Ls372ReadingFormatHelper.GenerateTemperatureReadingTextWithUnitPrefix(lastTemperatureReading, userPreferences.PreferredTemperatureDigits, model.LastInputReadingStatus[channel]);
 
-                    return enwup is null ? string.Empty : enwup.UnitPrefix + lastTemperatureReading.Units.GetDescription();
+                    return formattedTemperature is null ? string.Empty : formattedTemperature.UnitPrefix + lastTemperatureReading.Units.GetDescription();
                 }
                 catch (Exception ex)
                 {
@@ -168,12 +168,12 @@ namespace PrisaDex
 
                     var status = model.LastInputReadingStatus[channel];
 
-                    var enwup = Ls372ReadingFormatHelper.GenerateSensorReadingTextWithUnitPrefix(lastSensorReading, userPreferences.PreferredResistanceDigits, status);
+                    var formattedResistance = Ls372ReadingFormatHelper.GenerateSensorReadingTextWithUnitPrefix(lastSensorReading, userPreferences.PreferredResistanceDigits, status);
 
-                    if (enwup is null)
+                    if (formattedResistance is null)
                         return status == Ls372InputReadingStatus.Valid ? "--" : status.GetFlags()?.First().ToString();
 
-                    return enwup.Value;
+                    return formattedResistance.Value;
                 }
                 catch (Exception ex)
                 {
@@ -196,20 +196,20 @@ namespace PrisaDex
                         return "--";
                     }
 
-                    var sensorEnwup = Ls372ReadingFormatHelper.GenerateSensorReadingTextWithUnitPrefix(lastSensorReading, userPreferences.PreferredResistanceDigits, model.LastInputReadingStatus[channel]);
+                    var formattedResistance = Ls372ReadingFormatHelper.GenerateSensorReadingTextWithUnitPrefix(lastSensorReading, userPreferences.PreferredResistanceDigits, model.LastInputReadingStatus[channel]);
 
-                    if (sensorEnwup is null) return "--";
+                    if (formattedResistance is null) return "--";
 
                     if (channel == Ls372Channel.A)
                     {
-                        return sensorEnwup.Value;
+                        return formattedResistance.Value;
                     }
 
-                    var quadratureReadingInUnitsAfterConversion = GetFormattedQuadrature(lastQuadratureReading, sensorEnwup.UnitPrefix);
+                    var quadratureReadingInUnitsAfterConversion = GetQuadratureInUnitPrefix(lastQuadratureReading, formattedResistance.UnitPrefix);
 
                     var quadratureSign = lastQuadratureReading < 0 ? string.Empty : "+";
 
-                    return $"{sensorEnwup.Value}{quadratureSign}{quadratureReadingInUnitsAfterConversion:F3} j";
+                    return $"{formattedResistance.Value}{quadratureSign}{quadratureReadingInUnitsAfterConversion:F3} j";
                 }
                 catch (Exception ex)
                 {
@@ -232,9 +232,9 @@ namespace PrisaDex
                         return string.Empty;
                     }
 
-                    var enwup = Ls372ReadingFormatHelper.GenerateSensorReadingTextWithUnitPrefix(lastSensorReading, userPreferences.PreferredResistanceDigits, model.LastInputReadingStatus[channel]);
+                    var formattedResistance = Ls372ReadingFormatHelper.GenerateSensorReadingTextWithUnitPrefix(lastSensorReading, userPreferences.PreferredResistanceDigits, model.LastInputReadingStatus[channel]);
 
-                    return enwup is null ? string.Empty : enwup.UnitPrefix + "Ω";
+                    return formattedResistance is null ? string.Empty : formattedResistance.UnitPrefix + Ls372ReadingFormatHelper.SensorUnits;
                 }
                 catch (Exception ex)
                 {
@@ -288,9 +288,9 @@ namespace PrisaDex
                         return "--";
                     }
 
-                    var enwup = Ls372ReadingFormatHelper.GenerateTemperatureReadingTextWithUnitPrefix(lastSetpointReading, userPreferences.PreferredTemperatureDigits);
+                    var formattedSetpoint = Ls372ReadingFormatHelper.GenerateTemperatureReadingTextWithUnitPrefix(lastSetpointReading, userPreferences.PreferredTemperatureDigits);
 
-                    return enwup is null ? "--" : $"{enwup}{lastSetpointReading.Units.GetDescription()}";
+                    return formattedSetpoint is null ? "--" : $"{formattedSetpoint}{lastSetpointReading.Units.GetDescription()}";
                 }
                 catch (Exception ex)
                 {
@@ -370,7 +370,7 @@ namespace PrisaDex
             RaisePropertyChanged(nameof(HeaterRange));
         }
 
-        private double GetFormattedQuadrature(double quadratureReading, string resistanceUnitPrefix)
+        private double GetQuadratureInUnitPrefix(double quadratureReading, string resistanceUnitPrefix)
         {
             double exponentToConvertValueToCurrentUnitPrefix;
 
@@ -424,14 +424,12 @@ namespace PrisaDex
                     throw new ArgumentOutOfRangeException("resistanceUnitPrefix value is out of range.");
             }
 
-            var quadratureNumberAfterConversion = quadratureReading / Math.Pow(10, exponentToConvertValueToCurrentUnitPrefix);
-
-            return quadratureNumberAfterConversion;
+            return quadratureReading / Math.Pow(10, exponentToConvertValueToCurrentUnitPrefix);
         }
 
         private void AttachInputDataChannels()
         {
-            var temperatureDataChannelName = Ls372OptionsHelper.GetDataChannelName(channel.GetDescription(), "Temperature");
+            var temperatureDataChannelName = Ls372OptionsHelper.GetDataChannelName(channel.GetDescription(), Ls372Driver.TemperatureDataChannelName);
 
             temperatureDataChannel = model.DataChannels[temperatureDataChannelName];
 
@@ -440,7 +438,7 @@ namespace PrisaDex
                 Utilities.AddWeakPropertyChangedHandler(temperatureDataChannel, TemperatureDataChannel_PropertyChanged);
             }
 
-            var sensorDataChannelName = Ls372OptionsHelper.GetDataChannelName(channel.GetDescription(), "Resistance");
+            var sensorDataChannelName = Ls372OptionsHelper.GetDataChannelName(channel.GetDescription(), Ls372Driver.ResistanceDataChannelName);
 
             sensorDataChannel = model.DataChannels[sensorDataChannelName];
 
@@ -454,7 +452,7 @@ namespace PrisaDex
                 return;
             }
 
-            var quadratureDataChannelName = Ls372OptionsHelper.GetDataChannelName(channel.GetDescription(), "Quadrature");
+            var quadratureDataChannelName = Ls372OptionsHelper.GetDataChannelName(channel.GetDescription(), Ls372Driver.QuadratureDataChannelName);
 
             quadratureDataChannel = model.DataChannels[quadratureDataChannelName];
 
@@ -595,8 +593,7 @@ namespace PrisaDex
                 return;
             }
 
-            Temperature temperature = (Temperature)temperatureDataChannel.Value;
-            lastTemperatureReading = temperature;
+            lastTemperatureReading = (Temperature)temperatureDataChannel.Value;
 
             RaisePropertyChanged(nameof(TemperatureValue));
             RaisePropertyChanged(nameof(TemperatureUnits));
@@ -637,8 +634,7 @@ namespace PrisaDex
                 return;
             }
 
-            Temperature sampleSetpoint = (Temperature)model.SampleSetpointDataChannel.Value;
-            lastSetpointReading = sampleSetpoint;
+            lastSetpointReading = (Temperature)model.SampleSetpointDataChannel.Value;
 
             RaisePropertyChanged(nameof(SetPointTemperature));
         }
@@ -674,8 +670,7 @@ namespace PrisaDex
                 return;
             }
 
-            Temperature warmupSetpoint = (Temperature)model.WarmupSetpointDataChannel.Value;
-            lastSetpointReading = warmupSetpoint;
+            lastSetpointReading = (Temperature)model.WarmupSetpointDataChannel.Value;
 
             RaisePropertyChanged(nameof(SetPointTemperature));
         }
