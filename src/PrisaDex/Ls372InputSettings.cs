@@ -568,7 +568,7 @@ namespace PrisaDex
         private static Ls372InputSettings GenerateDefaultInputSetting(Ls372Channel channel, string inputName)
         {
             int defaultRangeCurrent = channel == Ls372Channel.A ? 11 : 1;
-            var defaultRangeResistance = (Ls372ResistanceMeasurementRange)(channel == Ls372Channel.A ? 13 : 15);
+            var defaultRangeResistance = channel == Ls372Channel.A ? Ls372ResistanceMeasurementRange.R2kOhm : Ls372ResistanceMeasurementRange.R20kOhm;
 
             return new Ls372InputSettings(channel)
             {

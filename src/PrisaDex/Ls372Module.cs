@@ -69,7 +69,7 @@ public sealed class Ls372Module : IModule
     var ls372Info = new StepNodeInfo(
       typeof(Ls372ConfigurationNode),
       NodeCategory.Maintenance,
-      "PrisaDex 372 AC Resistance Bridge Configuration",
+      Ls372ConfigurationNode.TitleText,
       ls372Description,
       TemperatureGroupName,
       null,

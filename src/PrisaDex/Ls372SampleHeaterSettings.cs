@@ -90,7 +90,7 @@ namespace PrisaDex
 
         public static Ls372SampleHeaterSettings CreateDefaultSettings()
         {
-            var sampleHeaterSettings = new Ls372SampleHeaterSettings
+            return new Ls372SampleHeaterSettings
             {
                 HeaterOutputDisplay = Ls372HeaterOutputDisplay.Current,
                 ApplyHeaterOutputDisplay = false,
@@ -122,7 +122,6 @@ namespace PrisaDex
                 ManualOutput = 0,
                 ApplyManualOutput = false,
             };
-            return sampleHeaterSettings;
         }
 
         public override DeviceSettings Copy()
@@ -147,26 +146,26 @@ namespace PrisaDex
 
         public override bool Equals(object other)
         {
-            var otherAsLs372CoolingStateSettings = other as Ls372SampleHeaterSettings;
-            if (otherAsLs372CoolingStateSettings == null)
+            var otherSampleHeaterSettings = other as Ls372SampleHeaterSettings;
+            if (otherSampleHeaterSettings == null)
             {
                 return false;
             }
-            return base.Equals(otherAsLs372CoolingStateSettings) &&
-                   HeaterRange == otherAsLs372CoolingStateSettings.HeaterRange &&
-                   MathHelper.AreEqual(HeaterResistance, otherAsLs372CoolingStateSettings.HeaterResistance) &&
-                   ApplyHeaterRange == otherAsLs372CoolingStateSettings.ApplyHeaterRange &&
-                   ApplyHeaterResistance == otherAsLs372CoolingStateSettings.ApplyHeaterResistance &&
-                   ControlOnFiltered == otherAsLs372CoolingStateSettings.ControlOnFiltered &&
-                   ApplyControlFilter == otherAsLs372CoolingStateSettings.ApplyControlFilter &&
-                   OutputPolarity == otherAsLs372CoolingStateSettings.OutputPolarity &&
-                   ApplyOutputPolarity == otherAsLs372CoolingStateSettings.ApplyOutputPolarity &&
-                   InputToControlFrom == otherAsLs372CoolingStateSettings.InputToControlFrom &&
-                   ApplyInputToControlFrom == otherAsLs372CoolingStateSettings.ApplyInputToControlFrom &&
-                   MathHelper.AreEqual(ControlLoopProportionalValue, otherAsLs372CoolingStateSettings.ControlLoopProportionalValue) &&
-                   ApplyControlLoopPid == otherAsLs372CoolingStateSettings.ApplyControlLoopPid &&
-                   ControlLoopIntegralInSeconds == otherAsLs372CoolingStateSettings.ControlLoopIntegralInSeconds &&
-                   ControlLoopDerivativeInSeconds == otherAsLs372CoolingStateSettings.ControlLoopDerivativeInSeconds;
+            return base.Equals(otherSampleHeaterSettings) &&
+                   HeaterRange == otherSampleHeaterSettings.HeaterRange &&
+                   MathHelper.AreEqual(HeaterResistance, otherSampleHeaterSettings.HeaterResistance) &&
+                   ApplyHeaterRange == otherSampleHeaterSettings.ApplyHeaterRange &&
+                   ApplyHeaterResistance == otherSampleHeaterSettings.ApplyHeaterResistance &&
+                   ControlOnFiltered == otherSampleHeaterSettings.ControlOnFiltered &&
+                   ApplyControlFilter == otherSampleHeaterSettings.ApplyControlFilter &&
+                   OutputPolarity == otherSampleHeaterSettings.OutputPolarity &&
+                   ApplyOutputPolarity == otherSampleHeaterSettings.ApplyOutputPolarity &&
+                   InputToControlFrom == otherSampleHeaterSettings.InputToControlFrom &&
+                   ApplyInputToControlFrom == otherSampleHeaterSettings.ApplyInputToControlFrom &&
+                   MathHelper.AreEqual(ControlLoopProportionalValue, otherSampleHeaterSettings.ControlLoopProportionalValue) &&
+                   ApplyControlLoopPid == otherSampleHeaterSettings.ApplyControlLoopPid &&
+                   ControlLoopIntegralInSeconds == otherSampleHeaterSettings.ControlLoopIntegralInSeconds &&
+                   ControlLoopDerivativeInSeconds == otherSampleHeaterSettings.ControlLoopDerivativeInSeconds;
         }
 
 

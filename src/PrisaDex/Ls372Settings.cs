@@ -125,7 +125,7 @@ namespace PrisaDex
 
         public Ls372RangeTable RangeTable { get; set; }
 
-        public override string HelpTarget => "Ls372DriverModule";
+        public override string HelpTarget => Ls372Driver.HelpTarget;
 
         public override string HelpContext => Ls372HelpContext;
 
@@ -350,11 +350,11 @@ namespace PrisaDex
                 return false;
             }
 
-            foreach (var availableInputSettings in AvailableInputSettings)
+            foreach (var channelInputSettings in AvailableInputSettings)
             {
-                var seriesNumber = availableInputSettings.Key;
-                var settings = availableInputSettings.Value;
-                var otherSettings = converted.AvailableInputSettings[seriesNumber];
+                var channel = channelInputSettings.Key;
+                var settings = channelInputSettings.Value;
+                var otherSettings = converted.AvailableInputSettings[channel];
                 if (!settings.Equals(otherSettings))
                 {
                     return false;

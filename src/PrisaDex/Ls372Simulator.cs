@@ -228,7 +228,7 @@ namespace PrisaDex
                 // We always need to generate a control input temperature because we use that for simulating the 
                 // temperature of the inputs so that temp change waiters work in the driver
                 var controlInput = GetInputSimulator(SampleHeater.ControlInputChannel);
-                SampleHeater.SimulationTick(controlInput, 2.0);
+                SampleHeater.SimulationTick(controlInput, Ls372Driver.DefaultTemperatureRampRateInKPerSec);
 
                 //Heater outputs: the manual output in open loop; in closed loop, the gain times how far the input is below its setpoint
                 foreach (var heater in AllHeaters)
@@ -271,8 +271,7 @@ namespace PrisaDex
         private void BuildOutputData()
         {
             //Instantiate all heater simulators
-            var allHeaters = new List<Ls372HeaterSimulator>() { SampleHeater, WarmupHeater, StillHeater };
-            AllHeaters = allHeaters;
+            AllHeaters = new List<Ls372HeaterSimulator>() { SampleHeater, WarmupHeater, StillHeater };
         }
 
         ///////////////////////////////////////////////////////////////////////////////////
