@@ -30,7 +30,7 @@ namespace PrisaDex
             base(eventAggregator, globalExecutionService)
         {
             // watch for global user preference changes
-            Utilities.AddWeakPropertyChangedHandler((INotifyPropertyChanged)userPreferences, UserPreferences_PropertyChanged);
+            Utilities.AddWeakPropertyChangedHandler(userPreferences, UserPreferences_PropertyChanged);
 
             InputSettings = new ObservableCollection<Ls372InputSettingsViewModel>();
 
@@ -74,14 +74,14 @@ namespace PrisaDex
             }
             set
             {
-                var v = value ?? false;
+                var newValue = value ?? false;
 
                 if (HasScannerOption)
                 {
-                    ApplyScanMode = ApplyActiveChannel = v;
+                    ApplyScanMode = ApplyActiveChannel = newValue;
                 }
 
-                ApplyEnableCommonModeReduction = v;
+                ApplyEnableCommonModeReduction = newValue;
                 RaisePropertyChanged();
             }
         }

@@ -14,7 +14,7 @@ public class Ls372WarmUpHeaterSettingsViewModel : Ls372OutputSettingsBaseViewMod
         BuildEnumLists();
     }
 
-    public Ls372WarmupHeaterSettings Settings => (Ls372WarmupHeaterSettings)(object)base.Model;
+    public Ls372WarmupHeaterSettings Settings => (Ls372WarmupHeaterSettings)base.Model;
 
     public IReadOnlyCollection<KeyValuePair<string, Enum>> AvailableLs372WarmUpHeaterResistances { get; private set; }
 
@@ -26,18 +26,15 @@ public class Ls372WarmUpHeaterSettingsViewModel : Ls372OutputSettingsBaseViewMod
     {
         get
         {
-            bool? toggleSettingsApplyIsChecked = base.ToggleSettingsApplyIsChecked;
-            if (!toggleSettingsApplyIsChecked.HasValue)
+            if (!base.ToggleSettingsApplyIsChecked.HasValue)
             {
                 return null;
             }
-            toggleSettingsApplyIsChecked = base.ToggleSettingsApplyIsChecked;
-            if (toggleSettingsApplyIsChecked == true && ApplyEnableSetpointRamping && ApplySetpointRampRateInKelvinPerMin && ApplySetpointChangeDelayInSeconds && ApplyHeaterResistance && ApplyMaxCurrent && ApplyUserMaxCurrent && ApplyWarmupMode && ApplyEnableHeater && ApplyInputToControlFrom && ApplyControlLoopPid && ApplyWarmupPercentage)
+            if (base.ToggleSettingsApplyIsChecked == true && ApplyEnableSetpointRamping && ApplySetpointRampRateInKelvinPerMin && ApplySetpointChangeDelayInSeconds && ApplyHeaterResistance && ApplyMaxCurrent && ApplyUserMaxCurrent && ApplyWarmupMode && ApplyEnableHeater && ApplyInputToControlFrom && ApplyControlLoopPid && ApplyWarmupPercentage)
             {
                 return true;
             }
-            toggleSettingsApplyIsChecked = base.ToggleSettingsApplyIsChecked;
-            if (toggleSettingsApplyIsChecked == false && !ApplyEnableSetpointRamping && !ApplySetpointRampRateInKelvinPerMin && !ApplySetpointChangeDelayInSeconds && !ApplyHeaterResistance && !ApplyMaxCurrent && !ApplyUserMaxCurrent && !ApplyWarmupMode && !ApplyEnableHeater && !ApplyInputToControlFrom && !ApplyControlLoopPid && !ApplyWarmupPercentage)
+            if (base.ToggleSettingsApplyIsChecked == false && !ApplyEnableSetpointRamping && !ApplySetpointRampRateInKelvinPerMin && !ApplySetpointChangeDelayInSeconds && !ApplyHeaterResistance && !ApplyMaxCurrent && !ApplyUserMaxCurrent && !ApplyWarmupMode && !ApplyEnableHeater && !ApplyInputToControlFrom && !ApplyControlLoopPid && !ApplyWarmupPercentage)
             {
                 return false;
             }
@@ -91,7 +88,7 @@ public class Ls372WarmUpHeaterSettingsViewModel : Ls372OutputSettingsBaseViewMod
             {
                 Settings.EnableHeater = value;
                 RaisePropertyChanged("EnableHeater");
-                ((ModelBase)Settings).ValidateModel();
+                Settings.ValidateModel();
             }
         }
     }
@@ -109,7 +106,7 @@ public class Ls372WarmUpHeaterSettingsViewModel : Ls372OutputSettingsBaseViewMod
                 Settings.ApplyEnableHeater = value;
                 RaisePropertyChanged("ApplyEnableHeater");
                 ApplySettingPropertyChanged();
-                ((ModelBase)Settings).ValidateModel();
+                Settings.ValidateModel();
             }
         }
     }
@@ -204,7 +201,7 @@ public class Ls372WarmUpHeaterSettingsViewModel : Ls372OutputSettingsBaseViewMod
         }
     }
 
-    public bool CanApplyUserMaxCurrent => MaxCurrent == default(Ls372WarmupHeaterMaxCurrent) && ApplyUserMaxCurrent;
+    public bool CanApplyUserMaxCurrent => MaxCurrent == Ls372WarmupHeaterMaxCurrent.UserSpecified && ApplyUserMaxCurrent;
 
     public Ls372WarmupMode WarmupMode
     {

@@ -53,7 +53,7 @@ namespace PrisaDex.Validators {
 
             RuleFor(inputSettings => inputSettings.ExcitationMode)
                 .Must(mode => mode == SourceMode.Current)
-                .WithMessage(mode => $"Control input channels must use current excitation.")
+                .WithMessage(settings => $"Control input channels must use current excitation.")
                 .When(settings => settings.ApplyRangeGroup && settings.IsControlChannel);
 
             RuleFor(inputSettings => inputSettings)

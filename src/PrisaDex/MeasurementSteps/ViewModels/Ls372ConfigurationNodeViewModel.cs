@@ -39,12 +39,12 @@ namespace PrisaDex.MeasurementSteps.ViewModels {
 
         public override string HelpTarget {
             get {
-                return "Ls372DriverModule";
+                return Ls372Driver.HelpTarget;
             }
         }
         public override string HelpContext {
             get {
-                return "Ls372Settings.html";
+                return Ls372Settings.Ls372HelpContext;
             }
         }
 
