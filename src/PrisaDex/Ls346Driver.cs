@@ -935,8 +935,6 @@ namespace PrisaDex
                 throw new ArgumentOutOfRangeException(nameof(rateInDegreesPerMinute), $"Rate parameter must be greater or equal to zero");
             }
 
-            var scpiEnable = enable.ToScpi();
-
             if (this.IsSimulated)
             {
                 var outputSimulator = this.Simulator.Outputs[outputChannel];
@@ -945,7 +943,7 @@ namespace PrisaDex
             }
             else
             {
-                this.Write(FormattableString.Invariant($"RAMP {outputChannel},{scpiEnable},{rateInDegreesPerMinute}"));
+                this.Write(FormattableString.Invariant($"RAMP {outputChannel},{enable.ToScpi()},{rateInDegreesPerMinute}"));
             }
         }
 
@@ -985,8 +983,7 @@ namespace PrisaDex
 
             if (this.IsSimulated)
             {
-                var outputSimulator = this.Simulator.Outputs[outputChannel];
-                outputSimulator.ManualOutputPercentage = percentage;
+                this.Simulator.Outputs[outputChannel].ManualOutputPercentage = percentage;
             }
             else
             {
@@ -1007,8 +1004,7 @@ namespace PrisaDex
 
             if (this.IsSimulated)
             {
-                var outputSimulator = this.Simulator.Outputs[outputChannel];
-                return outputSimulator.HeaterStatus;
+                return this.Simulator.Outputs[outputChannel].HeaterStatus;
             }
 
             return this.QueryHeaterStatus(outputChannel);
@@ -1776,11 +1772,10 @@ namespace PrisaDex
                 response =>
                 {
                     var parts = response.Split(',');
-                    var serialNum = parts[1].Trim('\"');
                     curve = new Curve
                     {
                         Name = parts[0].Trim('\"'),
-                        SerialNumber = serialNum,
+                        SerialNumber = parts[1].Trim('\"'),
                         Format = parts[2].FromScpi<CurveFormats>(),
                         Limit = parts[3],
                     };
@@ -1791,7 +1786,7 @@ namespace PrisaDex
             {
                 curveQuery.RegisterQuery(
                     $"CRVPT? {location},{i + 1}",
-                    result => ParseCurveHelper(curve, result),
+                    result => ParseCurvePoint(curve, result),
                     () => { });
             }
 
@@ -1820,9 +1815,9 @@ namespace PrisaDex
                 }
             }
 
-            void ParseCurveHelper(Curve targetCurve, string curveResponses)
+            void ParseCurvePoint(Curve targetCurve, string curvePointResponse)
             {
-                var values = curveResponses.Split(',');
+                var values = curvePointResponse.Split(',');
                 var breakpoint = new Breakpoint(ScpiUtilities.ScpiConvert<double>(values[0]), ScpiUtilities.ScpiConvert<double>(values[1]));
                 targetCurve.Breakpoints.Add(breakpoint);
             }
@@ -1881,7 +1876,7 @@ namespace PrisaDex
                 if (i % 10 == 0)
                 {
                     var progress = (double)i / curve.Breakpoints.Count;
-                    queryBuilder.RegisterQuery("*OPC?", r => progressCallback(progress), () => { });
+                    queryBuilder.RegisterQuery("*OPC?", _ => progressCallback(progress), () => { });
                 }
 
                 i++;
@@ -2044,7 +2039,7 @@ namespace PrisaDex
                 while (this.GetControlState(outputChannel) == TemperatureControlState.RampingToSetpoint)
                 {
                     this.Log("==>Waiting for setpoint ramp", Category.Debug);
-                    Task.Delay(TimeSpan.FromMilliseconds(250), token).Wait(token);
+                    Task.Delay(TimeSpan.FromMilliseconds(DefaultStatusPollInterval), token).Wait(token);
                 }
 
                 this.Log("==>Setpoint ramp task done", Category.Debug);
@@ -2054,7 +2049,7 @@ namespace PrisaDex
                 while (this.GetIsTemperatureRamping(outputChannel.ToString()))
                 {
                     this.Log("==>Waiting to get to and settle at setpoint", Category.Debug);
-                    Task.Delay(TimeSpan.FromMilliseconds(250), token).Wait(token);
+                    Task.Delay(TimeSpan.FromMilliseconds(DefaultStatusPollInterval), token).Wait(token);
                 }
 
                 this.Log("==>At setpoint", Category.Debug);
@@ -2476,8 +2471,8 @@ namespace PrisaDex
             // Check if we've been inside the band long enough to consider this setpoint really settled
             // The minimum assertion time is specifically how long the temperature stays inside the setpoint +/- the settle band
             // before the controller considers the temperature settled.
-            var inMilliseconds = this.timer.Interval.TotalMilliseconds * settle.MinimumAssertionTimeIterationCount++;
-            var actualMinAssertTimeInSeconds = inMilliseconds / 1000.0;
+            var assertionTimeInMilliseconds = this.timer.Interval.TotalMilliseconds * settle.MinimumAssertionTimeIterationCount++;
+            var actualMinAssertTimeInSeconds = assertionTimeInMilliseconds / 1000.0;
             if (actualMinAssertTimeInSeconds <= settle.MinimumAssertionTimeInSeconds)
             {
                 this.Log(
@@ -2543,10 +2538,10 @@ namespace PrisaDex
                 throw new InstrumentCommunicationException(this.Name, $"Invalid response to TLIMIT? query. Error parsing response to double. Response = \"{response}\"");
             }
 
-            var inputSettings = this.Inputs[inputChannel];
+            var input = this.Inputs[inputChannel];
 
             // Set to K for diodes
-            var units = inputSettings.ReadingType == Ls346ReadingType.Temperature ? inputSettings.ConfiguredInputUnits.ToTemperatureUnits() : TemperatureUnits.Kelvin;
+            var units = input.ReadingType == Ls346ReadingType.Temperature ? input.ConfiguredInputUnits.ToTemperatureUnits() : TemperatureUnits.Kelvin;
             
             return new Temperature(result, TemperatureUnits.Kelvin).ConvertTo(units);
         }
@@ -2717,7 +2712,7 @@ namespace PrisaDex
         {
             this.communicationsErrorCount++;
 
-            bool disconnect = this.communicationsErrorCount > 3;
+            bool disconnect = this.communicationsErrorCount > CommunicationsErrorAllowedCount;
 
             string disconnectMessage;
 
@@ -2758,8 +2753,8 @@ namespace PrisaDex
 
             if (isSetPointRampCompleted == false)
             {
-                var temp = this.GetTemperature(inputChannel);
-                this.Log($"Output {outputStatusItem.Key} setpoint is ramping (current temperature = {temp})", Category.Debug);
+                var temperature = this.GetTemperature(inputChannel);
+                this.Log($"Output {outputStatusItem.Key} setpoint is ramping (current temperature = {temperature})", Category.Debug);
                 return;
             }
 
@@ -2817,8 +2812,8 @@ namespace PrisaDex
         {
             foreach (var outputControlStatus in this.outputControlStatuses)
             {
-                var lookupName = $"Output {outputControlStatus.Key}";
-                var channels = outputControlStatus.Value.CreateDataChannels(this.Name, lookupName, DefaultStatusPollInterval);
+                var outputName = $"Output {outputControlStatus.Key}";
+                var channels = outputControlStatus.Value.CreateDataChannels(this.Name, outputName, DefaultStatusPollInterval);
                 foreach (var dataChannel in channels)
                 {
                     this.DataChannels.Add(dataChannel.ChannelName, dataChannel);
@@ -2830,15 +2825,15 @@ namespace PrisaDex
         {
             foreach (var sensor in this.ValidInputChannels)
             {
-                var tempChannel = new DataChannel(
+                var temperatureChannel = new DataChannel(
                     this.Name,
                     FormatDataChannelName(sensor, TemperatureDataChannelName),
                     "Measured temperature",
                     DataType.Celsius,
                     DefaultStatusPollInterval);
 
-                tempChannel.IsDefault = sensor == this.DefaultTemperatureSensor;
-                this.DataChannels.Add(tempChannel.ChannelName, tempChannel);
+                temperatureChannel.IsDefault = sensor == this.DefaultTemperatureSensor;
+                this.DataChannels.Add(temperatureChannel.ChannelName, temperatureChannel);
 
                 var sensorChannel = new DataChannel(
                     this.Name,
@@ -2849,48 +2844,48 @@ namespace PrisaDex
 
                 this.DataChannels.Add(sensorChannel.ChannelName, sensorChannel);
 
-                var setPointTemp = new DataChannel(
+                var setPointChannel = new DataChannel(
                     this.Name,
                     FormatDataChannelName(sensor, SetPointDataChannelName),
                     "Temperature setpoint",
                     DataType.Celsius,
                     DefaultStatusPollInterval);
 
-                this.DataChannels.Add(setPointTemp.ChannelName, setPointTemp);
+                this.DataChannels.Add(setPointChannel.ChannelName, setPointChannel);
 
-                var rampTemp = new DataChannel(
+                var rampSetPointChannel = new DataChannel(
                     this.Name,
                     FormatDataChannelName(sensor, RampSetPointDataChannelName),
                     "Temperature ramp setpoint",
                     DataType.Celsius,
                     DefaultStatusPollInterval);
 
-                this.DataChannels.Add(rampTemp.ChannelName, rampTemp);
+                this.DataChannels.Add(rampSetPointChannel.ChannelName, rampSetPointChannel);
 
-                var heaterPct = new DataChannel(
+                var heaterPowerChannel = new DataChannel(
                     this.Name,
                     FormatDataChannelName(sensor, HeaterPowerDataChannelName),
                     "Heater power as %",
                     DataType.Double,
                     DefaultStatusPollInterval);
 
-                this.DataChannels.Add(heaterPct.ChannelName, heaterPct);
+                this.DataChannels.Add(heaterPowerChannel.ChannelName, heaterPowerChannel);
 
-                var heaterRange = new DataChannel(
+                var heaterRangeChannel = new DataChannel(
                     this.Name,
                     FormatDataChannelName(sensor, HeaterRangeDataChannelName),
                     "Heater range.  0 = Off, 1 = High, 2 = Low or off",
                     DataType.Long,
                     DefaultStatusPollInterval);
 
-                this.DataChannels.Add(heaterRange.ChannelName, heaterRange);
+                this.DataChannels.Add(heaterRangeChannel.ChannelName, heaterRangeChannel);
             }
         }
 
         private ReadOnlyCollection<string> BuildValidInputChannelsList()
         {
             // Add the temperature diode inputs
-            var inputChannels = Ls346Settings.BaseInputSettings.Select(k => k.Input.ToString()).ToList();
+            var inputChannels = Ls346Settings.BaseInputSettings.Select(inputSettings => inputSettings.Input.ToString()).ToList();
 
             void InitializeOptionCardInputs(Ls346Slot slot)
             {
@@ -2960,7 +2955,7 @@ namespace PrisaDex
 
         private ReadOnlyCollection<int> BuildValidOutputChannelsList()
         {
-            var outputChannels = this.Ls346Settings.AvailableOutputSettings.Select(s => GetOutputChannelNumber(((int)s.Output).ToString())).ToList();
+            var outputChannels = this.Ls346Settings.AvailableOutputSettings.Select(s => (int)s.Output).ToList();
             return new ReadOnlyCollection<int>(outputChannels);
         }
 
