@@ -349,12 +349,12 @@ namespace PrisaDex.Zenneria
                 return;
             }
 
-            TemperatureDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), "Temperature")];
-            SensorDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), "Sensor")];
-            SetpointDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), "Setpoint temperature")];
-            RampSetpointDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), "Ramp setpoint temperature")];
-            HeaterRangeDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), "Heater range")];
-            HeaterPowerDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), "Heater %")];
+            TemperatureDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), Ls346Driver.TemperatureDataChannelName)];
+            SensorDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), Ls346Driver.SensorDataChannelName)];
+            SetpointDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), Ls346Driver.SetPointDataChannelName)];
+            RampSetpointDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), Ls346Driver.RampSetPointDataChannelName)];
+            HeaterRangeDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), Ls346Driver.HeaterRangeDataChannelName)];
+            HeaterPowerDataChannel = dataChannels[Ls346Driver.FormatDataChannelName(Channel.ToString(), Ls346Driver.HeaterPowerDataChannelName)];
         }
     }
 }

@@ -26,10 +26,10 @@ namespace PrisaDex.Zenneria
             ActualTemperature = DefaultActualTemperature;
             TemperatureLimit = new Temperature(DefaultTemperatureLimit, settings.Units.ToTemperatureUnits());
 
-            string temperatureChannelName = Ls346Driver.FormatDataChannelName(InputChannel.ToString(), "Temperature");
+            string temperatureChannelName = Ls346Driver.FormatDataChannelName(InputChannel.ToString(), Ls346Driver.TemperatureDataChannelName);
             temperatureDataChannel = dataChannels[temperatureChannelName];
 
-            string sensorChannelName = Ls346Driver.FormatDataChannelName(InputChannel.ToString(), "Sensor");
+            string sensorChannelName = Ls346Driver.FormatDataChannelName(InputChannel.ToString(), Ls346Driver.SensorDataChannelName);
             sensorDataChannel = dataChannels[sensorChannelName];
         }
 

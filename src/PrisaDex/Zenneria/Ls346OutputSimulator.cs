@@ -17,7 +17,7 @@ namespace PrisaDex.Zenneria
 
         private const double HeaterPercentIncrement = 2.3;
 
-        private const double DefaultTemperatureRampRateInDegreesPerTimerInterval = (double) 1 / 10;
+        private const double DefaultTemperatureRampRateInDegreesPerTimerInterval = 1.0 / 10;
         private const Ls346OutputMode DefaultOutputMode = Ls346OutputMode.ClosedLoopPid;
         private const Ls346HeaterRange DefaultHeaterRange = Ls346HeaterRange.High;
         private const double DefaultPidGain = 20;
@@ -258,10 +258,10 @@ namespace PrisaDex.Zenneria
                 tickLock = true;
 
                 var temperatureRampRateInDegreesPerTimerInterval =
-                    TemperatureRampRateInDegreesPerTimerInterval * 500 / 1000;
+                    TemperatureRampRateInDegreesPerTimerInterval * Ls346Simulator.TimerIntervalInMilliseconds / 1000;
 
 
-                var ramprate = SetPointRampRateInDegreesPerMinute * 500 / 60000;
+                var ramprate = SetPointRampRateInDegreesPerMinute * Ls346Simulator.TimerIntervalInMilliseconds / 60000;
 
                 var currentActualTemperature = AssociatedInput.ActualTemperature;
 
@@ -293,11 +293,11 @@ namespace PrisaDex.Zenneria
                 }
                 else
                 {
-                    var incrementor = IsActivelyControlling && currentActualTemperature < temperatureSetPoint
+                    var temperatureStep = IsActivelyControlling && currentActualTemperature < temperatureSetPoint
                         ? temperatureRampRateInDegreesPerTimerInterval
                         : -temperatureRampRateInDegreesPerTimerInterval;
 
-                    var nextTemperature = currentActualTemperature + incrementor;
+                    var nextTemperature = currentActualTemperature + temperatureStep;
 
                     // ensure don't go below base temperature
                     AssociatedInput.ActualTemperature = nextTemperature >= baseTemperature ? nextTemperature : baseTemperature;
@@ -348,13 +348,13 @@ namespace PrisaDex.Zenneria
         /// <param name="dataChannels">The data channels.</param>
         private void MapDataChannels(IReadOnlyDictionary<string, DataChannel> dataChannels)
         {
-            var dataChannelName = Ls346Driver.FormatDataChannelName(AssociatedInput.InputChannel.ToString(), "Setpoint temperature");
+            var dataChannelName = Ls346Driver.FormatDataChannelName(AssociatedInput.InputChannel.ToString(), Ls346Driver.SetPointDataChannelName);
             setpointDataChannel = dataChannels[dataChannelName];
-            dataChannelName = Ls346Driver.FormatDataChannelName(AssociatedInput.InputChannel.ToString(), "Ramp setpoint temperature");
+            dataChannelName = Ls346Driver.FormatDataChannelName(AssociatedInput.InputChannel.ToString(), Ls346Driver.RampSetPointDataChannelName);
             rampSetpointDataChannel = dataChannels[dataChannelName];
-            dataChannelName = Ls346Driver.FormatDataChannelName(AssociatedInput.InputChannel.ToString(), "Heater range");
+            dataChannelName = Ls346Driver.FormatDataChannelName(AssociatedInput.InputChannel.ToString(), Ls346Driver.HeaterRangeDataChannelName);
             heaterRangeDataChannel = dataChannels[dataChannelName];
-            dataChannelName = Ls346Driver.FormatDataChannelName(AssociatedInput.InputChannel.ToString(), "Heater %");
+            dataChannelName = Ls346Driver.FormatDataChannelName(AssociatedInput.InputChannel.ToString(), Ls346Driver.HeaterPowerDataChannelName);
             heaterPowerDataChannel = dataChannels[dataChannelName];
         }
 

@@ -26,7 +26,7 @@ namespace PrisaDex.Zenneria
       this.Inputs = new Dictionary<string, Ls346InputSimulator>();
       this.Outputs = new Dictionary<int, Ls346OutputSimulator>();
       this.timer.Tick += this.Timer_Tick;
-      this.timer.Interval = TimeSpan.FromMilliseconds(500.0);
+      this.timer.Interval = TimeSpan.FromMilliseconds(TimerIntervalInMilliseconds);
     }
 
     public static double RandomNumber
@@ -65,8 +65,8 @@ namespace PrisaDex.Zenneria
 
     public string GetOutputMode(int outputChannel)
     {
-      Ls346OutputSimulator lS346OutputSimulator;
-      return !this.Outputs.TryGetValue(outputChannel, out lS346OutputSimulator) ? "0,0,0" : lS346OutputSimulator.GetOutputMode;
+      Ls346OutputSimulator outputSimulator;
+      return !this.Outputs.TryGetValue(outputChannel, out outputSimulator) ? "0,0,0" : outputSimulator.GetOutputMode;
     }
 
     public void Dispose()
@@ -93,11 +93,11 @@ namespace PrisaDex.Zenneria
       }
       // An output paired with no input takes, in order, one of the inputs that no output names; with none left, it is not simulated.
       List<Ls346InputSimulator> freeInputs = this.Inputs.Where(input => this.settings.AvailableOutputSettings.All(output => output.Input.ToString() != input.Key)).Select(input => input.Value).ToList();
-      int num = 0;
+      int freeInputIndex = 0;
       this.Outputs.Clear();
       foreach (Ls346OutputSettings availableOutputSetting in this.settings.AvailableOutputSettings)
       {
-        Ls346InputSimulator controlInput = this.Inputs.GetValueOrDefault(availableOutputSetting.Input.ToString()) ?? freeInputs.ElementAtOrDefault(num++);
+        Ls346InputSimulator controlInput = this.Inputs.GetValueOrDefault(availableOutputSetting.Input.ToString()) ?? freeInputs.ElementAtOrDefault(freeInputIndex++);
         if (controlInput == null)
           continue;
         this.Outputs.Add((int) availableOutputSetting.Output, new Ls346OutputSimulator(availableOutputSetting, controlInput, dataChannels));

@@ -153,14 +153,14 @@ namespace PrisaDex.Zenneria
 
                 void BuildBreakpoints()
                 {
-                    var currentSensorValue = endingTemperature;
-                    var sensorValueIncrement = (endingTemperature - startingTemperature) / (numberOfPoints - 1);
+                    var currentTemperature = endingTemperature;
+                    var temperatureStep = (endingTemperature - startingTemperature) / (numberOfPoints - 1);
                     for (var i = 1; i < numberOfPoints; i++)
                     {
-                        var breakpoint = new Breakpoint(i * .01, currentSensorValue);
+                        var breakpoint = new Breakpoint(i * .01, currentTemperature);
                         curve.Breakpoints.Add(breakpoint);
 
-                        currentSensorValue -= sensorValueIncrement;
+                        currentTemperature -= temperatureStep;
                     }
 
                     curve.Breakpoints.Add(new Breakpoint(.01 * numberOfPoints, startingTemperature));
