@@ -430,7 +430,7 @@ public sealed class Ls346MonitorService : ILs346MonitorService
                         UpdateChannelIfNeeded(output.Value.Input.HeaterPowerDataChannel, output.Value.PercentOutput);
                     }, () => { });
 
-                if ((int)output.Value.Channel > 4 && output.Value.OutputMode == Ls346OutputMode.MonitorOut)
+                if (output.Value.Channel > Ls346OutputChannel.Heater4 && output.Value.OutputMode == Ls346OutputMode.MonitorOut)
                 {
                     dynamicQueryBuilder.RegisterQuery($"ANALOG? {output.Key}",
                         response =>
@@ -456,7 +456,7 @@ public sealed class Ls346MonitorService : ILs346MonitorService
                         }, () => { });
                 }
 
-                if ((int)output.Value.Channel <= 4)
+                if (output.Value.Channel <= Ls346OutputChannel.Heater4)
                 {
                     dynamicQueryBuilder.RegisterQuery($"HTRSET? {output.Key}",
                         response =>

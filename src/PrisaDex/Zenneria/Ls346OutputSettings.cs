@@ -518,8 +518,7 @@ namespace PrisaDex.Zenneria
         /// <returns></returns>
         protected override ValidationResult Validate()
         {
-            var validationResult = ValidateModelDelegate != null ? ValidateModelDelegate.Invoke() : new ValidationResult();
-            return validationResult;
+            return ValidateModelDelegate != null ? ValidateModelDelegate.Invoke() : new ValidationResult();
         }
 
         #endregion

@@ -68,7 +68,7 @@ namespace PrisaDex.Zenneria
             get => synchronousSettingsEnabled;
             set
             {
-                void InitializeOptionCardInputs( Ls346Slot slot )
+                void PropagateToOptionCardInputs( Ls346Slot slot )
                 {
                     Ls346OptionCard optionCard;
                     switch ( slot )
@@ -92,7 +92,7 @@ namespace PrisaDex.Zenneria
                     switch ( optionCard )
                     {
                         case Ls346OptionCard.Scanner when SelectedOptionCards[slot] is Ls346ScannerOptionCard scanner:
-                            InitializeScannerCardInputs( scanner );
+                            PropagateToScannerCardInputs( scanner );
                             break;
 
                         case Ls346OptionCard.Scanner:
@@ -107,18 +107,18 @@ namespace PrisaDex.Zenneria
                     }
                 }
 
-                void InitializeScannerCardInputs( Ls346OptionCardBase card )
+                void PropagateToScannerCardInputs( Ls346OptionCardBase card )
                 {
                     foreach (var inputSettings in card.InputSettingsCollection)
                     {
                         if (inputSettings is Ls346TemperatureInputSettings temperatureInputSettings)
                         {
-                            InitializeTemperatureInput( temperatureInputSettings );
+                            PropagateToTemperatureInput( temperatureInputSettings );
                         }
                     }
                 }
 
-                void InitializeTemperatureInput( Ls346TemperatureInputSettings temperatureInputSettings )
+                void PropagateToTemperatureInput( Ls346TemperatureInputSettings temperatureInputSettings )
                 {
                     if( temperatureInputSettings is ISynchronousSettings synchronousSettings )
                     {
@@ -131,7 +131,7 @@ namespace PrisaDex.Zenneria
                 {
                     foreach ( Ls346TemperatureInputSettings temperatureInputSettings in BaseInputSettings )
                     {
-                        InitializeTemperatureInput( temperatureInputSettings );
+                        PropagateToTemperatureInput( temperatureInputSettings );
                     }
                 }
 
@@ -146,10 +146,10 @@ namespace PrisaDex.Zenneria
                     }
                 }
 
-                InitializeOptionCardInputs( Ls346Slot.E );
-                InitializeOptionCardInputs( Ls346Slot.F );
-                InitializeOptionCardInputs( Ls346Slot.G );
-                InitializeOptionCardInputs( Ls346Slot.H );
+                PropagateToOptionCardInputs( Ls346Slot.E );
+                PropagateToOptionCardInputs( Ls346Slot.F );
+                PropagateToOptionCardInputs( Ls346Slot.G );
+                PropagateToOptionCardInputs( Ls346Slot.H );
             }
         }
 
@@ -158,7 +158,7 @@ namespace PrisaDex.Zenneria
             get => isDriverConnected;
             set
             {
-                void InitializeOptionCardInputs( Ls346Slot slot )
+                void PropagateToOptionCardInputs( Ls346Slot slot )
                 {
                     Ls346OptionCard optionCard;
                     switch ( slot )
@@ -182,7 +182,7 @@ namespace PrisaDex.Zenneria
                     switch ( optionCard )
                     {
                         case Ls346OptionCard.Scanner when SelectedOptionCards[slot] is Ls346ScannerOptionCard scanner:
-                            InitializeScannerCardInputs( scanner );
+                            PropagateToScannerCardInputs( scanner );
                             break;
 
                         case Ls346OptionCard.Scanner:
@@ -197,18 +197,18 @@ namespace PrisaDex.Zenneria
                     }
                 }
 
-                void InitializeScannerCardInputs( Ls346OptionCardBase card )
+                void PropagateToScannerCardInputs( Ls346OptionCardBase card )
                 {
                     foreach (var inputSettings in card.InputSettingsCollection)
                     {
                         if (inputSettings is Ls346TemperatureInputSettings temperatureInputSettings)
                         {
-                            InitializeTemperatureInput( temperatureInputSettings );
+                            PropagateToTemperatureInput( temperatureInputSettings );
                         }
                     }
                 }
 
-                void InitializeTemperatureInput( Ls346TemperatureInputSettings temperatureInputSettings )
+                void PropagateToTemperatureInput( Ls346TemperatureInputSettings temperatureInputSettings )
                 {
                     if( temperatureInputSettings is ISynchronousSettings synchronousSettings )
                     {
@@ -224,7 +224,7 @@ namespace PrisaDex.Zenneria
                 {
                     foreach ( Ls346TemperatureInputSettings temperatureInputSettings in BaseInputSettings )
                     {
-                        InitializeTemperatureInput( temperatureInputSettings );
+                        PropagateToTemperatureInput( temperatureInputSettings );
                     }
                 }
 
@@ -239,10 +239,10 @@ namespace PrisaDex.Zenneria
                     }
                 }
 
-                InitializeOptionCardInputs( Ls346Slot.E );
-                InitializeOptionCardInputs( Ls346Slot.F );
-                InitializeOptionCardInputs( Ls346Slot.G );
-                InitializeOptionCardInputs( Ls346Slot.H );
+                PropagateToOptionCardInputs( Ls346Slot.E );
+                PropagateToOptionCardInputs( Ls346Slot.F );
+                PropagateToOptionCardInputs( Ls346Slot.G );
+                PropagateToOptionCardInputs( Ls346Slot.H );
 
             }
         }
@@ -465,8 +465,7 @@ namespace PrisaDex.Zenneria
                 {
                     if (pair.Value != null)
                     {
-                        var copyCard = pair.Value.Copy();
-                        copy.SelectedOptionCardsDictionary[pair.Key] = copyCard;
+                        copy.SelectedOptionCardsDictionary[pair.Key] = pair.Value.Copy();
                     }
                 }
             }
@@ -528,15 +527,15 @@ namespace PrisaDex.Zenneria
 
             bool CheckOptionCardInputSettings( Ls346Slot slot )
             {
-                var selectedSettings = SelectedOptionCards[slot];
-                var otherSettings2 = otherSettings.SelectedOptionCards[slot];
+                var selectedCard = SelectedOptionCards[slot];
+                var otherCard = otherSettings.SelectedOptionCards[slot];
 
-                if( selectedSettings == null )
+                if( selectedCard == null )
                 {
-                    return otherSettings2 == null;
+                    return otherCard == null;
                 }
 
-                return selectedSettings.Equals( otherSettings2 );
+                return selectedCard.Equals( otherCard );
             }
 
             if( otherSettings == null )
@@ -654,7 +653,7 @@ namespace PrisaDex.Zenneria
             List<Ls346TemperatureInputSettings> CreateDefaultInputSettings()
             {
                 var channels = Enum.GetValues(typeof(Ls346InputChannel)).Cast<Ls346InputChannel>()
-                    .Where(channel => (int)channel < 10).ToList();
+                    .Where(channel => channel < Ls346InputChannel.E1).ToList();
 
                 channels.Remove(Ls346InputChannel.None);
 
@@ -666,10 +665,10 @@ namespace PrisaDex.Zenneria
 
             List<Ls346OutputSettings> CreateDefaultOutputSettings()
             {
-                var outputSettings = Enum.GetValues(typeof(Ls346OutputChannel)).Cast<Ls346OutputChannel>().ToList();
+                var outputChannels = Enum.GetValues(typeof(Ls346OutputChannel)).Cast<Ls346OutputChannel>().ToList();
 
                 var settings = new List<Ls346OutputSettings>(10);
-                foreach (var outputChannel in outputSettings)
+                foreach (var outputChannel in outputChannels)
                 {
                     settings.Add(new Ls346OutputSettings(outputChannel));
                 }
@@ -720,7 +719,7 @@ namespace PrisaDex.Zenneria
             const int defaultTcpIpPort = 7777;  
             const byte defaultLineTermination = 10;
             const int baudRate = 921600;
-            const short Word8 = 8;
+            const short dataBits = 8;
 
             var gpibSettings = new GpibSettings
             {
@@ -735,7 +734,7 @@ namespace PrisaDex.Zenneria
             {
                 Port = defaultSerialPort ,
                 BaudRate = baudRate ,
-                DataBits = Word8 ,
+                DataBits = dataBits ,
                 StopBits = default( Ivi.Visa.SerialStopBitsMode ) ,
                 Parity = Ivi.Visa.SerialParity.None ,
                 TerminationCharacter = defaultLineTermination ,

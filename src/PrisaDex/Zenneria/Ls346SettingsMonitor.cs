@@ -121,13 +121,13 @@ namespace PrisaDex.Zenneria
                 }
                 
                 // Option Card Inputs
-                HandleOptionCardSettingsPropertyChanged(Ls346Slot.E);
-                HandleOptionCardSettingsPropertyChanged(Ls346Slot.F);
-                HandleOptionCardSettingsPropertyChanged(Ls346Slot.G);
-                HandleOptionCardSettingsPropertyChanged(Ls346Slot.H);
+                SubscribeToOptionCardSettings(Ls346Slot.E);
+                SubscribeToOptionCardSettings(Ls346Slot.F);
+                SubscribeToOptionCardSettings(Ls346Slot.G);
+                SubscribeToOptionCardSettings(Ls346Slot.H);
             }
 
-            void HandleOptionCardSettingsPropertyChanged(Ls346Slot slot)
+            void SubscribeToOptionCardSettings(Ls346Slot slot)
             {
                 Ls346OptionCard optionCard;
 
@@ -157,7 +157,7 @@ namespace PrisaDex.Zenneria
                             break;
                         }
 
-                        HandleScannerCardSettingsPropertyChanged(scannerCard);
+                        SubscribeToScannerCardSettings(scannerCard);
 
                         break;
                     case Ls346OptionCard.None:
@@ -170,7 +170,7 @@ namespace PrisaDex.Zenneria
                 }
             }
 
-            void HandleScannerCardSettingsPropertyChanged(Ls346OptionCardBase scannerCard)
+            void SubscribeToScannerCardSettings(Ls346OptionCardBase scannerCard)
             {
                 foreach (Ls346InputSettingsBase inputSettings in scannerCard.InputSettingsCollection)
                 {
@@ -207,13 +207,13 @@ namespace PrisaDex.Zenneria
                 }
 
                 // Input Option Cards
-                HandleOptionCardSettingsPropertyChanged(Ls346Slot.E);
-                HandleOptionCardSettingsPropertyChanged(Ls346Slot.F);
-                HandleOptionCardSettingsPropertyChanged(Ls346Slot.G);
-                HandleOptionCardSettingsPropertyChanged(Ls346Slot.H);
+                UnsubscribeFromOptionCardSettings(Ls346Slot.E);
+                UnsubscribeFromOptionCardSettings(Ls346Slot.F);
+                UnsubscribeFromOptionCardSettings(Ls346Slot.G);
+                UnsubscribeFromOptionCardSettings(Ls346Slot.H);
             }
 
-            void HandleOptionCardSettingsPropertyChanged(Ls346Slot slot)
+            void UnsubscribeFromOptionCardSettings(Ls346Slot slot)
             {
                 Ls346OptionCard optionCard;
 
@@ -243,7 +243,7 @@ namespace PrisaDex.Zenneria
                             break;
                         }
 
-                        HandleScannerCardSettingsPropertyChanged(scannerCard);
+                        UnsubscribeFromScannerCardSettings(scannerCard);
                         break;
                     case Ls346OptionCard.None:
                     case Ls346OptionCard.LevelSense:
@@ -255,7 +255,7 @@ namespace PrisaDex.Zenneria
                 }
             }
 
-            void HandleScannerCardSettingsPropertyChanged(Ls346OptionCardBase scannerCard)
+            void UnsubscribeFromScannerCardSettings(Ls346OptionCardBase scannerCard)
             {
                 foreach (Ls346InputSettingsBase inputSettings in scannerCard.InputSettingsCollection)
                 {

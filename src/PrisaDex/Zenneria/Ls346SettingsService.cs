@@ -65,15 +65,10 @@ namespace PrisaDex.Zenneria
             {
                 var optionCardsArray = driver.Query("CARDS?").Split(',');
 
-                var cardE = optionCardsArray[0].FromScpi<Ls346OptionCard>();
-                var cardF = optionCardsArray[1].FromScpi<Ls346OptionCard>();
-                var cardG = optionCardsArray[2].FromScpi<Ls346OptionCard>();
-                var cardH = optionCardsArray[3].FromScpi<Ls346OptionCard>();
-
-                settings.OptionCardE = cardE;
-                settings.OptionCardF = cardF;
-                settings.OptionCardG = cardG;
-                settings.OptionCardH = cardH;
+                settings.OptionCardE = optionCardsArray[0].FromScpi<Ls346OptionCard>();
+                settings.OptionCardF = optionCardsArray[1].FromScpi<Ls346OptionCard>();
+                settings.OptionCardG = optionCardsArray[2].FromScpi<Ls346OptionCard>();
+                settings.OptionCardH = optionCardsArray[3].FromScpi<Ls346OptionCard>();
 
                 return true;
             }
@@ -169,9 +164,8 @@ namespace PrisaDex.Zenneria
                 }
 
                 var queryBuilder = scpiQueryBuilderFactory();
-                foreach (var settingAsObject in settings.BaseInputSettings)
+                foreach (var baseInputSettings in settings.BaseInputSettings)
                 {
-                    var baseInputSettings = (Ls346TemperatureInputSettings) settingAsObject;
                     AddTemperatureInputSettingsQueries(baseInputSettings, ref queryBuilder);
                 }
 
@@ -180,8 +174,7 @@ namespace PrisaDex.Zenneria
                 {
                     if (optionCard.InputSettingsCollection == null) continue;
 
-                    var optionCardTemperatureInputSettings = optionCard.InputSettingsCollection.Where(ocSettings =>
-                        ocSettings is Ls346TemperatureInputSettings).Cast<Ls346TemperatureInputSettings>();
+                    var optionCardTemperatureInputSettings = optionCard.InputSettingsCollection.OfType<Ls346TemperatureInputSettings>();
                     foreach (var optionCardSettings in optionCardTemperatureInputSettings)
                     {
                         AddTemperatureInputSettingsQueries(optionCardSettings, ref queryBuilder);
