@@ -12,13 +12,13 @@ namespace PrisaDex
 
         public static string OutputChannelName(this Ls346OutputChannel channel)
         {
-            var chanInt = (int)channel;
-            if (chanInt == 0)
+            var channelNumber = (int)channel;
+            if (channelNumber == 0)
             {
                 return channel.GetDescription();
             }
 
-            return $"{chanInt}";
+            return $"{channelNumber}";
         }
     }
 }

@@ -45,18 +45,18 @@ namespace PrisaDex.Zenneria
                 return null;
             }
 
-            Ls346InputUnits sourceType;
+            Ls346InputUnits inputUnits;
             var inputUnitAsObject = values[1];
             if (inputUnitAsObject is Ls346InputUnits)
             {
-                sourceType = (Ls346InputUnits) inputUnitAsObject;
+                inputUnits = (Ls346InputUnits) inputUnitAsObject;
             }
             else
             {
                 return null;
             }
 
-            return new Temperature(temperature, sourceType.ToTemperatureUnits());
+            return new Temperature(temperature, inputUnits.ToTemperatureUnits());
         }
 
         /// <summary>

@@ -11,10 +11,10 @@ namespace PrisaDex.Zenneria.Commands
 		/// <summary>
 		/// Standard constructor.
 		/// </summary>
-		/// <param name="inputChannelChannel"></param>
-		public Ls346TemperatureInputTypeCommand(Ls346InputChannel inputChannelChannel)
+		/// <param name="inputChannel"></param>
+		public Ls346TemperatureInputTypeCommand(Ls346InputChannel inputChannel)
 		{
-			InputChannel = inputChannelChannel;
+			InputChannel = inputChannel;
 			SensorType = Ls346TemperatureSensorType.Diode;
 			AutoRangeEnabled = true;
 			DiodeInputRange = Ls346DiodeInputRange.R2_5V;

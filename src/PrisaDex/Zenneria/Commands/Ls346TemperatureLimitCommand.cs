@@ -8,10 +8,10 @@ namespace PrisaDex.Zenneria.Commands
 		/// <summary>
 		/// Standard constructor.
 		/// </summary>
-		/// <param name="inputChannelChannel"></param>
-		public Ls346TemperatureLimitCommand(Ls346InputChannel inputChannelChannel)
+		/// <param name="inputChannel"></param>
+		public Ls346TemperatureLimitCommand(Ls346InputChannel inputChannel)
 		{
-			InputChannel = inputChannelChannel;
+			InputChannel = inputChannel;
 		}
 
 		/// <summary>

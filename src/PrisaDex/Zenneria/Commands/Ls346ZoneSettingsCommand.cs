@@ -52,19 +52,18 @@ public class Ls346ZoneSettingsCommand : Ls346ScpiCommand
     public override void FromScpi(string response)
     {
         var scpiCollection = response.Split(',');
-        var lastResponse = ZoneSettings;
-        lastResponse.UpperBoundary = Temperature.Kelvin(ScpiUtilities.ScpiConvert<double>(scpiCollection[0]))
+        ZoneSettings.UpperBoundary = Temperature.Kelvin(ScpiUtilities.ScpiConvert<double>(scpiCollection[0]))
             .ConvertTo(input?
                            .Units.ToTemperatureUnits() ??
                        TemperatureUnits.Kelvin);
-        lastResponse.Proportional = ScpiUtilities.ScpiConvert<double>(scpiCollection[1]);
-        lastResponse.Integral = ScpiUtilities.ScpiConvert<double>(scpiCollection[2]);
-        lastResponse.Derivative = ScpiUtilities.ScpiConvert<double>(scpiCollection[3]);
-        lastResponse.ManualOutput = ScpiUtilities.ScpiConvert<double>(scpiCollection[4]);
-        lastResponse.OutputLimitInPercent = ScpiUtilities.ScpiConvert<double>(scpiCollection[5]);
-        lastResponse.Range = (Ls346HeaterRange)ScpiUtilities.ScpiConvert<int>(scpiCollection[6]);
-        lastResponse.InputChannel = ScpiUtilities.FromScpi<Ls346InputChannel>(scpiCollection[7]);
-        lastResponse.RampRate = ScpiUtilities.ScpiConvert<double>(scpiCollection[8]);
+        ZoneSettings.Proportional = ScpiUtilities.ScpiConvert<double>(scpiCollection[1]);
+        ZoneSettings.Integral = ScpiUtilities.ScpiConvert<double>(scpiCollection[2]);
+        ZoneSettings.Derivative = ScpiUtilities.ScpiConvert<double>(scpiCollection[3]);
+        ZoneSettings.ManualOutput = ScpiUtilities.ScpiConvert<double>(scpiCollection[4]);
+        ZoneSettings.OutputLimitInPercent = ScpiUtilities.ScpiConvert<double>(scpiCollection[5]);
+        ZoneSettings.Range = (Ls346HeaterRange)ScpiUtilities.ScpiConvert<int>(scpiCollection[6]);
+        ZoneSettings.InputChannel = ScpiUtilities.FromScpi<Ls346InputChannel>(scpiCollection[7]);
+        ZoneSettings.RampRate = ScpiUtilities.ScpiConvert<double>(scpiCollection[8]);
     }
 
     /// <inheritdoc />

@@ -62,8 +62,8 @@ public class Ls346ThermocoupleOptionCard : Ls346OptionCardBase
         }
 
         var baseEquality = base.Equals(other);
-        var otherOptionsCard = (Ls346ThermocoupleOptionCard)other;
-        return baseEquality && InputSettingsCollection.SequenceEqual(otherOptionsCard.InputSettingsCollection);
+        var otherOptionCard = (Ls346ThermocoupleOptionCard)other;
+        return baseEquality && InputSettingsCollection.SequenceEqual(otherOptionCard.InputSettingsCollection);
     }
 
     protected override void BuildInputSettingsCollection()
@@ -73,12 +73,12 @@ public class Ls346ThermocoupleOptionCard : Ls346OptionCardBase
             return new Ls346ThermocoupleInputSettings(FindChannel(sensorNumber));
         }
 
-        var channelsToBuildSettings = new List<Ls346TemperatureInputSettings>()
+        var settings = new List<Ls346TemperatureInputSettings>()
         {
-            (Ls346TemperatureInputSettings)BuildInputSetting(1),
-            (Ls346TemperatureInputSettings)BuildInputSetting(2)
+            BuildInputSetting(1),
+            BuildInputSetting(2)
         };
 
-        InputSettingsCollection = channelsToBuildSettings;
+        InputSettingsCollection = settings;
     }
 }

@@ -20,7 +20,7 @@ namespace PrisaDex.Zenneria.OptionCards.Settings
 		#region Fields
 
 		private readonly Ls346TemperatureInputSettingsValidator validator;
-		#region Sensor Settings - P3
+		#region Sensor Settings
 
 		private bool compensationEnabled;
 		private Ls346TemperatureSensorType temperatureSensorType;
@@ -32,13 +32,13 @@ namespace PrisaDex.Zenneria.OptionCards.Settings
 
 		#endregion
 
-		#region Max/Min - P4
+		#region Max/Min
 
 		private double temperatureLimitInKelvin;
 
 		#endregion
 
-		#region Filter - P5
+		#region Filter
 
 		private bool filterEnabled;
 		private int filterPoints;
@@ -46,7 +46,7 @@ namespace PrisaDex.Zenneria.OptionCards.Settings
 
 		#endregion
 
-		#region Alarm - P5
+		#region Alarm
 
 		private bool alarmEnabled;
 		private double alarmHighLimit;
