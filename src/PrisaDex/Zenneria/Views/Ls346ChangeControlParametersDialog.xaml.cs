@@ -9,7 +9,7 @@ namespace PrisaDex.Zenneria.Views
     public Ls346ChangeControlParametersDialog(Ls346ChangeControlParametersDialogViewModel viewModel)
     {
       this.InitializeComponent();
-      this.DataContext = (object) viewModel;
+      this.DataContext = viewModel;
       viewModel.PropertyChanged += (sender, e) =>
       {
         if (e.PropertyName == nameof(viewModel.DialogResult))

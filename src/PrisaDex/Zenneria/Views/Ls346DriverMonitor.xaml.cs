@@ -8,7 +8,7 @@ namespace PrisaDex.Zenneria.Views
     public Ls346DriverMonitor(Ls346DriverMonitorViewModel viewModel)
     {
       this.InitializeComponent();
-      this.DataContext = (object) viewModel;
+      this.DataContext = viewModel;
     }
   }
 }

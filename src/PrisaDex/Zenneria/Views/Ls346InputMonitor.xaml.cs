@@ -11,7 +11,7 @@ namespace PrisaDex.Zenneria.Views
     public Ls346InputMonitor(Ls346InputMonitorViewModel viewModel)
     {
       this.InitializeComponent();
-      this.DataContext = (object) viewModel;
+      this.DataContext = viewModel;
       this.viewModel = viewModel;
     }
 

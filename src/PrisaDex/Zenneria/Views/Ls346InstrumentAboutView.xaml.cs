@@ -8,7 +8,7 @@ namespace PrisaDex.Zenneria.Views
     public Ls346InstrumentAboutView(Ls346InstrumentAboutViewModel viewModel)
     {
       this.InitializeComponent();
-      this.DataContext = (object) viewModel;
+      this.DataContext = viewModel;
     }
   }
 }

@@ -8,7 +8,7 @@ namespace PrisaDex.Zenneria.Views
     public Ls346MeasureLinkSettingsView(Ls346MeasureLinkSettingsViewModel viewModel)
     {
       this.InitializeComponent();
-      this.DataContext = (object) viewModel;
+      this.DataContext = viewModel;
     }
   }
 }

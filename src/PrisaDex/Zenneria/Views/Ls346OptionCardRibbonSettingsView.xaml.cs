@@ -8,7 +8,7 @@ namespace PrisaDex.Zenneria.Views
     public Ls346OptionCardRibbonSettingsView(Ls346OptionCardRibbonSettingsViewModel viewModel)
     {
       this.InitializeComponent();
-      this.DataContext = (object) viewModel;
+      this.DataContext = viewModel;
     }
   }
 }

@@ -8,7 +8,7 @@ namespace PrisaDex.Zenneria.Views
     public Ls346OutputSettingsView(Ls346OutputSettingsViewModel vm)
     {
       this.InitializeComponent();
-      this.DataContext = (object) vm;
+      this.DataContext = vm;
     }
   }
 }

@@ -8,7 +8,7 @@ namespace PrisaDex.Zenneria.Views
     public Ls346SettingsDialog(Ls346SettingsDialogViewModel viewModel)
     {
       this.InitializeComponent();
-      this.DataContext = (object) viewModel;
+      this.DataContext = viewModel;
       viewModel.PropertyChanged += (sender, e) =>
       {
         if (e.PropertyName == nameof(viewModel.DialogResult))
