@@ -167,18 +167,17 @@ namespace PrisaDex.Zenneria.ViewModels
 
         private string GetTemperatureText()
         {
-            var serializeInputString = ((Ls346Settings)model.Settings).DefaultInputChannel;
-            var sensorDescriptionText = serializeInputString;
+            var defaultInputChannel = model.Ls346Settings.DefaultInputChannel;
             var returnValue = TemperatureReadingHelper.DisabledValue;
 
-            if (model.Inputs[serializeInputString].TemperatureSensorType != Ls346TemperatureSensorType.Disabled)
+            if (model.Inputs[defaultInputChannel].TemperatureSensorType != Ls346TemperatureSensorType.Disabled)
             {
                 returnValue = !model.Connected || model.Temperature == null
                     ? TemperatureReadingHelper.NotAvailableValue
-                    : TemperatureReadingHelper.GenerateTemperatureTextWithUnits(model.GetTemperature(serializeInputString), model.GetInputStatus(serializeInputString), userPreferences.PreferredTemperatureDigits);
+                    : TemperatureReadingHelper.GenerateTemperatureTextWithUnits(model.GetTemperature(defaultInputChannel), model.GetInputStatus(defaultInputChannel), userPreferences.PreferredTemperatureDigits);
             }
 
-            return returnValue + " <" + sensorDescriptionText + ">";
+            return returnValue + " <" + defaultInputChannel + ">";
         }
 
         private void CaptureInputSettingsChanged()
