@@ -210,10 +210,10 @@ namespace PrisaDex.Zenneria.ViewModels
                     return false;
                 }
 
-                var inputA = associatedOutput.Input?.Channel;
-                var inputB = input?.Channel;
+                var associatedOutputInputChannel = associatedOutput.Input?.Channel;
+                var inputChannel = input?.Channel;
 
-                if (inputA != inputB)
+                if (associatedOutputInputChannel != inputChannel)
                 {
                     return false;
                 }
@@ -360,13 +360,13 @@ namespace PrisaDex.Zenneria.ViewModels
                 var controlParameters =
                     new Ls346ControlParameters
                     {
-                        SetPointTemperature = model.GetSetPointTemperature((int) outputChannel),
-                        EnableSetPointRamping = model.GetSetPointRampingEnabledSetting((int) outputChannel),
-                        RampRateInDegreesPerMinute =  model.GetRampRateInDegreesPerMinute((int) outputChannel),
-                        HeaterRange = model.GetHeaterRange((int) outputChannel),
-                        Gain = model.GetPidGainParameter((int) outputChannel),
-                        Integral = model.GetPidIntegralParameter((int) outputChannel),
-                        Derivative = model.GetPidDerivativeParameter((int) outputChannel)
+                        SetPointTemperature = model.GetSetPointTemperature(outputChannel),
+                        EnableSetPointRamping = model.GetSetPointRampingEnabledSetting(outputChannel),
+                        RampRateInDegreesPerMinute =  model.GetRampRateInDegreesPerMinute(outputChannel),
+                        HeaterRange = model.GetHeaterRange(outputChannel),
+                        Gain = model.GetPidGainParameter(outputChannel),
+                        Integral = model.GetPidIntegralParameter(outputChannel),
+                        Derivative = model.GetPidDerivativeParameter(outputChannel)
                     };
 
                 var viewModel =
@@ -383,7 +383,7 @@ namespace PrisaDex.Zenneria.ViewModels
 
                 if (viewModel.SelectedHeaterRange == Ls346HeaterRange.Off)
                 {
-                    model.SetHeaterRange((int) outputChannel, Ls346HeaterRange.Off);
+                    model.SetHeaterRange(outputChannel, Ls346HeaterRange.Off);
                     return;
                 }
 
@@ -391,21 +391,21 @@ namespace PrisaDex.Zenneria.ViewModels
                     !MathHelper.AreEqual(controlParameters.Integral, viewModel.Integral) ||
                     !MathHelper.AreEqual(controlParameters.Derivative, viewModel.Derivative))
                 {
-                    model.SetPid((int) outputChannel, viewModel.Gain, viewModel.Integral, viewModel.Derivative);
+                    model.SetPid(outputChannel, viewModel.Gain, viewModel.Integral, viewModel.Derivative);
                 }
 
                 if (controlParameters.HeaterRange != viewModel.SelectedHeaterRange)
                 {
-                    model.SetHeaterRange((int) outputChannel, viewModel.SelectedHeaterRange);
+                    model.SetHeaterRange(outputChannel, viewModel.SelectedHeaterRange);
                 }
 
                 if (controlParameters.EnableSetPointRamping != viewModel.EnableSetPointRamping ||
                     !MathHelper.AreEqual(controlParameters.RampRateInDegreesPerMinute, viewModel.RampRateInDegreesPerMinute))
                 {
-                    model.SetRampRate((int) outputChannel, viewModel.EnableSetPointRamping, viewModel.RampRateInDegreesPerMinute);
+                    model.SetRampRate(outputChannel, viewModel.EnableSetPointRamping, viewModel.RampRateInDegreesPerMinute);
                 }
 
-                model.SetSetPointTemperature((int) outputChannel, viewModel.SetPointTemperature);
+                model.SetSetPointTemperature(outputChannel, viewModel.SetPointTemperature);
             }
             catch (Exception ex)
             {
@@ -436,7 +436,7 @@ namespace PrisaDex.Zenneria.ViewModels
                 case Ls346HeaterRange.High:
                     return "HIGH";
                 case Ls346HeaterRange.LowOrOn:
-                    return (int) outputChannel > 4 ? "ON" : "LOW";
+                    return outputChannel > Ls346OutputChannel.Heater4 ? "ON" : "LOW";
                 default:
                     throw new ArgumentOutOfRangeException();
             }
