@@ -129,7 +129,7 @@ namespace PrisaDex.Zenneria.ViewModels
 
                 var storedTemperatureLimit = new MLInfrastructure.Temperature(model.TemperatureLimitInKelvin, MLInfrastructure.Enums.TemperatureUnits.Kelvin);
 
-                viewModel.TemperatureLimit = (int) model.ReadingType == (int) Ls346ReadingType.Temperature
+                viewModel.TemperatureLimit = model.ReadingType == Ls346ReadingType.Temperature
                     ? storedTemperatureLimit.ConvertTo(model.Units.ToTemperatureUnits())
                     : storedTemperatureLimit;
 
@@ -171,11 +171,11 @@ namespace PrisaDex.Zenneria.ViewModels
                 model.AlarmAudible = viewModel.AlarmAudible;
                 model.AlarmVisible = viewModel.AlarmVisible;
 
-                var kvt = viewModel.TemperatureLimit.ConvertTo(MLInfrastructure.Enums.TemperatureUnits.Kelvin);
+                var temperatureLimitInKelvin = viewModel.TemperatureLimit.ConvertTo(MLInfrastructure.Enums.TemperatureUnits.Kelvin);
 
-                if(kvt.Value.HasValue)
+                if(temperatureLimitInKelvin.Value.HasValue)
                 {
-                    model.TemperatureLimitInKelvin = kvt.Value.Value;
+                    model.TemperatureLimitInKelvin = temperatureLimitInKelvin.Value.Value;
                 }
 
                 if (viewModel.Range == null)
