@@ -273,14 +273,13 @@ namespace PrisaDex.Zenneria.OptionCards.ViewModels
         {
             get
             {
-                var temp = new Temperature(TemperatureInputSettings.TemperatureLimitInKelvin, MLInfrastructure.Enums.TemperatureUnits.Kelvin);
+                var temperatureLimitInKelvin = new Temperature(TemperatureInputSettings.TemperatureLimitInKelvin, MLInfrastructure.Enums.TemperatureUnits.Kelvin);
 
                 if (ReadingType != Ls346ReadingType.Temperature)
-                    return temp;
+                    return temperatureLimitInKelvin;
 
                 // Convert to units
-                var displayTemperature = temp.ConvertTo(Units.ToTemperatureUnits());
-                return displayTemperature;
+                return temperatureLimitInKelvin.ConvertTo(Units.ToTemperatureUnits());
             }
             set
             {
