@@ -171,9 +171,9 @@ namespace PrisaDex.Zenneria.ViewModels
             // Local function to add inputs
             void InputAdder(Ls346InputChannel start, Ls346InputChannel end)
             {
-                for (var idx = start; idx <= end; idx++)
+                for (var input = start; input <= end; input++)
                 {
-                    availableInputs.Add(new Ls346InputSelectionViewModel(idx));
+                    availableInputs.Add(new Ls346InputSelectionViewModel(input));
                 }
             }
 
