@@ -17,9 +17,9 @@ namespace PrisaDex.Zenneria.ViewModels
             propertiesToIgnore = new List<string> { nameof(HasErrors), nameof(DisplayErrors), nameof(Model) };
         }
 
-        public void AddPropertiesToIgnoreChanges(params string[] propertyName)
+        public void AddPropertiesToIgnoreChanges(params string[] propertyNames)
         {
-            propertiesToIgnore.AddRange(propertyName);
+            propertiesToIgnore.AddRange(propertyNames);
         }
 
         protected override void HandleSetModel()
