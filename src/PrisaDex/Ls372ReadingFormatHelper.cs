@@ -8,6 +8,8 @@ public static class Ls372ReadingFormatHelper
 
     public const string SensorUnits = "Ω";
 
+    private const EngineeringNotationWithUnitPrefix.OptionFlags ReadingNotationOptions = EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign;
+
     public static string GenerateTemperatureReadingText(Temperature temperature, int significantDigits, Ls372InputReadingStatus readingStatus)
     {
         if (readingStatus != Ls372InputReadingStatus.Valid)
@@ -18,7 +20,7 @@ public static class Ls372ReadingFormatHelper
         {
             return NotAvailableValue;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotation(temperature.Value.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotation(temperature.Value.Value, significantDigits, ReadingNotationOptions);
     }
 
     public static string GenerateTemperatureReadingTextWithUnits(Temperature temperature, int significantDigits, Ls372InputReadingStatus readingStatus)
@@ -31,7 +33,7 @@ public static class Ls372ReadingFormatHelper
         {
             return NotAvailableValue;
         }
-        EngineeringNotationWithUnitPrefix engineeringNotationWithUnitPrefix = EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(temperature.Value.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
+        EngineeringNotationWithUnitPrefix engineeringNotationWithUnitPrefix = EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(temperature.Value.Value, significantDigits, ReadingNotationOptions);
         string description = temperature.Units.GetDescription();
         return $"{engineeringNotationWithUnitPrefix}{description}";
     }
@@ -46,7 +48,7 @@ public static class Ls372ReadingFormatHelper
         {
             return null;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(temperature.Value.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(temperature.Value.Value, significantDigits, ReadingNotationOptions);
     }
 
     public static EngineeringNotationWithUnitPrefix GenerateTemperatureReadingTextWithUnitPrefix(Temperature temperature, int significantDigits)
@@ -55,7 +57,7 @@ public static class Ls372ReadingFormatHelper
         {
             return null;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(temperature.Value.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithMilliUnitPrefix(temperature.Value.Value, significantDigits, ReadingNotationOptions);
     }
 
     public static string GenerateSensorReadingText(double? reading, int significantDigits, Ls372InputReadingStatus readingStatus)
@@ -68,7 +70,7 @@ public static class Ls372ReadingFormatHelper
         {
             return NotAvailableValue;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotation(reading.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign);
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotation(reading.Value, significantDigits, ReadingNotationOptions);
     }
 
     public static string GenerateSensorReadingTextWithUnits(double? reading, int significantDigits, Ls372InputReadingStatus readingStatus)
@@ -81,7 +83,7 @@ public static class Ls372ReadingFormatHelper
         {
             return NotAvailableValue;
         }
-        EngineeringNotationWithUnitPrefix engineeringNotationWithUnitPrefix = EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithUnitPrefix(reading.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign, "pmnkuµfazyrqMGT");
+        EngineeringNotationWithUnitPrefix engineeringNotationWithUnitPrefix = EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithUnitPrefix(reading.Value, significantDigits, ReadingNotationOptions, "pmnkuµfazyrqMGT");
         return $"{engineeringNotationWithUnitPrefix}{SensorUnits}";
     }
 
@@ -95,6 +97,6 @@ public static class Ls372ReadingFormatHelper
         {
             return null;
         }
-        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithUnitPrefix(reading.Value, significantDigits, EngineeringNotationWithUnitPrefix.OptionFlags.SignificantDigits | EngineeringNotationWithUnitPrefix.OptionFlags.UseMicroSign, "pmnkuµfazyrqMGT");
+        return EngineeringNotationWithUnitPrefix.ToEngineeringNotationWithUnitPrefix(reading.Value, significantDigits, ReadingNotationOptions, "pmnkuµfazyrqMGT");
     }
 }
